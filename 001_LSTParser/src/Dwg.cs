@@ -31,16 +31,16 @@ namespace LSTParser
         private BinaryWriter mWriter;
 
         /// <summary>
-        /// A writer and the version byte are created only when a byte array is passed. That stream
-        /// is fixed-size, so writes beyond its length fail.
+        /// Without a byte array a growing stream is written, starting with the version byte; with
+        /// one, the given bytes are read back by ReconstructDwg.
         /// </summary>
         public Dwg(byte[] dwgBytes = null)
         {
-            if (dwgBytes == null)
-                mStm = new MemoryStream();
+            if (dwgBytes != null)
+                mStm = new MemoryStream(dwgBytes);
             else
             {
-                mStm = new MemoryStream(dwgBytes);
+                mStm = new MemoryStream();
                 mWriter = new BinaryWriter(mStm);
                 mWriter.Write(Version);
             }

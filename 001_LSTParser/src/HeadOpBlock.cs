@@ -1,5 +1,6 @@
 namespace LSTParser;
 
+using System.IO;
 using System.Windows;
 
     /// <summary>

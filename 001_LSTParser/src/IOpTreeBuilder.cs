@@ -9,7 +9,7 @@ namespace LSTParser
     [Flags]
     public enum OpInfoBits : ushort
     {
-        Ccw = 0x0001, Circle = 0x0002, LaserOn = 0x0004, G823 = 0x0008,
+        None = 0, Ccw = 0x0001, Circle = 0x0002, LaserOn = 0x0004, G823 = 0x0008,
         BeginsPart = 0x0010,
         RotatePunch = 0x0100,
     }

@@ -147,12 +147,9 @@ namespace LSTParser
         /// </summary>
         public List<float> GetPunchParameters(string punchId, out int punchType)
         {
-            punchType = -1;
-            return mPunches == null ? null : mPunches
-                .OfType<StdPunch>()
-                .Where(punch => punch.Id == punchId)
-                .Select(punch => { punchType = punch.PunchType; return punch.Parameters; })
-                .FirstOrDefault();
+            StdPunch found = mPunches?.OfType<StdPunch>().FirstOrDefault(punch => punch.Id == punchId);
+            punchType = found?.PunchType ?? -1;
+            return found?.Parameters;
         }
 
         public void SetZeroOffset(double zeroOffsetX)

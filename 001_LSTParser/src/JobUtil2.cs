@@ -50,7 +50,7 @@ using System.Windows;
                 if (punchData.Any())
                     job.AddPunch(new StdPunch(punchId, punchType, punchData));
                 else
-                    job.AddPunch(new CustomPunch(punchId));
+                    job.AddPunch(new CustomPunch(punchId, null));
             }
 
             tables = ncConfig.GetTables();

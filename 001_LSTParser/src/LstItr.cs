@@ -1,6 +1,7 @@
 namespace LSTParser;
 
 using System.Collections;
+using System.IO;
 
     /// <summary>
     /// Joins continuation lines onto the preceding line. LineNumber is the number of the first

@@ -355,9 +355,8 @@ namespace LSTParser
                             if (ptoolId != punchId)
                                 continue;
 
-                            // The type is parsed from the tool id in column 210, not from a type
-                            // column; a non-numeric id sets punchType to 0.
-                            if (int.TryParse(ptoolId, out punchType))
+                            // The type is read from PTT column 110, as GetPunchType does.
+                            if (int.TryParse(pptTable.GetS(pptIdx, 110), out punchType))
                                 dicPunchIdPunchType.Add(punchId, punchType);
                         }
                     }

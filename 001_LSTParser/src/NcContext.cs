@@ -60,8 +60,8 @@ internal class NcContext {
 		prgCtx.Execute();
 		mUsesInch = prgCtx.UsesInch;
 		IsMainPrgAbsolute = prgCtx.IsMainPrgAbsolute;
-		// Item4 of each subprogram's result is its dimension mode, kept per subprogram name.
-		SubPgmsDimensionMode = mHeadDisplacementMap.ToDictionary(a => a.Key, b => b.Value.Item4);
+		// Item3 of each subprogram's result is its absolute-dimension flag, kept per subprogram name.
+		SubPgmsDimensionMode = mHeadDisplacementMap.ToDictionary(a => a.Key, b => b.Value.Item3);
 
 		mProcessedSubprograms = null;
 		mHeadDisplacementMap = null;

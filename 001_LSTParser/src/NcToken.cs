@@ -112,6 +112,7 @@ namespace LSTParser
                         // Steps back one so the outer loop's ++i lands on the character that ended
                         // the number.
                         --i;
+                        continue;
                     }
                     else
                     if("NXYGIJABZFM".Contains(chr))

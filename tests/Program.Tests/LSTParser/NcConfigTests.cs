@@ -1,0 +1,103 @@
+using System.IO;
+using LSTParser;
+using Xunit;
+
+namespace Program.Tests.LSTParser;
+
+public class NcConfigTests
+{
+    const string Lst = """
+        BEGIN_SHEET_TECH
+        ZA,MM,3
+        MM,AT,1,20,1,1,0,0,'Width',in,
+        MM,AT,1,30,1,1,0,0,'Height',in,
+        MM,AT,1,40,1,1,0,0,'Thick',mm,
+        ZA,DA,1
+        DA,10,5,1.5
+        ENDE_SHEET_TECH
+        BEGIN_MACHINE_LOAD_DATA
+        ZA,MM,2
+        MM,AT,1,220,1,1,0,0,'OffsetX',mm,
+        MM,AT,1,230,1,1,0,0,'OffsetY',mm,
+        ZA,DA,1
+        DA,12.5,7
+        ENDE_MACHINE_LOAD_DATA
+        BEGIN_PTT
+        ZA,MM,2
+        MM,AT,1,110,1,1,0,0,'Type',,
+        MM,AT,1,210,1,1,0,0,'Id',T,
+        ZA,DA,2
+        DA,4,'RE10'
+        DA,1,'RO5'
+        ENDE_PTT
+        BEGIN_WZG_STAMM
+        ZA,MM,3
+        MM,AT,1,20,1,1,0,0,'Id',T,
+        MM,AT,1,180,1,1,0,0,'P1',mm,
+        MM,AT,1,190,1,1,0,0,'P2',mm,
+        ZA,DA,3
+        DA,'RE10',10,5
+        DA,'RO5',5
+        DA,'CU1'
+        ENDE_WZG_STAMM
+        BEGIN_PROGRAMM
+        ZA,MM,2
+        MM,AT,1,10,1,1,0,0,'Name',T,
+        MM,AT,1,20,1,1,0,0,'Type',T,
+        ZA,DA,2
+        DA,'MAIN','HP'
+        DA,'SUB1','UP'
+        START_TEXT
+        N10G90
+        N20TC_LASER_ON(1)
+        STOP_TEXT
+        START_TEXT
+        N10G91
+        STOP_TEXT
+        ENDE_PROGRAMM
+        """;
+
+    [Fact]
+    public void CreateSplitsTablesAndPairsProgramsWithTexts()
+    {
+        var cfg = NcConfig.Create(Lst);
+
+        Assert.Equal(new[] { "SHEET_TECH", "MACHINE_LOAD_DATA", "PTT", "WZG_STAMM", "PROGRAMM" }, cfg.GetTables().Select(t => t.Name));
+        Assert.Equal(254, cfg.SheetX, 6);   // inch column converted
+        Assert.Equal(127, cfg.SheetY, 6);
+        Assert.Equal(1.5, cfg.SheetZ, 6);
+        Assert.Equal(12.5, cfg.ZeroPointX, 6);
+        Assert.Equal(7, cfg.ZeroPointY, 6);
+        Assert.Equal(NcConfig.MachineTypes.Punch, cfg.TargettedMachine);
+
+        var listings = cfg.GetNcListings().ToList();
+        Assert.Equal("MAIN", cfg.MainProgramName);
+        Assert.Equal(new[] { "N10G90", "N20TC_LASER_ON(1)" }, listings.Single(l => l.Item2).Item3);
+        Assert.Equal(new[] { "N10G91" }, listings.Single(l => l.Item1 == "SUB1").Item3);
+    }
+
+    [Fact]
+    public void PunchTypeComesFromTheTypeColumn()
+    {
+        var cfg = NcConfig.Create(Lst);
+
+        Assert.Equal(new[] { "RE10", "RO5", "CU1" }, cfg.GetPunchIds());
+        Assert.Equal(new float[] { 10, 5 }, cfg.GetPunchParametersF("RE10", out int rectType));
+        Assert.Equal(4, rectType);
+        Assert.Equal(new float[] { 5 }, cfg.GetPunchParametersF("RO5", out int roundType));
+        Assert.Equal(1, roundType);
+        Assert.Equal(4, cfg.GetPunchType("RE10", out var parameters));
+        Assert.Equal(10, parameters.Count);
+        Assert.Null(cfg.GetPunchParametersF("NONE", out int none));
+        Assert.Equal(-1, none);
+    }
+
+    [Fact]
+    public void MissingEndOrEmptyInput()
+    {
+        Assert.Empty(NcConfig.Create("").GetTables());
+        Assert.Throws<FileFormatException>(() => NcConfig.Create("BEGIN_A\nZA,MM,0\nENDE_B\n"));
+        // A table that is never closed is dropped.
+        Assert.Empty(NcConfig.Create("BEGIN_A\nZA,MM,0\n").GetTables());
+    }
+}
