@@ -29,6 +29,8 @@ class Program
 			if (args.Length > 0 && args [0] == "-shutdown")
 				return;
 		}
+		else
+			return; // the running instance got the arguments over the pipe
 
 		// The window is placed off-screen and hidden so that only the message loop runs, with
 		// nothing visible.
@@ -151,12 +153,12 @@ class Program
 			var ids = settings.TraceNumbers.Split(',');
 			foreach (var text in ids)
 			{
-				if (int.TryParse(text, out int id) && id >= 0 && id <= 2 * length)
+				if (int.TryParse(text, out int id) && id >= 0 && id < 2 * length)
 				{
-					// Each id from 0 to 1024 sets a flag in slot id % 512, with flag 1 for ids up
-					// to 512 and flag 2 above it. For example, 366 sets slot 366 to 1, and 600
+					// Each id from 0 to 1023 sets a flag in slot id % 512, with flag 1 for ids below
+					// 512 and flag 2 from 512 on. For example, 366 sets slot 366 to 1, and 600
 					// sets slot 88 to 2.
-					idbuffer[id % 512] |= id > length ? (byte)2 : (byte)1;
+					idbuffer[id % 512] |= id >= length ? (byte)2 : (byte)1;
 				}
 			}
 			mTimer.Interval = settings.Interval * 1000; // milliseconds

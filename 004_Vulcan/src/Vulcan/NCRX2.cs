@@ -160,10 +160,9 @@ namespace Vulcan
                         int transferType = QUAROFEN.GetTransferType(oClass);
                         QUAROFEN.TrasferState state;
                         QUAROFEN.GetTransferState(oClass, out state);
-                        // Only the low 16 bits of FileSizeHigh are used above FileSizeLow, and the
-                        // uint shift wraps. Max with 1 avoids division by zero, so an unknown size
-                        // reports position relative to 1.
-                        var size = Math.Max(1, (state.FileSizeHigh << 16) | state.FileSizeLow);
+                        // FileSizeHigh is the high 32 bits above FileSizeLow. Max with 1 avoids
+                        // division by zero, so an unknown size reports position relative to 1.
+                        var size = Math.Max(1, ((ulong)state.FileSizeHigh << 32) | state.FileSizeLow);
                         // Percent with two decimals, for example position 512 of size 2048 gives
                         // 25.
                         OnTransferStateMsg?.Invoke(
@@ -185,7 +184,7 @@ namespace Vulcan
                         int transferType = QUAROFEN.GetTransferType(oClass);
                         QUAROFEN.TrasferState state;
                         QUAROFEN.GetTransferState(oClass, out state);
-                        var size = Math.Max(1, (state.FileSizeHigh << 16) | state.FileSizeLow);
+                        var size = Math.Max(1, ((ulong)state.FileSizeHigh << 32) | state.FileSizeLow);
                         OnTransferStateMsg?.Invoke(
                             state.StateInfo, state.Name,
                             Math.Round(state.FilePosition / (double)size * 100, 2));

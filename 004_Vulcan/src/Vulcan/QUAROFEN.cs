@@ -483,11 +483,10 @@ namespace Vulcan
                 var list = new List<TRACEMSG_R>();
                 for(int offset = 0; offset < data.Length; offset += 128)
                 {
-                    // IndexOf returns -1 when no zero byte follows, making length -1 + 1 - offset.
-                    // That is 0 only for the first record, and then 127 bytes are taken. For later
-                    // records without a terminator the result is negative and GetString throws.
-                    int length = Array.IndexOf(data, (byte)0, offset) + 1 - offset;
-                    if (length == 0) length = 127;
+                    // IndexOf searches this record only and returns -1 when it holds no zero byte,
+                    // making length -1 + 1 - offset (0 or below), and then 127 bytes are taken.
+                    int length = Array.IndexOf(data, (byte)0, offset, Math.Min(128, data.Length - offset)) + 1 - offset;
+                    if (length <= 0) length = 127;
                     list.Add(new TRACEMSG_R() { Format = Encoding.ASCII.GetString(data, offset, length) });
                 }
                 return list.ToArray();
