@@ -20,6 +20,16 @@ namespace LaserTableConfigurator
             return logicalCollection;
         }
 
+        private static void GetLogicalChildCollection<T>(DependencyObject parent, List<T> logicalCollection) where T : DependencyObject
+        {
+            foreach (object child in LogicalTreeHelper.GetChildren(parent))
+            {
+                if (child is not DependencyObject depChild) continue;
+                if (child is T item) logicalCollection.Add(item);
+                GetLogicalChildCollection(depChild, logicalCollection);
+            }
+        }
+
         public static bool IsNaN(this double fValue) => double.IsNaN(fValue);
 
         /// <summary>

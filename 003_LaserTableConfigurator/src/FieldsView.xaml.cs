@@ -19,8 +19,8 @@ namespace LaserTableConfigurator
             mDataGrid.ItemsSource = ol;
             mAdd.Click += (s, e) =>
             {
-                // New ids are count plus one, which can repeat an existing id after a deletion.
-                var fn = new FieldTyp() { Id = (uint)(fields.Count + 1), Type = EFieldType.Integer };
+                // New ids are one past the highest id, so a deletion never leads to a repeated id.
+                var fn = new FieldTyp() { Id = fields.Select(a => a.Id).DefaultIfEmpty().Max() + 1, Type = EFieldType.Integer };
 
                 fields.Add(fn);
                 ol.Add(fn);

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using XMLHelper;
-using LaserTableConfigurator.Resources;
 
 namespace LaserTableConfigurator
 {

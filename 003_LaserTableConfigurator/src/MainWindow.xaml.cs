@@ -39,6 +39,14 @@ namespace LaserTableConfigurator
             NCComm.DisConnect();
             IsConnected = false;
         }
+        public void Init(string cncName)
+        {
+            NCComm.OnErrorMsg += OnErrorMsg;
+            NCComm.OnPLCMsg += OnPLCMsg;
+            NCComm.OnStateMsg += OnStateMsg;
+            NCComm.OnTransferStateMsg += OnTransferStateMsg;
+            IsConnected = NCComm.Connect(cncName) == 0;
+        }
         public void LoadData()
         {
             FieldsView    = new FieldsView(LaserDBData);
@@ -113,94 +121,6 @@ namespace LaserTableConfigurator
             MessageBox.Show(sInfo, "Error Message");
         }
     }
-    public enum EContourTypes
-    {
-        [Description("All contours")] AllContours,
-        [Description("Large")]        Large,
-        [Description("Medium")]       Medium,
-        [Description("Small")]        Small
-    }
-    public enum EFieldType : short
-    {
-        Integer = 0,
-        Boolean,
-        Float,
-        ContourTypes,
-        GasTypes,
-        PowerControlMethods
-    }
-    public enum EFilm
-    {
-        None,
-        OneSide,
-        TwoSides
-    }
-    public enum EFocusDiameters
-    {
-        OneHundredAndFifty,
-        TwoHundred,
-        TwoHundredAndTen
-    }
-    public enum EGasTypes
-    {
-        Undefined,
-        O2,
-        N2,
-        Air,
-        O2LowPressure
-    }
-    public enum ELevelType : short
-    {
-        Default = 0,
-        Level1,
-        Level2,
-        Level3
-    }
-    public enum EPowerControlMethods
-    {
-        [Description("Power Freq Duty Const")]       PowerFreqDutyConst,
-        [Description("Power Ctrl Freq Duty Const")]  PowerCtrlFreqDutyConst,
-        [Description("Power Freq Ctrl Duty Const")]  PowerFreqCtrlDutyConst,
-        [Description("Power Duty Ctrl Freq Const")]  PowerDutyCtrlFreqConst,
-        [Description("Power Freq Const Duty Ctrl")]  PowerFreqConstDutyCtrl,
-        [Description("Power Duty Const Freq Ctrl")]  PowerDutyConstFreqCTrl,
-        [Description("Power Const Freq Duty Ctrl")]  PowerConstFreqDutyCtrl,
-        [Description("Power Freq Duty Ctrl")]        PowerFreqDutyCtrl
-    }
-    public enum ETreatment
-    {
-        None,
-        ElectroGalv,
-        HotDipGalv,
-        Galv,
-        Primered,
-        Scaled
-    }
-    public enum EVarimode
-    {
-        Low,
-        High
-    }
-    public enum ESettings
-    {
-        [Description("Inner contours in CCW direction")] InnerCCW,
-        [Description("Outer contours in CCW direction")] OuterCCW,
-        [Description("Cool time")] CornerDwellTime,
-        [Description("Microjoint length")] WirejointWidth,
-        [Description("Spacing between parts")] PartGap,
-        [Description("Stitch cut")] StitchCut,
-        [Description("Approach length")] AppLength,
-        [Description("Approach radius")] AppRadius,
-        [Description("Approach angle")] AppAngle,
-        [Description("Pierce type")] Pierce,
-        [Description("Min distance: pierce point to polyline")] NoPierceZone,
-        [Description("No processing required for turn angles less than degree")] NoCornerProcAngle,
-        [Description("Minimum rounding radius")] CornerRoundingRadiusMin,
-        [Description("Ideal rounding radius")] CornerRoundingRadiusIdeal,
-        [Description("Minimum looping radius")] CornerLoopingRadiusMin,
-        [Description("Ideal looping radius")] CornerLoopingRadiusIdeal
-    }
-
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
@@ -241,9 +161,9 @@ namespace LaserTableConfigurator
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error");
-                // Only a missing file closes the window. Any other load error leaves the remaining
-                // LaserDBData variables null and startup continues with them.
-                if (ex is FileNotFoundException) Close();
+                // Only a missing file or folder closes the window. Any other load error leaves the
+                // remaining LaserDBData variables null and startup continues with them.
+                if (ex is FileNotFoundException or DirectoryNotFoundException) { Close(); return; }
             }
 
             try

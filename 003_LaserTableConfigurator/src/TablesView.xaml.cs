@@ -59,7 +59,7 @@ public partial class TablesView : UserControl
 
                 // Each drop creates a fresh FieldTyp copy, so later edits to a table field never
                 // touch the listed field type.
-                Field newField = new Field { F = new FieldTyp { Id = field.Id, DisplayName = field.DisplayName, Units = field.Units, Description = field.Description, Group = field.Group, Min = field.Min, Max = field.Max, Type = field.Type } };
+                Field newField = new Field { F = new FieldTyp { Id = field.Id, DisplayName = field.DisplayName, Units = field.Units, Description = field.Description, Group = field.Group, Min = field.Min, Max = field.Max, Type = field.Type, Level = field.Level } };
                 collection.Add(newField);
                 tableDef.Fields.Add(newField);
             }
@@ -193,9 +193,8 @@ public partial class TablesView : UserControl
                 MessageBox.Show($"Table name \"{cfgTable.TableName}\" already exists.", "Error");
                 return;
             }
-            // Id is count plus one, which can repeat an existing Id after a table has been
-            // deleted.
-            TableDef tableDef = new() { Name = cfgTable.TableName, Id = tables.Count + 1, Fields = [] };
+            // Id is one past the highest Id, so it never repeats one after a table has been deleted.
+            TableDef tableDef = new() { Name = cfgTable.TableName, Id = tables.Select(a => a.Id).DefaultIfEmpty().Max() + 1, Fields = [] };
             tables.Add(tableDef);
             CreateTabItem(tableDef);
         }

@@ -13,7 +13,7 @@ namespace LaserTableConfigurator
     /// </summary>
     public class LaserDBData
     {
-        internal List<FieldTyp> FieldTyps { get; set; } = new List<FieldTyp>();
+        public List<FieldTyp> FieldTyps { get; set; } = new List<FieldTyp>();
         public LaserDBBook LaserDBBook { get; }
 
         public LaserDBData(string filename)

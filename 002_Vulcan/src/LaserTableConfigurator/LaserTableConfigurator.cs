@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using Flux.API;
-using Vulcan;
 
 namespace LaserTableConfigurator {
 /// <summary>
