@@ -157,7 +157,7 @@ namespace Locking
         /// Renews or releases one serial. Success deletes the old file, then writes the new file
         /// (renew) or removes the registry ID (online release), and resets the stored lease.
         /// </summary>
-        public static async Task<bool> RenewOrRelease(string serialno, LockFile licfile, bool iRenew, bool iOffline, Lock auth, bool sync = false)
+        public static async Task<bool> RenewOrRelease(string serialno, LockFile licfile, bool iRenew, bool iOffline, Locking.API.Lock auth, bool sync = false)
         {
             StringBuilder reqdata = new StringBuilder();
             reqdata.AppendLine(Locking.Net.Client.ReqVersion(1));
@@ -1005,6 +1005,7 @@ namespace Locking
                         }
                         found = true;
                     }
+                    else idx += (version >= 2 && Flags.HasFlag(EFlags.Leased)) ? 5 : 2;
                 }
                 if (!found) Status = ELockError.SignatureChanged;
                 else if (this.Status == ELockError.Unknown) this.Status = ELockError.OK;
@@ -1232,7 +1233,7 @@ namespace Locking
                         if (data.Length > 2) Token = data[2];
                     }
                     // Starts a session on demand. BeginSession and QuerySession never trigger one.
-                    if (Locking.DataLib.IsBlank(Token) && op != OP.BeginSession && op != OP.QuerySession) { Do(OP.BeginSession, false); }
+                    if (Locking.DataLib.IsBlank(Token) && op != OP.BeginSession && op != OP.QuerySession) { Do(OP.BeginSession, false, []); }
                 }
                 sb.AppendLine(Token);
                 if (op == OP.BeginSession)
@@ -1268,7 +1269,7 @@ namespace Locking
                     // One retry after starting a new session. iRecursing stops a second retry.
                     if (tup.IsErr(ERR.InvalidSession) || tup.IsErr(ERR.SessionExpired))
                     {
-                        if (Do(OP.BeginSession, false).IsOK()) return Do(op, true, msgs);
+                        if (Do(OP.BeginSession, false, []).IsOK()) return Do(op, true, msgs);
                     }
                 }
                 return ret;

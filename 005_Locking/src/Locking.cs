@@ -176,7 +176,10 @@ namespace Locking.API
         InvalidLicenseLease,
         LicenseUpdated,
         SerialDeactivated,
-        LicenseLeaseExpired
+        LicenseLeaseExpired,
+        LicenseRemoved,
+        LicenseUnreadable,
+        LicLeaseCheckFailed
     }
     public enum ELockSession
     {

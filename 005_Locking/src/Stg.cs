@@ -200,11 +200,12 @@ namespace Locking
 
         //gotta cache these, last write time is fast
         static readonly Tuple<long, Dictionary<string, object>>[] sRegistry = new Tuple<long, Dictionary<string, object>>[2];
+        static readonly string[] sRegName = new string[2];
         static readonly object[] _sRegSync = new object[2] { new object(), new object() };
         /// <summary>
-        /// Only one dictionary is cached per scope, tagged with a last write time. It is reused
-        /// when the requested file's write time matches that tag or is zero; otherwise the file is
-        /// reread.
+        /// Only one dictionary is cached per scope, tagged with its file name and last write time.
+        /// It is reused for that same file when its write time matches the tag or is zero;
+        /// otherwise the requested file is read, or a fresh dictionary made when it cannot be.
         /// </summary>
         private static Dictionary<string, object> GetRegistry(EScope scope, string name)
         {
@@ -213,13 +214,15 @@ namespace Locking
             {
                 using var db = GetStore(scope);
                 long lw = db.GetLastWriteTime(name).Ticks;
-                if (sRegistry[iscope]?.Item2 is not null)
+                if (sRegistry[iscope]?.Item2 is not null && sRegName[iscope] == name)
                 {
                     if ((sRegistry[iscope].Item1 == lw) || (lw == 0))
                     {
                         return sRegistry[iscope].Item2;
                     }
                 }
+                sRegistry[iscope] = null;
+                sRegName[iscope] = name;
 
                 for (int i = 0; i < 10; ++i)
                 {

@@ -86,7 +86,7 @@ internal partial class RegisterDlg : Window
         try
           {
           // Releases locally before the e-mail is prepared; if this throws, no e-mail is offered.
-          LUtil.ReleaseOffline( mSerial.Text, ReqFile );
+          LUtil.ReleaseOffline( mSerial.Text, LicFile.Path );
           }
         catch (System.Exception x)
           {

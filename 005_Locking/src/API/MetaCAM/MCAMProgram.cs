@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
+using Locking.UI;
 
 namespace Locking.API.MetaCAM
 {
