@@ -359,9 +359,10 @@ public class Sys
 
           // add unwrap field
           FieldInfo f = t.GetField ("Q", BindingFlags.NonPublic | BindingFlags.Instance);
-          // Every type in the assembly gets an entry here, keyed by the wrapper type itself.
+          // Every type with a Q field gets an entry here, keyed by the wrapper type itself.
           // Unwrap reads the instance field Q from it.
-          sUnwrappers [t] = f;
+          if (f != null)
+            sUnwrappers [t] = f;
         }
       }
 
@@ -413,7 +414,10 @@ public class Sys
       {
         // Connect throws if the server pipe is not available within timeoutMS.
         p.Connect (timeoutMS);
-        p.Write ("-script[<sep>]" + file);
+        // framed as the app's pipe reads it: a 4-byte length, then the UTF-8 text
+        var bytes = System.Text.Encoding.UTF8.GetBytes ("-script[<sep>]" + file);
+        p.Write (BitConverter.GetBytes (bytes.Length));
+        p.Write (bytes);
       }
     }
 
