@@ -8,6 +8,7 @@ namespace CAMLib
     [Flags]
     internal enum Bits : uint
     {
+        Empty = 0,
         HasI = (1u << 0),
         HasJ = (1u << 1),
         HasX = (1u << 2),

@@ -46,7 +46,7 @@ namespace CAMLib {
             get; protected set;
         }
 
-        public override (int lineNum, int blockNum, NCDrawing.NCSegment ncSeg)[] LineInfo {
+        public override (int, int, NCDrawing.NCSegment)[] LineInfo {
             get; protected set;
         }
 
@@ -152,7 +152,7 @@ namespace CAMLib {
 
             try {
                 if (ProgramNumber == null)
-                    throw new NCException(NCException.ExceptionType.IncorrectPgmNumber.X());
+                    throw new NCException(CAMLib.NCException.ExceptionType.IncorrectPgmNumber.X());
 
                 Execute(mainPrgLines, ProgramNumber);
 
@@ -249,7 +249,7 @@ namespace CAMLib {
         /// </summary>
         private void Execute (string[] lines, string progNum, int lineNo = -1, int subPgmCallDepth = 0, bool iAbsoluteDimension = true) {
             if (subPgmCallDepth > 7)
-                throw new NCException(NCException.ExceptionType.NestedSubroutineError.X());
+                throw new NCException(CAMLib.NCException.ExceptionType.NestedSubroutineError.X());
 
             Dictionary<int, int> loopCounterByLine = new();
             Dictionary<int, int> targetLinesMap = new();
@@ -467,7 +467,7 @@ namespace CAMLib {
                         var xy = new Flux.Point2(mPrevPt.X, mPrevPt.Y);
                         // Text height is the given value scaled by 0.75 and its angle is converted
                         // from degrees to radians.
-                        Flux.Pline[] texts = new Flux.E2Text(mMarkTxt, xy, double.Parse(val[0]) * 0.75, "simplex", double.Parse(val[1]).D2R(), false).Plines.ToArray();
+                        Flux.Pline[] texts = new Flux.E2Text(mMarkTxt, xy, val[0].ToDouble() * 0.75, "simplex", val[1].ToDouble().D2R(), false).Plines.ToArray();
                         var plines = new List<Pline>();
                         foreach (var text in texts) {
                             var pline = text;
@@ -478,6 +478,7 @@ namespace CAMLib {
                         }
 
                         mSegmentType = NCDrawing.ESegmentType.PartContour;
+                        segments.Clear();
                         foreach (var pline in plines) {
                             foreach (var seg in pline.Segs) {
                                 AddSegment(seg, false);
@@ -485,7 +486,8 @@ namespace CAMLib {
                         }
 
                         contourSegs.AddRange(segments);
-                        LineInfo[lineNum].ncSeg = segments[0];
+                        if (ProgramNumber == progNum && segments.Count > 0)
+                            LineInfo[lineNum].Item3 = segments[0];
                     }
                 }
 
@@ -682,10 +684,10 @@ namespace CAMLib {
                                 // targetLinesMap.
                                 int resetCounter = (int)valueNum;
                                 if (resetCounter > targetBlockNo)
-                                    throw new NCException(NCException.ExceptionType.G27BlockNumberError.X());
+                                    throw new NCException(CAMLib.NCException.ExceptionType.G27BlockNumberError.X());
 
                                 if (!targetLinesMap.TryGetValue(resetCounter, out loopCounter))
-                                    throw new NCException(NCException.ExceptionType.G27BlockNumberMissing.X());
+                                    throw new NCException(CAMLib.NCException.ExceptionType.G27BlockNumberMissing.X());
                             } else {
                                 x = valueNum;
                                 mNcBits |= Bits.HasX;
@@ -719,7 +721,7 @@ namespace CAMLib {
                                 // one.
                                 subRoutine = Path.Combine(dir, dir.EndsWith(folder) ? fn : Path.Combine(folder, fn));
                                 if (!File.Exists(subRoutine))
-                                    throw new NCException(NCException.ExceptionType.IncorrectSubPgmFile.X(subRoutine));
+                                    throw new NCException(CAMLib.NCException.ExceptionType.IncorrectSubPgmFile.X(subRoutine));
                             }
                             break;
                         case 'J':
@@ -780,12 +782,12 @@ namespace CAMLib {
                                 break;
                             case 824:
                                 if (Lib.IsNanoJointNotSupported)
-                                    throw new NCException(NCException.ExceptionType.UnknowGCommand.X($"G{gval}"));
+                                    throw new NCException(CAMLib.NCException.ExceptionType.UnknowGCommand.X($"G{gval}"));
 
                                 hasMG0orG1 = true;
                                 break;
                             case 821:
-                                throw new NCException(NCException.ExceptionType.UnknowGCommand.X($"G{gval}"));
+                                throw new NCException(CAMLib.NCException.ExceptionType.UnknowGCommand.X($"G{gval}"));
                             default:
                                 hasMG0orG1 = true;
                                 break;
@@ -802,7 +804,7 @@ namespace CAMLib {
                                 int maxValue = 65535;
                                 int v = (int)valueNum;
                                 if (v > maxValue)
-                                    throw new NCException(NCException.ExceptionType.G27MaxValueError.X(maxValue));
+                                    throw new NCException(CAMLib.NCException.ExceptionType.G27MaxValueError.X(maxValue));
 
                                 if (v <= 0)
                                     v = maxValue;
@@ -826,10 +828,10 @@ namespace CAMLib {
                 // 65535 passes.
                 L12: if (isG27Enabled) {
                     if (loopCounter == -1)
-                        throw new NCException(NCException.ExceptionType.G27BlockNumberMissing.X());
+                        throw new NCException(CAMLib.NCException.ExceptionType.G27BlockNumberMissing.X());
 
                     if (!loopCounterByLine.TryGetValue(i, out int c))
-                        throw new NCException(NCException.ExceptionType.G27LoopCounterror.X());
+                        throw new NCException(CAMLib.NCException.ExceptionType.G27LoopCounterror.X());
 
                     loopCounterByLine[i] = --c;
 
@@ -929,7 +931,7 @@ namespace CAMLib {
                         // Start and end must lie within 0.01 of the same radius about the centre,
                         // or the arc is rejected.
                         if (!gviaCenter.EQ(center.DistTo(mPrevPt), 0.01))
-                            throw new NCException(NCException.ExceptionType.IncorrectG2G3StartEndPoint.X());
+                            throw new NCException(CAMLib.NCException.ExceptionType.IncorrectG2G3StartEndPoint.X());
 
                         newSeg = Pline.MakeArc(mPrevPt, center, currPt, g == 3)[0];
                     }
@@ -982,7 +984,7 @@ namespace CAMLib {
                 contourSegs.AddRange(segments);
 
                 if (ProgramNumber == progNum && newSeg.HasValue)
-                    LineInfo[lineNum].ncSeg = segments[0];
+                    LineInfo[lineNum].Item3 = segments[0];
 
                 L15: i++;
             }
@@ -1071,7 +1073,7 @@ namespace CAMLib {
 
         private ReadOnlySpan<char> GetTokenValue (NcToken nc, ReadOnlySpan<char> span) => span.Slice((int)nc.Column, (int)nc.Length);
 
-        private double GetVal (string line) => double.Parse(line.Trim().Split('=')[1]);
+        private double GetVal (string line) => line.Trim().Split('=')[1].ToDouble();
 
         /// <summary>
         /// Reads the next token as a number or as a variable; an unknown variable reads as 0 and a

@@ -1,6 +1,6 @@
 using Flux.API;
 using LSTParser;
-using NCDrawing;
+using static CAMLib.NCDrawing;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -68,6 +68,10 @@ namespace CAMLib
 
         public bool IsIdle { get; set; }
         public bool IsInJogMode { get; set; }
+        public string CurrentProgram => mLoadedProgram?.FilePath;
+        public bool IsHeightRegulationOn { get; private set; }
+        public bool IsLaserOn { get; private set; }
+        public bool IsZLocked { get; private set; }
 
         public bool IsProgramRunning
         {
@@ -311,6 +315,12 @@ namespace CAMLib
             }
         }
 
+        public Axis GetAxisState(EAxis axis)
+        {
+            var p = GetCurrentPosition();
+            return new Axis(axis == EAxis.X ? p.X : axis == EAxis.Y ? p.Y : axis == EAxis.Z ? p.Z : 0);
+        }
+
         public int GetJogState() => mNCRXComm.GetDprByte(3712);
 
         /// <summary>
@@ -364,6 +374,15 @@ namespace CAMLib
             return val = seg.Index + lie;
         }
 
+        /// <summary>
+        /// The segment the controller's 1-based geometry counter points at, as in GetSimulationProgress.
+        /// </summary>
+        public NCSegment GetProgramState()
+        {
+            var gCnt = mNCRXComm.GetGeometryCounter(565);
+            return mSegs?.FirstOrDefault(s => s.Index + 1 == gCnt);
+        }
+
         public double GetSpeedOverride()
         {
             // The controller returns -1 on a failed read. The raw value still goes to Override and
@@ -402,7 +421,7 @@ namespace CAMLib
             }
 
             if (mNCRXComm.ReadPField(612) != 0)
-                mNCRXComm.SendPLCMsg(QUAROFEN.ESB0.Exception, 3, 0, 0);
+                mNCRXComm.SendPLCMsg(QUAROFEN.ESB0.Exception, 3, 0, 0, 0, null);
 
             Init();
         }
@@ -483,11 +502,24 @@ namespace CAMLib
             return binStr[len - 1 - idx] == '1';
         }
 
+        /// <summary>
+        /// Pauses as the stop key does: pressed, then released.
+        /// </summary>
+        public void PauseProgram()
+        {
+            StopProgram(true);
+            System.Threading.Thread.Sleep(500);
+            StopProgram(false);
+        }
+
         public void ResetBlockSearchError()
         {
             if (Errors == EMachineErr.BlockSearchTargetPtReached)
                 Errors = EMachineErr.None;
         }
+
+        // the controller measures the position itself
+        public void SetCurrentPosition(Point3 point) { }
 
         public void SetJogState(int val) => mNCRXComm.SetDprByte(3712, (byte)val);
 
@@ -540,6 +572,19 @@ namespace CAMLib
             }            
         }
         public void StopAxis() => mNCRXComm.StopAxis();
+
+        public OpResult SetZLock(bool releaseInstead)
+        {
+            IsZLocked = !releaseInstead;
+            return default;
+        }
+
+        public OpResult UnloadCurrentProgram()
+        {
+            mLoadedProgram = null;
+            mSegs = null;
+            return default;
+        }
 
         /// <summary>
         /// Clears the G253 text once the controller reports Idle.
@@ -920,7 +965,7 @@ namespace CAMLib
                                         prev = int.Parse(arr2[0]);
                                     lTuple.Add(new Tuple<int, int, int, double, double, string>(
                                                     prev, int.Parse(arr2[offset]), int.Parse(arr2[offset+1]),
-                                                    double.Parse(arr2[offset+2]), double.Parse(arr2[offset+3]), arr2[offset+4]));
+                                                    arr2[offset+2].ToDouble(), arr2[offset+3].ToDouble(), arr2[offset+4]));
 
                                     Console.ForegroundColor = ConsoleColor.Red;
                                     Console.WriteLine($"{prev}, {int.Parse(arr2[offset])}, {int.Parse(arr2[offset + 1])}, {double.Parse(arr2[offset + 2])}, {double.Parse(arr2[offset + 3])}, {arr2[offset + 4]}");

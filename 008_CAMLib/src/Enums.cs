@@ -42,6 +42,7 @@ namespace CAMLib
         None,
         RefreshPrograms,
         SwitchToPrograms,
+        Continue,
     }
 
     /// <summary>
@@ -68,7 +69,10 @@ namespace CAMLib
         JogMinLimitError = 14,
         G252LimitError = 15,
         LoadKORError = 16,
-        ControllerIPNotConfigured = 17
+        ControllerIPNotConfigured = 17,
+        UnexpectedResponse = 18,
+        EllipseNotSupported = 19,
+        MissingXYLogField = 20
     }
 
     public enum EControllerStatus
@@ -103,7 +107,14 @@ namespace CAMLib
         /// XY is not a single axis, so code that indexes arrays by EAxis has to handle it on its
         /// own.
         /// </summary>
-        XY   // bending limit allows this mode also
+        XY,   // bending limit allows this mode also
+        Targeting,
+        All
+    }
+    public enum EPageMode
+    {
+        Jog = 0,
+        Homing = 6
     }
     public enum EZRetract
     {

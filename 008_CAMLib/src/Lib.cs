@@ -55,7 +55,7 @@ namespace CAMLib
             if (plines == null && contour != null && contour.IsSelected) return new Color32(0, 191, 255);
             // Grey is the fallback for processes and contour sizes that the switch does not list.
             Color32 clr = new Color32(89, 89, 89);
-            switch (contour.CutMethod.Process)
+            switch (contour.CutMethod?.Process)
             {
                 case ECutProcess.Cutting:
                 case ECutProcess.SpecialCutting:
@@ -265,14 +265,14 @@ namespace CAMLib
         }
         private static Tuple<double, double> mWorkOffset;
         /// <summary>
-        /// Returns the first two doubles (C, then Z) at byte 256. With iReload, or when the file is
-        /// absent, the file is rewritten first.
+        /// Returns the first two doubles (C, then Z) of the first record, where WriteWorkOffset puts
+        /// them. With iReload, or when the file is absent, the file is rewritten first.
         /// </summary>
         private static Tuple<double, double> GetWorkOffset(bool iReload = false)
         {
             if (iReload || !File.Exists(sOffsetPath)) CreateWorkOffset();
             sOffsetData = File.ReadAllBytes(sOffsetPath);
-            var idx = 256;
+            var idx = 128 + ((IsLatestFirmware ? 32 : 16) * 8);
             double cVal = BitConverter.ToDouble(sOffsetData, idx);
             idx += sizeof(double);
             double zVal = BitConverter.ToDouble(sOffsetData, idx);
@@ -293,8 +293,7 @@ namespace CAMLib
             var bytes = BitConverter.GetBytes(cVal);
             int lenName = IsLatestFirmware ? 32 : 16;
             int lenValue = 8;
-            // The first record starts here. On older firmware this is 128 + 16 * 8 = 256, the
-            // offset the reader uses.
+            // The first record starts here: 128 + 16 * 8 = 256 on older firmware, 384 on the latest.
             int idx = 128 + (lenName * lenValue);
             for (int j = 0; j < lenValue; j++) sOffsetData[idx + j] = bytes[j];
             idx += lenValue; // on to second double
@@ -324,7 +323,7 @@ namespace CAMLib
         public static List<Tuple<int, string>> SPHelpTexts { get; private set; }
         public static Size2 WorkArea { get; set; }
         public static bool IsOBVIBEXTheme { get; set; }
-        public static bool IsValdanoLTTDB { get; set; }
+        public static bool IsTrumpfLTTDB { get; set; }
         public static int DBPageId { get; set; }
         public static bool IsAxisKORDownload { get; set; }
         /// <summary>
@@ -362,7 +361,7 @@ namespace CAMLib
             {
                 // When the language help file is missing, the English file is used only if no help
                 // text is loaded yet.
-                if (SPHelpTexts.Count == 0) return;
+                if (SPHelpTexts.Count != 0) return;
             spHelpFile = System.IO.Path.Combine( PLCTextPath,"EN\\SP_Help.txt");
             }
             var content = File.ReadAllLines(spHelpFile);
@@ -567,7 +566,7 @@ namespace CAMLib
         public static string SOffsetPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\S_OFFSETS.WSK";
         public static string LTTDataPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\LDM\\LDM-Cloud_TC49.lttBin";
         public static string LTTDefaultsDataPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\LDM\\Defaults.lttBin";
-        public static string LTTValdanoDefaultsDataPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\LDM\\ValdanoDefaults.lttBin";
+        public static string LTTTrumpfDefaultsDataPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\LDM\\ValdanoDefaults.lttBin";
         public static string EXperimentalIniPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\Experimental.ini";
         public static string ProductionPlanPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Programs\\ProductionPlan";
         public static string ProductionPlanCurlPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\ProductionPlan.curl";
@@ -576,10 +575,9 @@ namespace CAMLib
         public static string CfgPath { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\Cfg";
        public static string MK2Path { get; set; } = "C:\\ProgramData\\Lanmetec\\Vulcan\\Data\\Cfg\\Misc.mk";
         /// <summary>
-        /// Copied from SOffsetPath once at type initialisation, so later assignments to SOffsetPath
-        /// do not change this path.
+        /// Follows SOffsetPath.
         /// </summary>
-        private static string sOffsetPath=SOffsetPath;
+        private static string sOffsetPath => SOffsetPath;
         public static string SettingsVersion { get; set; }
         public static EUserRole UserRole { get; set; }
         public static List<string> AvailableAxes { get; set; }
@@ -591,7 +589,7 @@ namespace CAMLib
         public static bool IsLatestFirmware { get; set; }
 
         public static string[] LTTMetaData { get; set; }
-        public enum EUserRole { Standard, Administrator, Service}
+        public enum EUserRole { Operator, Setter, Programmer}
         /// <summary>
         /// Highest priority item is appended at the end.
         /// </summary>
@@ -622,8 +620,8 @@ namespace CAMLib
 
         public static bool ShowPLCServiceMsgs
         {
-            // The Service role always sees service messages, whatever the stored flag holds.
-            get => sShowPLCServiceMsgs || UserRole == EUserRole.Service;
+            // The Programmer role always sees service messages, whatever the stored flag holds.
+            get => sShowPLCServiceMsgs || UserRole == EUserRole.Programmer;
             set
             {
                 sShowPLCServiceMsgs = value;

@@ -23,7 +23,8 @@ namespace CAMLib
             Settings,
             MachineComm,
             Jog,
-            LaserDB
+            LaserDB,
+            General
         }
 
         #region Variables

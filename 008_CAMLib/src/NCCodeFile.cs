@@ -8,6 +8,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using static CAMLib.NCDrawing;
+using static System.FormattableString;
+using System.Globalization;
 
 namespace CAMLib
 {
@@ -223,9 +225,8 @@ namespace CAMLib
                 return;
 
             ModifiedLines = Lines.ToList();
-            // RemnantCut is filled last contour first when found at the file end. Each removal
-            // then runs from the higher range down, so earlier indices stay valid.
-            foreach (var contour in RemnantCut)
+            // Each removal runs from the higher range down, so earlier indices stay valid.
+            foreach (var contour in RemnantCut.OrderByDescending(c => c.Index))
             {
                 var gotoIndex = contour.Index - 1;
                 var len = contour.EndLineNum + 2 - gotoIndex;
@@ -544,7 +545,7 @@ namespace CAMLib
                     case "ZRetract":
                     {
                         var z = c.ZRetract;
-                        Replace(z!.LineNum, "ZRH=" + z.Value, $"ZRH={selected.ZRetract!.Height}");
+                        Replace(z!.LineNum, "ZRH=" + z.Value, Invariant($"ZRH={selected.ZRetract!.Height}"));
                         break;
                     }
                 }
@@ -696,30 +697,30 @@ namespace CAMLib
                 $"G20 X{blockNo}",
                 $"N{blockNo} (Remnant Cut)",
                 "G90",
-                $"G0 X{x1} Y{y1}",
+                Invariant($"G0 X{x1} Y{y1}"),
                 iSecond ? "PM=3.000 CM=100.000" : "PM=0.000 CM=102.020",
                 "EM=1.000 ZRH=40",
                 "Update_Param",
                 "G61",
                 "M14",
                 "M1011 (Distance Regulation OFF)",
-                $"G1 X{x4} Y{y4}",
+                Invariant($"G1 X{x4} Y{y4}"),
                 "M15(Laser OFF)",
                 "G40 E1",
             };
             var s = iSecond
                 ? new List<string>()
                 {
-                    $"G1 X{x2} Y{y2}",
-                    $"G1 X{x3} Y{y3}",
+                    Invariant($"G1 X{x2} Y{y2}"),
+                    Invariant($"G1 X{x3} Y{y3}"),
                 }
                 : new List<string>()
                 {
-                    $"G1 X{x2} Y{y2}",
+                    Invariant($"G1 X{x2} Y{y2}"),
                     "M1014 (Switch on the Laser beam with lead in parameter)",
-                    $"G1 X{x1} Y{y1}",
+                    Invariant($"G1 X{x1} Y{y1}"),
                     "M1012 (Distance Regulation ON)",
-                    $"G1 X{x3} Y{y3}",
+                    Invariant($"G1 X{x3} Y{y3}"),
                 };
             // Index 9 puts the movement lines after M14 and before M1011. For the first cut the
             // sequence is: go to the lead-in point, switch the beam on, return to the start,
@@ -768,11 +769,11 @@ namespace CAMLib
             if (last.Seg.IsCurved)
             {
                 N += (sl.IsCircle ? !last.IsCWCircle : sl.IsCCW) ? "G03 " : "G02 ";
-                N += $"X{xVal} Y{yVal} I{Math.Round(sl.Center.X - sl.A!.X, 3)} J{Math.Round(sl.Center.Y - sl.A.Y, 3)}";
+                N += Invariant($"X{xVal} Y{yVal} I{Math.Round(sl.Center.X - sl.A!.X, 3)} J{Math.Round(sl.Center.Y - sl.A.Y, 3)}");
             }
             else
             {
-                N += $"G01 X{xVal} Y{yVal}";
+                N += Invariant($"G01 X{xVal} Y{yVal}");
             }
             return N;
         }
@@ -897,12 +898,12 @@ namespace CAMLib
                                 SuctioncupGroupNum4 = table.GetS(0, 140),
                                 PeelingType = Convert.ToByte(table.GetS(0, 80)),
                                 DoubleSheetDetector = Convert.ToByte(table.GetS(0, 30)),
-                                SheetThickness = Convert.ToSingle(sheetThick)
+                                SheetThickness = Convert.ToSingle(sheetThick, CultureInfo.InvariantCulture)
                             };
                         sheets.Add(new ProductionPlanInfo
                         {
                             Program = row[1],
-                            State = ProductionPlanInfo.EState.Locked,
+                            State = ProductionPlanInfo.EState.Pending,
                             Actual = 0,
                             Target = Convert.ToUInt16(row[4]),
                             Contents = totalLines.Take(new Range(blkStartIndex, blkEndIndex)).ToArray(),
@@ -918,7 +919,7 @@ namespace CAMLib
                     {
                         Program = lstTable.Rows[0][0],
                         Info = sheets,
-                        State = ProductionPlan.EState.Locked,
+                        State = ProductionPlan.EState.Active,
                         SheetInfo = $"{ltt}-{sheetSizeX}-{sheetSizeY}"
                     };
                 }
@@ -1036,7 +1037,7 @@ namespace CAMLib
                         microSize = microInfo.Item5;
                 }
                 return (supplementaries[1], $"{supplementaries[0]};{supplementaries[2]};{supplementaries[3]}",
-                    $"{dJointMSG}", $"{microOffset}", startInd+1, $"{microSize}");
+                    Invariant($"{dJointMSG}"), Invariant($"{microOffset}"), startInd+1, Invariant($"{microSize}"));
             }
             // Returns the comma-separated arguments inside the first parentheses, with quotes
             // removed, or { "0" } if there are none. The substring includes the closing ')', which
@@ -1358,8 +1359,8 @@ namespace CAMLib
                             {
                                 var tableTmp = GetTable("MICROJOINT");
                                 foreach (var mj in tableTmp.Rows)
-                                    sMJsInfo.Add(new(mj[0], Convert.ToDouble(mj[3]),
-                                        Convert.ToDouble(mj[4]), Convert.ToDouble(mj[5]), Convert.ToDouble(mj[13])));
+                                    sMJsInfo.Add(new(mj[0], mj[3].ToDouble(),
+                                        mj[4].ToDouble(), mj[5].ToDouble(), mj[13].ToDouble()));
                             }
 
                             WriteMicroJoint(line);

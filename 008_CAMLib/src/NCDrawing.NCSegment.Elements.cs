@@ -88,6 +88,22 @@ namespace CAMLib
             RenderTransform = mRenderTransform;
 
             _children = new VisualCollection(this);
+            mProgressTrack = new List<int>();
+            mTypeface = new Typeface("Segoe UI");
+
+            // Contour colours as Lib.GetColor, highlight as ContourVM, processed traverse as ProgressVM.
+            Pen NewPen(byte r, byte g, byte b) => new Pen(new SolidColorBrush(Color.FromRgb(r, g, b)), 1.0);
+            mLargeContourPen = NewPen(0, 80, 0);
+            mMediumContourPen = NewPen(192, 0, 87);
+            mSmallContourPen = NewPen(255, 87, 87);
+            mMarkingPen = NewPen(80, 0, 0);
+            mVaporizePen = NewPen(128, 128, 180);
+            mLaserPen = NewPen(89, 89, 89);
+            mTraversePen = NewPen(105, 105, 105);
+            mTraverseHighlightPen = NewPen(255, 255, 0);
+            mProcessedPen = NewPen(255, 255, 0);
+            mHighlightPen = Lib.IsLORMETORTheme ? NewPen(234, 104, 23) : NewPen(0, 191, 255);
+            mSheetPen = NewPen(0, 0, 0);
 
             // Thumbnails get their own dark sheet colour and a light grey laser pen, which keeps
             // cut paths visible on the darker sheet.

@@ -49,7 +49,7 @@ namespace CAMLib
 
 		public enum ESegmentType : short
 		{
-			PartContour, Traverse, Approach
+			PartContour, Traverse, Approach, Corner, Arc, Marking
 		}
 
 		public NCSegment[]				Segs;

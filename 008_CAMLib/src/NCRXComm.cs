@@ -1,4 +1,3 @@
-using Eckelmann;
 
 using Flux;
 
@@ -785,7 +784,7 @@ namespace CAMLib
 
                     var r = Regex.Match(versionLine, @"(V)\d+(\.\d+)?");
                     if (r.Success)
-                        Lib.IsLatestFirmware = Convert.ToDouble(r.Value.Trim('V')) > 3.15;
+                        Lib.IsLatestFirmware = r.Value.Trim('V').ToDouble() > 3.15;
                 }
             }
             // The info file is deleted even if the receive failed. Deleting a file that does not

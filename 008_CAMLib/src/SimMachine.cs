@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using Flux.API;
-using NCDrawing;
+using static CAMLib.NCDrawing;
 
 namespace CAMLib;
 
@@ -434,6 +434,9 @@ public partial class SimMachine : IMachine
         }
     }
 
+    public OpResult LoadKOR(string filename) => new();
+    public OpResult LoadSOffsets(string filename) => new();
+
     public OpResult LoadProgram(string ncFile, bool iLoad, string mLyt = "")
     {
         lock(mSW)
@@ -707,7 +710,7 @@ public partial class SimMachine : IMachine
             // On a fresh start a straight move from the current position to the program start is
             // added, so the toolpath is reached without a jump.
             Segment entrySeg = Pline.MakeLine(new Point2(mCurrentPosition.X, mCurrentPosition.Y), segs.First().Seg.A)[0];
-            segs.Insert(0, new(entrySeg, ESegmentType.Regular, 0, default));
+            segs.Insert(0, new(entrySeg, ESegmentType.Traverse, 0, default));
         }
         else
         {

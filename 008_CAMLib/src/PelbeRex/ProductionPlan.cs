@@ -66,6 +66,6 @@ public class ProductionPlan : INotifyPropertyChanged
 
     public enum EState
     {
-        Locked, Unlocked
+        Active, NotActive
     }
 }

@@ -88,14 +88,14 @@ public class ProductionPlanInfo : INotifyPropertyChanged
     #region Types
 
     /// <summary>
-    /// Separate from ProductionPlan.EState, which has only Locked and Unlocked; the two enums share
+    /// Separate from ProductionPlan.EState, which has only Active and NotActive; the two enums share
     /// a name but are not interchangeable.
     /// </summary>
     public enum EState
     {
-        Locked,
+        Pending,
         Completed,
-        Running,
+        Processing,
         Paused
     }
     #endregion
