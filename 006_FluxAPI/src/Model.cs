@@ -12,6 +12,12 @@ namespace Flux.API
 		public static void Init(ELib lib) { }
 	}
 
+	// the engine's configuration (machines, materials, ...)
+	public static class Settings
+	{
+		public static void RefreshConfig() => FX.ReloadConfig();
+	}
+
 	public class APIException : Exception
 	{
 		public APIException(string message) : base(message) { }
