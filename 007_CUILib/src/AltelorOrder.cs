@@ -30,8 +30,8 @@ namespace CUILib
         char iA = Char.ToUpper(a[i]),
              iB = Char.ToUpper(b[j]);
 
-        var isdigA = Char.IsDigit(iA);
-        var isdigB = Char.IsDigit(iB);
+        var isdigA = Char.IsAsciiDigit(iA);
+        var isdigB = Char.IsAsciiDigit(iB);
 
         // A digit sorts before any non-digit at the same place.
         if (isdigA != isdigB)

@@ -61,8 +61,7 @@ namespace CUILib
 
                 var cnt = 1;
                 var uiGrid = new UniformGrid();
-                // Eight per row; a range of 20 gives 2 rows for 20 buttons, and UniformGrid adds
-                // rows as needed.
+                // Eight per row; a range of 20 gives 3 rows for 20 buttons.
                 if (range < 8)
                 {
                     uiGrid.Columns = range;
@@ -71,7 +70,7 @@ namespace CUILib
                 else
                 {
                     uiGrid.Columns = 8;
-                    uiGrid.Rows = range/8;
+                    uiGrid.Rows = (range + 7) / 8;
                 }
 
                 while(cnt <= range)
@@ -83,7 +82,7 @@ namespace CUILib
                         .Select(t => t.Item3)
                         .ToList();
 
-                    for (int i = cnt; i < (range < 8 ? cnt + range : cnt + 8); i++)
+                    for (int i = cnt; i < Math.Min(cnt + 8, range + 1); i++)
                     {
                         // The edit's own current address always stays visible, even when it is
                         // recorded as used.

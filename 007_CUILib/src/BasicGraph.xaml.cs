@@ -17,7 +17,7 @@ namespace CUILib
     /// </summary>
     public partial class BasicGraph : UserControl
     {
-        private List<Flux.Point2> mPts;
+        private List<Flux.API.Point2> mPts;
 
         public string XLabel { get; set; }
         public string YLabel { get; set; }
@@ -26,7 +26,7 @@ namespace CUILib
         /// Point lists in ptsDatum are appended to pts, so the caller's pts list is changed and the
         /// axes are scaled to the largest X and Y over every series.
         /// </summary>
-        public BasicGraph(List<Flux.Point2> pts, List<Tuple<Brush, List<Flux.Point2>>> ptsDatum = null)
+        public BasicGraph(List<Flux.API.Point2> pts, List<Tuple<Brush, List<Flux.API.Point2>>> ptsDatum = null)
         {
             InitializeComponent();
             mCanvas.Background = UILib.RunPageBgrd;
@@ -48,7 +48,7 @@ namespace CUILib
                 SetupGraph(pts);
         }
 
-        private void DrawGraph(Brush stroke, List<Flux.Point2> pts)
+        private void DrawGraph(Brush stroke, List<Flux.API.Point2> pts)
         {
             // Each series scales to its own maximum, not to the shared axis maximum, so a series
             // whose largest X is 5 fills the same 650 pixels as one whose largest X is 10. An
@@ -89,7 +89,7 @@ namespace CUILib
             PlotArea.Items.Add(pl);
         }
 
-        private void SetupGraph(List<Flux.Point2> pts)
+        private void SetupGraph(List<Flux.API.Point2> pts)
         {
             DrawGraph(UILib.CtrlsBtnsPressedForegrd, pts);
         }

@@ -133,7 +133,7 @@ namespace CUILib
             }
             catch (UnauthorizedAccessException ex)
             {
-                CAMLib.Log.Error(CAMLib.Log.EModule.Utils, ex.Message);
+                CAMLib.Log.Error(CAMLib.Log.EModule.Program, ex.Message);
             }
         }
 

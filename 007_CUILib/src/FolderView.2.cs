@@ -10,7 +10,10 @@ namespace CUILib {
         EditProgram,
 
         //run program
-        RunProgram
+        RunProgram,
+
+        //render program on the run page
+        RENDERING
     }
 
     ///<summary>commands shown on toolbars</summary>
@@ -48,7 +51,12 @@ namespace CUILib {
         
         //FUX Commands
         Save,
-        Back
+        Back,
+
+        //file open dialog
+        Search,
+        StopSearch,
+        Transfer
     };
 
     ///<summary>Language codes</summary>
@@ -115,7 +123,12 @@ namespace CUILib {
         OnePPShouldBeActive,
         CopyFileErr,
         KORDownloadErr2,
-        ImportProdPlanErr3
+        ImportProdPlanErr3,
+        OpenFile,
+        ChooseExportFolder,
+        ImportPage,
+        ExportPage,
+        Overwrite35
     };
 
     ///<summary>Sort order</summary>

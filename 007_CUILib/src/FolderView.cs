@@ -174,7 +174,7 @@ public sealed class FolderView : FolderViewPanel, IFolderView
                 if (File.Exists(din + ".din"))
                     File.Delete(din + ".din");
             }
-            Log.Info(Log.EModule.CTL, "Deleted file: " + file);
+            Log.Info(Log.EModule.Program, "Deleted file: " + file);
             mFiles.RemoveAt(iOf);
             if (IsSearchRes)
                 mSearch.Files.Remove(file);
@@ -217,7 +217,7 @@ public sealed class FolderView : FolderViewPanel, IFolderView
         int iCount = SelectedFiles.Count();
         if (iCount == 0)
         {
-            Log.Error(Log.EModule.CTL, "Export error:" + EMsg.NoFilesSelected.X());
+            Log.Error(Log.EModule.Program, "Export error:" + EMsg.NoFilesSelected.X());
             Toast.Error(EMsg.NoFilesSelected.X());
             return null;
         }
@@ -254,11 +254,11 @@ public sealed class FolderView : FolderViewPanel, IFolderView
         catch
         {
             string s = iCount == 1 ? EMsg.ExportErr.X() : EMsg.ExportErr2.X();
-            Log.Error(Log.EModule.CTL, "Export error:" + s);
+            Log.Error(Log.EModule.Program, "Export error:" + s);
             Toast.Error(s);
             return null;
         }
-        Log.Info(Log.EModule.CTL, "Exported file(s): " + string.Join(",", SelectedFiles));
+        Log.Info(Log.EModule.Program, "Exported file(s): " + string.Join(",", SelectedFiles));
         return dlg.SelectedFolder;
     }
 
@@ -292,7 +292,7 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             SelectedFile = newName;
             SetSelectedFiles();
             Refill();
-            Log.Info(Log.EModule.CTL, "Selected file renamed to " + rcvr.TargetFileName);
+            Log.Info(Log.EModule.Program, "Selected file renamed to " + rcvr.TargetFileName);
         }
     }
 

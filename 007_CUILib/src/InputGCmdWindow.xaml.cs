@@ -45,11 +45,11 @@ namespace CUILib
         }
 
         /// <summary>
-        /// Detaches the handlers hooked up in the constructor; the window does not call the base
-        /// handler here.
+        /// Detaches the handlers hooked up in the constructor.
         /// </summary>
         protected override void OnClosed(System.EventArgs e)
         {
+            base.OnClosed(e);
             Loaded -= OnLoaded;
             PreviewKeyDown -= OnPreviewKeyDown;
             MouseUp -= OnWndMouseUp;

@@ -6,10 +6,11 @@ namespace CUILib {
     public class Mask : Window {
         /// <summary>Constructor</summary>
         public Mask() {
-            // AllowsTransparency must be set before the window is shown; it works here because the
-            // constructor runs first.
+            // AllowsTransparency must be set before the window is shown and needs WindowStyle None;
+            // it works here because the constructor runs first.
             Style = ResUtils.GetResource("VulcanDialog") as Style;
             Background = UILib.MaskClr;
+            WindowStyle = WindowStyle.None;
             AllowsTransparency = true;
             Owner = Settings.WindowOwner;
             Opacity = 0.75;

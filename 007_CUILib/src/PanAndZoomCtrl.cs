@@ -44,8 +44,8 @@ namespace CUILib {
       private void Pan(Vector2 shift) {
          var scene = LuxPanelInfo.Item1;
          var bound = scene.Bound2;
-         var width = bound.Width;
-         var height = bound.Height;
+         double width = bound.Width;
+         double height = bound.Height;
          // Panel sizes are clamped to 1 so a collapsed panel never divides by zero.
          double a = Math.Max(LuxPanelInfo.Item2, 1) / Math.Max(LuxPanelInfo.Item3, 1);
          // The shift is measured against the visible extent widened to the panel's aspect, e.g. a

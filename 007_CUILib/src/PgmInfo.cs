@@ -1,4 +1,5 @@
 using Flux;
+using Flux.API;
 using System;
 
 namespace CUILib {

@@ -15,7 +15,7 @@ namespace CUILib {
         List<(string, string)> mUIInfo;
 
         /// <summary>Constructor</summary>
-        public PopupDialog(IEnumerable<string> cmds, object dContext, List<(string, string)> info) {
+        public PopupDialog(IEnumerable<string> cmds, object dContext = null, List<(string, string)> info = null) {
             // Manual placement lets the caller position the dialog, for example next to
             // ToolbarPosition.
             WindowStartupLocation = WindowStartupLocation.Manual;

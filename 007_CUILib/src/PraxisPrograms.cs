@@ -213,9 +213,9 @@ namespace CUILib
 
       static void OnRepoChanged(int e, string args)
       {
-         // Bit 1 refreshes the vertical toolbar and bit 2 reloads configuration; both are
+         // Bit 1 refreshes the program list and bit 2 reloads configuration; both are
          // marshalled to the UI thread because the event may be raised elsewhere.
-         if ((e & 1) > 0) Lib.UIExec(() => Lib.IssueCmd(ECmd.RefreshVertBar));
+         if ((e & 1) > 0) Lib.UIExec(() => Lib.IssueCmd(CAMLib.ECmd.RefreshPrograms));
          if ((e & 2) > 0) Lib.UIExec(() => Lib.RefreshConfig());
       }
    }

@@ -42,9 +42,9 @@ namespace CUILib
       ECmd[] mFileCmds;
       bool miPraxisLink;
 
-      public ProgList(bool iDXF)
+      public ProgList(bool iDXFList = false)
       {
-         miDXF = iDXF;
+         miDXF = iDXFList;
          miPraxisLink = Settings.IsPraxisLinkActive;
          var dp = new DockPanel { Margin = new Thickness(0, 0, 0, TitleHeight) };
          var dp2 = new DockPanel { Margin = new Thickness(0, 0, 350, ToolBarSideMargin) };
@@ -254,8 +254,7 @@ namespace CUILib
       void Organize(bool iDXF)
       {
          FolderOrganizer.Run(iDXF);
-         // Always reads the non-DXF folder setting, even when organizing DXF programs.
-         PrgFolder = Settings.ProgramFolder;
+         PrgFolder = iDXF ? Settings.DXFProgramFolder : Settings.ProgramFolder;
          UpdateScrollBtns();
          mProgram.Text = GetTitle();
          if (FilesMode)

@@ -15,7 +15,7 @@ namespace CUILib
       const double ImageSize = 40;
       const double Gap = 10;
 
-      public enum EType { YesNo, Alert, Info, Warning, Error }
+      public enum EType { YesNo, Alert, Info, Warning, Error, Success, Normal, Confirm, CONF, STAR }
 
       EType mType;
 
@@ -200,7 +200,7 @@ namespace CUILib
          Close();
       }
 
-      public static void Alert(string message, Window owner = null, bool overDialog = false, EType type = EType.Alert) => Display(message, owner, overDialog, type);
-      public static bool AskYesNo(string message, bool overDialog) => Display(message, null, overDialog);
+      public static void Alert(string message, Window owner = null, bool overDialog = false, EType iWarn = EType.Alert) => Display(message, owner, overDialog, iWarn);
+      public static bool AskYesNo(string message, bool overDialog = false) => Display(message, null, overDialog);
    }
 }

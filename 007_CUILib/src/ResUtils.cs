@@ -18,9 +18,10 @@ namespace CUILib
   {
     #region public static readonly
 
-    /// <summary>  Gets the resource dictionary containing Control Styles and other static resources
+    /// <summary>  Gets the resource dictionary containing Control Styles and other static resources;
+    /// it is joined to the application's resources so its implicit styles apply
     /// </summary>
-    public static ResourceDictionary ResDict { get; } = new ResourceDictionary() { Source = new Uri("/CUILib;component/Styles.xaml", UriKind.Relative) };
+    public static ResourceDictionary ResDict { get; } = Join(new ResourceDictionary() { Source = new Uri("/CUILib;component/Styles.xaml", UriKind.Relative) });
 
     #endregion
 
@@ -79,7 +80,7 @@ namespace CUILib
       }
     }
 
-    public static BitmapImage GetBitmapImg(System.IO.Stream stm)
+    public static BitmapImage GetBitmapImg(this System.IO.Stream stm)
     {
       // Copies other streams into memory and rewinds, so the image decodes from position 0 of a
       // seekable stream.
@@ -170,6 +171,13 @@ namespace CUILib
 
     // Gets the local path of an assembly
     internal static string ci(Assembly asm) => asm == null ? null : new Uri(asm.Location).LocalPath;
+
+    // Merges the dictionary into the running application's resources
+    static ResourceDictionary Join(ResourceDictionary rd)
+    {
+      Application.Current?.Resources.MergedDictionaries.Add(rd);
+      return rd;
+    }
 
     #endregion
 

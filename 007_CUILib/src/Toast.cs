@@ -70,6 +70,7 @@ public class Toast : Window
     Owner = Settings.WindowOwner;
     WindowStartupLocation = WindowStartupLocation.CenterScreen;
     Background = UILib.ToastBgrd;
+    WindowStyle = WindowStyle.None;
     AllowsTransparency = true;
 
     Content = new TextBlock

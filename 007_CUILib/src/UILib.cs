@@ -185,6 +185,8 @@ namespace CUILib
             NEditSmallMinCornerLoopingRadius,
 
             MarkRemainderSheetChkBox,
+
+            BtnSavePFields,
         }
 
         #region Size, Font
@@ -196,6 +198,8 @@ namespace CUILib
         private static FontFamily mSmallFont;
         private static FontFamily mToolbarFont;
 
+        public static double Size5 { get; } = 5;
+        public static double Size10 { get; } = 10;
         public static double Size14 { get; } = 14;
         public static double Size15 { get; } = 15;
         public static double Size17 { get; } = 17;
@@ -203,6 +207,8 @@ namespace CUILib
         public static double Size20 { get; } = 20;
         public static double Size24 { get; } = 24;
         public static double Size27 { get; } = 27;
+        public static double Size30 { get; } = 30;
+        public static double Size50 { get; } = 50;
 
         public static Brush DwgCtrlBackground
         {
@@ -660,14 +666,14 @@ namespace CUILib
             }
             catch
             {
-                Log.Error(Log.EModule.Commands, EMsg.ImportErr.X());
+                Log.Error(Log.EModule.Program, EMsg.ImportErr.X());
                 Toast.Error(EMsg.ImportErr.X());
                 return ("", productionPlans, "");
             }
 
-            Toast.Show();
+            Toast.Kill();
 
-            Log.Info(Log.EModule.Commands, "Imported file(s): " + string.Join(",", selectedFiles));
+            Log.Info(Log.EModule.Program, "Imported file(s): " + string.Join(",", selectedFiles));
 
             // On success the plans list may be empty, e.g. when every file was skipped.
             return (pickedFolder, productionPlans, firstFilePicked);
