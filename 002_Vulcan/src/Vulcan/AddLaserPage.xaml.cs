@@ -6,7 +6,7 @@ namespace Vulcan
     using System.Windows;
     using System.Windows.Controls;
     using CUILib;
-    using Vulcan.LaserTableConfigurator;
+    using LaserTableConfigurator;
 
     public partial class AddLaserPage
     {

@@ -30,7 +30,7 @@ namespace Vulcan
 
             // The next id comes from the original technology tables. The clash check in OnClick
             // looks at LTTDatum, so an id proposed here can still be refused there.
-            var maxLDMId = Settings.LaserDBData.OriginalLTTDatum.MaxByOrDefault( x => x.General.LDMId ); 
+            var maxLDMId = Settings.LaserDBData.OriginalLTTDatum.MaxBy( x => x.General.LDMId ); 
 
             // With no original tables the id starts at 1. Otherwise it is one above the largest,
             // so a highest id of 7 proposes 8.

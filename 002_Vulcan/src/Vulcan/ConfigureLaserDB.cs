@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Flux.API;
-using static Vulcan.Settings.CutMac;
 
 namespace Vulcan
 {
@@ -904,7 +903,7 @@ namespace Vulcan
 
                             // The laser database is saved before retooling, so the recomputed
                             // tooling uses the saved page.
-                            LaserDB.Save();
+                            Settings.CutMac.LaserDB.Save();
 
                             // Tooling is recomputed for every part in the layout, not only for
                             // parts that use the changed page.

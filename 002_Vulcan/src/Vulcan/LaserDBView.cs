@@ -2,8 +2,7 @@ using CAMLib;
 using CUILib;
 using LaserTableConfigurator;
 using PelbeRex;
-using PelbeRex.CNCMenuButton;
-using PelbeRex.PLCOptions;
+using static PelbeRex.PLCOptions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,7 +89,7 @@ namespace Vulcan
             Background = UILib.MacInfoTabBgrd;
             Foreground = UILib.MacSettingsInnerTxt;
 
-            miTMMTheme = Settings.ThemeType == EThemeType.TMM;
+            miTMMTheme = Settings.ThemeType == EThemeType.OBVIBEX;
             miKL59 = MLib.PLCOptions.LaserCutHeadType == ELaserCutHeadType.TrumpfKL59;
             // This flag is static and lives on LaserDBBook, so it must be set before SetContent
             // builds any page that reads it.
@@ -277,8 +276,8 @@ namespace Vulcan
             ECmd[] modes = new ECmd[] { ECmd.Copy, ECmd.Paste };
             foreach (var m in modes)
             {
-                var image = new Image() { HorizontalAlignment = HorizontalAlignment.Center, Stretch = Stretch.Uniform, Height = 40, Width = 40, Source = ResUtils.GetImage(m.ToS().GetImageName()) };
-                var button = new Button() { Content = image, Style = ResUtils.GetResource("Res_ExpandOnClick") as Style, Margin = new Thickness(10, 0, 0, 0), Tag = m, ToolTip = (m == ECmd.Copy ? EMsg.Copy : EMsg.Paste).X() };
+                var image = new Image() { HorizontalAlignment = HorizontalAlignment.Center, Stretch = Stretch.Uniform, Height = 40, Width = 40, Source = ResUtils.GetImage(ResUtils.GetImageName(m.ToS())) };
+                var button = new Button() { Content = image, Style = ResUtils.GetResource("Res_ExpandOnClick") as Style, Margin = new Thickness(10, 0, 0, 0), Tag = m, ToolTip = (m == ECmd.Copy ? EMsg.CopyTableValues : EMsg.PasteTableValues).X() };
                 button.Click += OnCopyPasteClick;
                 mHandlers.Add(button);
                 panel.Children.Add(button);
@@ -330,7 +329,7 @@ namespace Vulcan
                 mHandlers.Add(tabCtrl);
                 var isCutTab = names.Key.ToLower() == "cutting";
                 DockPanel tabCutGrp = new DockPanel();
-                var btnImg = new Image() { HorizontalAlignment = HorizontalAlignment.Center, Stretch = Stretch.Uniform, Height = 35, Width = 35, Source = ResUtils.GetImage(ECmd.LaserPageSettings.ToS().GetImageName()) };
+                var btnImg = new Image() { HorizontalAlignment = HorizontalAlignment.Center, Stretch = Stretch.Uniform, Height = 35, Width = 35, Source = ResUtils.GetImage(ResUtils.GetImageName(ECmd.LaserPageSettings.ToS())) };
                 // Only the Cutting owner gets the table-settings button. It is hidden until
                 // OnTabCtrlSelectionChanged shows it for the first three sub-tabs. The button's
                 // Tag points to the tab control, and the control's Tag points back to the button.
@@ -592,7 +591,7 @@ namespace Vulcan
         /// </summary>
         private void OnFilmChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mFilm.IsMouseOver) CurrentPage = mTreatmentPages.FirstOrDefault(a => a.NozzleDiameter == mNozzleDia.SelectedItem.ToString());
+            if (mFilm.IsMouseOver) CurrentPage = mTreatmentPages.FirstOrDefault(a => a.Film.X() == mFilm.SelectedItem.ToString());
         }
 
         private void OnFocusDiameterChanged(object sender, SelectionChangedEventArgs e)
@@ -824,12 +823,12 @@ namespace Vulcan
                             var restoreWnd = new RestoreOrSaveDefaultsWnd(ETxt.Restore.X(), true) { Owner = mask };
                             if (restoreWnd.ShowDialog().GetValueOrDefault())
                             {
-                                if(restoreWnd.DefaultMode == EDefaultMode.Vulcan)
+                                if(restoreWnd.DefaultMode == TrumpfLaserDBView.EDefaultsMode.Vulcan)
                                 {
                                     Toast.Show(EMsg.RestoringDefaults.X());
 
                                     // bring default for Vulcan based LTT pages
-                                    if (restoreWnd.SelectionMode == ESelectionMode.CurPageOnly)
+                                    if (restoreWnd.SelectionMode == TrumpfLaserDBView.ELTTSelectionMode.CurrentLTT)
                                     {
                                         var defPage = GetDefaultPage();
                                         if (defPage != null)
@@ -843,11 +842,11 @@ namespace Vulcan
                                     }
                                     else
                                     {
-                                        // Restoring all pages puts the default page objects
-                                        // themselves into this book, not copies. The current page
-                                        // is then looked up again by id and can become null.
+                                        // Restoring all pages puts copies of the default pages
+                                        // into this book. The current page is then looked up
+                                        // again by id and can become null.
                                         DBBook.Pages.Clear();
-                                        DefaultDBBook.LaserDBBook.Pages.ForEach(x => DBBook.Pages.Add(x));
+                                        DefaultDBBook.LaserDBBook.Pages.ForEach(x => DBBook.Pages.Add(CopyPage(x)));
                                         CurrentPage = DBBook.Pages.FirstOrDefault(x => x.Id == CurrentPage.Id);
                                         Log.Info(Log.EModule.LaserMaster, "Restore to Vulcan defaults - ALL LTT pages of file : " + Lib.LTTDefaultsDataPath);
                                     }
@@ -857,7 +856,7 @@ namespace Vulcan
                                     Toast.Show(EMsg.RestoringDefaults.X());
 
                                     // bring default for Trumpf based LTT pages
-                                    if (restoreWnd.SelectionMode == ESelectionMode.CurPageOnly)
+                                    if (restoreWnd.SelectionMode == TrumpfLaserDBView.ELTTSelectionMode.CurrentLTT)
                                     {
                                         var defPage = GetTrumpfDefaultPage();
                                         if (defPage != null)
@@ -869,7 +868,7 @@ namespace Vulcan
                                     else
                                     {
                                         DBBook.Pages.Clear();
-                                        TrumpfDefaultDBBook.LaserDBBook.Pages.ForEach(x => DBBook.Pages.Add(x));
+                                        TrumpfDefaultDBBook.LaserDBBook.Pages.ForEach(x => DBBook.Pages.Add(CopyPage(x)));
                                         CurrentPage = DBBook.Pages.FirstOrDefault(x => x.Id == CurrentPage.Id);
                                         Log.Info(Log.EModule.LaserMaster, "Restore to Trumpf defaults - ALL LTT pages of file : " + Lib.LTTDefaultsDataPath);
                                     }
@@ -904,7 +903,7 @@ namespace Vulcan
                             {
                                 Toast.Show(EMsg.SaveChanges.X());
                                 // update default for some or all Vulcan-based pages
-                                if (saveWnd.SelectionMode == ESelectionMode.CurPageOnly)
+                                if (saveWnd.SelectionMode == TrumpfLaserDBView.ELTTSelectionMode.CurrentLTT)
                                 {
                                     var defPage = GetDefaultPage();
                                     // With no matching default page, the current page is added as
@@ -923,10 +922,10 @@ namespace Vulcan
                                 }
                                 else
                                 {
-                                    // Saving all pages puts this book's page objects into the
-                                    // defaults book.
+                                    // Saving all pages puts copies of this book's pages into
+                                    // the defaults book.
                                     DefaultDBBook.LaserDBBook.Pages.Clear();
-                                    DBBook.Pages.ForEach(x => DefaultDBBook.LaserDBBook.Pages.Add(x));
+                                    DBBook.Pages.ForEach(x => DefaultDBBook.LaserDBBook.Pages.Add(CopyPage(x)));
                                     Log.Info(Log.EModule.LaserMaster, "Save to Vulcan defaults - ALL LTT pages");
                                 }
 
@@ -1012,6 +1011,17 @@ namespace Vulcan
                     break;
             }
         }
+
+        /// <summary>
+        /// A page with tables, values and settings of its own, so this book and a defaults book
+        /// never share what the editor changes.
+        /// </summary>
+        private static LaserDBPage CopyPage(LaserDBPage p) => new()
+        {
+            Id = p.Id, Name = p.Name, Factory = p.Factory, Material = p.Material, NozzleDiameter = p.NozzleDiameter, Thickness = p.Thickness,
+            SurfaceTreatment = p.SurfaceTreatment, Film = p.Film, GasType = p.GasType, LaserSetupId = p.LaserSetupId, IsStitchCutEnabled = p.IsStitchCutEnabled,
+            Settings = new(p.Settings), Tables = p.Tables.Select(t => new TableData() { S = t.S, Settings = new(t.Settings), Values = t.Values.ToArray() }).ToList()
+        };
 
         private LaserDBPage GetDefaultPage()
         {

@@ -106,7 +106,7 @@ namespace Vulcan
                 // HasWireJoint would have no second part, and "LaserEndMethod.Beam" would give the
                 // same name as the pierce beam. Enum.Parse throws if the built name is not an
                 // EVNames member.
-                string? lTitle = property == nameof(Method.HasWireJoint) ? "HasWireJointChkBox" : property == "LaserEndMethod.Beam" ? "EndBeamChkBox" : property.Split('.')[1] + "ChkBox";
+                string? lTitle = property == nameof(NCContour.HasWireJoint) ? "HasWireJointChkBox" : property == "LaserEndMethod.Beam" ? "EndBeamChkBox" : property.Split('.')[1] + "ChkBox";
                 var lCheckBox = new CheckBox() { Tag = lName, Name = Enum.Parse<UILib.EVNames>(lTitle).ToString() };
                 lCheckBox.SetBinding(CheckBox.IsCheckedProperty, lBinding);
                 lCheckBox.Click += OnCheckBoxClick;
@@ -120,7 +120,7 @@ namespace Vulcan
                 var lNumTxt = new SpinControlTextBox() { Height = 30, Width = 150, Tag = lName, Name = (Enum.Parse<UILib.EVNames>("NEdit" + lName)).ToString() };
                 // Only the micro-joint width is bounded, from 0 to Lib.MaxWireJointDist. Other
                 // numeric fields keep the control's own limits.
-                if (property == nameof(Method.WireJointWidth))
+                if (property == nameof(NCContour.WireJointWidth))
                 {
                     lNumTxt.Min = 0;
                     lNumTxt.Max = Lib.MaxWireJointDist;
@@ -395,45 +395,45 @@ namespace Vulcan
             }
             var lPierceInfo = new List<(string, string, string, Type)>()
             {
-                (null, EMsg.PierceID.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.PierceID)}", typeof(EPierceType)),
-                (EMsg.HeightControl.X(), EMsg.PierceHC.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.Heightcontrol)}", typeof(bool)),
-                (EMsg.PierceBeamMsg.X(), EMsg.PierceBeam.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.Beam)}", typeof(bool)),
-                (EMsg.CoolTime.X(), EMsg.PierceCoolTime.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.CooltimeOFF)}", typeof(bool)),
-                (EMsg.SideAirBlow.X(), EMsg.PierceAirBlow.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.Sideairblow)}", typeof(bool)),
-                (EMsg.BurrClean.X(), EMsg.PierceBurrClean.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.Burrclean)}", typeof(bool)),
-                (EMsg.FrequencyRamp.X(), EMsg.PierceFrequencyRamp.X(), $"{nameof(PierceMethod)}.{nameof(PierceMethod.FrequencyRamp)}", typeof(bool)),
+                (null, EMsg.PierceID.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.PierceID)}", typeof(EPierceType)),
+                (EMsg.HeightControl.X(), EMsg.PierceHC.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.Heightcontrol)}", typeof(bool)),
+                (EMsg.PierceBeamMsg.X(), EMsg.PierceBeam.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.Beam)}", typeof(bool)),
+                (EMsg.CoolTime.X(), EMsg.PierceCoolTime.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.CooltimeOFF)}", typeof(bool)),
+                (EMsg.SideAirBlow.X(), EMsg.PierceAirBlow.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.Sideairblow)}", typeof(bool)),
+                (EMsg.BurrClean.X(), EMsg.PierceBurrClean.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.Burrclean)}", typeof(bool)),
+                (EMsg.FrequencyRamp.X(), EMsg.PierceFrequencyRamp.X(), $"{nameof(NCContour.PierceMethod)}.{nameof(NCPierceMethod.FrequencyRamp)}", typeof(bool)),
             };
             AddChildren(MakeItems(EMsg.Pierce.X(), lPierceInfo), lCurrX++); AddSeparator(lCurrX++);
 
             var lCutInfo = new List<(string, string, string, Type)>()
             {
-                (null, EMsg.CutProcess.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.Process)}", typeof(ECutProcess)),
-                (null, EMsg.CutContour.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.Contour)}", typeof(EContourType)),
-                (null, EMsg.CutHC.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.Heightcontrol)}", typeof(EDistanceRegulation)),
-                (EMsg.LeadIn.X(), EMsg.CutLeadIn.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.LeadIN)}", typeof(bool)),
-                (EMsg.PreHole.X(), EMsg.CutPreHole.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.Prehole)}", typeof(bool)),
-                (EMsg.FlyControl.X(), EMsg.CutFlyControl.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.Flycontrol)}", typeof(bool)),
-                (EMsg.RetraceLeadIn.X(), EMsg.CutRetraceLeadIn.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.LeadInRetrace)}", typeof(bool)),
-                (EMsg.RemnantCut.X(), EMsg.CutRemnantCut.X(), $"{nameof(CutMethod)}.{nameof(CutMethod.RemnantCut)}", typeof(bool)),
+                (null, EMsg.CutProcess.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.Process)}", typeof(ECutProcess)),
+                (null, EMsg.CutContour.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.Contour)}", typeof(EContourType)),
+                (null, EMsg.CutHC.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.Heightcontrol)}", typeof(EDistanceRegulation)),
+                (EMsg.LeadIn.X(), EMsg.CutLeadIn.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.LeadIN)}", typeof(bool)),
+                (EMsg.PreHole.X(), EMsg.CutPreHole.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.Prehole)}", typeof(bool)),
+                (EMsg.FlyControl.X(), EMsg.CutFlyControl.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.Flycontrol)}", typeof(bool)),
+                (EMsg.RetraceLeadIn.X(), EMsg.CutRetraceLeadIn.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.LeadInRetrace)}", typeof(bool)),
+                (EMsg.RemnantCut.X(), EMsg.CutRemnantCut.X(), $"{nameof(NCContour.CutMethod)}.{nameof(NCCutMethod.RemnantCut)}", typeof(bool)),
             };
             AddChildren(MakeItems(EMsg.Cut.X(), lCutInfo), lCurrX++); AddSeparator(lCurrX++);
             var lCutCont = new StackPanel { VerticalAlignment = VerticalAlignment.Top };
             
             var lEndInfo = new List<(string, string, string, Type)>()
             {
-                (null, EMsg.EndID.X(), $"{nameof(LaserEndMethod)}.{nameof(LaserEndMethod.EndID)}", typeof(EZRetract)),
-                (null, EMsg.EndZRetract.X(), $"{nameof(ZRetract)}.{nameof(ZRetract.Height)}", typeof(double)),
-                (EMsg.FrogJump.X(), EMsg.EndFrogJump.X(), $"{nameof(LaserEndMethod)}.{nameof(LaserEndMethod.Frogjump)}", typeof(bool)),
-                (EMsg.FreezeHC.X(), EMsg.EndFreezeHC.X(), $"{nameof(LaserEndMethod)}.{nameof(LaserEndMethod.FreezeHC)}", typeof(bool)),
-                (EMsg.EndParam.X(), EMsg.EndParamUse.X(), $"{nameof(LaserEndMethod)}.{nameof(LaserEndMethod.Endparam)}", typeof(bool)),
-                (EMsg.EndBeamMsg.X(), EMsg.EndBeam.X(), $"{nameof(LaserEndMethod)}.{nameof(LaserEndMethod.Beam)}", typeof(bool)),
+                (null, EMsg.EndID.X(), $"{nameof(NCContour.LaserEndMethod)}.{nameof(NCLaserEndMethod.EndID)}", typeof(EZRetract)),
+                (null, EMsg.EndZRetract.X(), $"{nameof(NCContour.ZRetract)}.{nameof(NCZRetract.Height)}", typeof(double)),
+                (EMsg.FrogJump.X(), EMsg.EndFrogJump.X(), $"{nameof(NCContour.LaserEndMethod)}.{nameof(NCLaserEndMethod.Frogjump)}", typeof(bool)),
+                (EMsg.FreezeHC.X(), EMsg.EndFreezeHC.X(), $"{nameof(NCContour.LaserEndMethod)}.{nameof(NCLaserEndMethod.FreezeHC)}", typeof(bool)),
+                (EMsg.EndParam.X(), EMsg.EndParamUse.X(), $"{nameof(NCContour.LaserEndMethod)}.{nameof(NCLaserEndMethod.Endparam)}", typeof(bool)),
+                (EMsg.EndBeamMsg.X(), EMsg.EndBeam.X(), $"{nameof(NCContour.LaserEndMethod)}.{nameof(NCLaserEndMethod.Beam)}", typeof(bool)),
             };
             lCutCont.Children.Add(MakeItems(EMsg.End.X(), lEndInfo)); 
 
             var lWireJoint = new List<(string, string, string, Type)>()
             {
-                (null, EMsg.Microjoint.X(), nameof(Method.HasWireJoint), typeof(bool)),
-                (null, EMsg.MicrojointWidth.X(),nameof(Method.WireJointWidth), typeof(double)),
+                (null, EMsg.Microjoint.X(), nameof(NCContour.HasWireJoint), typeof(bool)),
+                (null, EMsg.MicrojointWidth.X(),nameof(NCContour.WireJointWidth), typeof(double)),
             };
             // The micro-joint grid is kept so ShowWirejointPanel can show or hide it later.
             mWireJointPanel = MakeItems(EMsg.Microjoint.X(), lWireJoint);
@@ -462,7 +462,10 @@ namespace Vulcan
             // This acts only while the mouse is over the box. Selections set in code during the
             // cascade then do not start the cascade again.
             if (mFilm.IsMouseOver)
-                mCurrentPage = mTreatmentPages.FirstOrDefault(a => a.NozzleDiameter == mNozzleDia.SelectedItem.ToString());
+            {
+                mCurrentPage = mTreatmentPages.FirstOrDefault(a => a.Film == (EFilm)mFilm.SelectedValue);
+                SetPageName();
+            }
         }
 
         private void OnGasTypeChanged(object sender, SelectionChangedEventArgs e)
@@ -549,7 +552,11 @@ namespace Vulcan
             // First needs the current page's film to be among the listed ones. This holds because
             // every list is filtered from the page sets narrowed on the current page's own values.
             mFilm.SelectedItem = lFilms.First(x => x.Value == lFilm);
+            SetPageName();
+        }
 
+        void SetPageName()
+        {
             // This rebuilds the page name in the same six-part, underscore-separated form that
             // UpdateLaserpage parses. It writes the field, not LaserPage, so the panel is not
             // rebuilt; listeners learn of the change through OnLaserPageChanged.
@@ -610,7 +617,7 @@ namespace Vulcan
                         a.GasType == gasType &&
                         a.SurfaceTreatment == treatment &&
                         a.Film == film &&
-                        (a.NozzleDiameter.ToLower() == nozzleDia || a.NozzleDiameter.ToLower() == nozzleDia));
+                        (a.NozzleDiameter.ToLower() == nozzleDia || a.NozzleDiameter.ToLower() == lNozDia[0..^2].ToLower()));
             }
             catch { }
         }

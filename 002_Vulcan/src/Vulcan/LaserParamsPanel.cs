@@ -320,7 +320,7 @@ namespace Vulcan
                 // First throws if the common table has no field with id 9.
                 var basicDis = fs.IndexOf(fs.First((a) => { return a.F.Id == 9; })); //电容跟随距离
 
-                pms = new List<double> { 0, 0, 0, cmTab.Values[basicDis], 0, 0, 1, 0,
+                pms = new List<double> { 0, 0, 0, (int)LaserPage.GasType, cmTab.Values[basicDis], 0, 1, 0,
                     ncSegment.SegType == NCDrawing.ESegmentType.Corner ? 15 : 14 };
 
                 //轮廓表
@@ -359,7 +359,8 @@ namespace Vulcan
                     }
 
                     // Fields with ids that are not mapped leave their slot at its default value.
-                    // Slot 3 keeps the nozzle-follow distance taken from the common table.
+                    // Slot 4 keeps the nozzle-follow distance taken from the common table unless
+                    // the contour table has a height field.
                     if (index != -1)
                         pms[index] = tb.Values[i];
                 }

@@ -1,6 +1,6 @@
 using CAMLib;
 using CUILib;
-using PelbeRex.MLib;
+using static PelbeRex.MLib;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

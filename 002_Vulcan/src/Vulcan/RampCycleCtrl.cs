@@ -92,6 +92,7 @@ namespace Vulcan {
         private void OnClick(object sender, RoutedEventArgs e) {
             Button btn = sender as Button;
             int index = (int)btn.Tag;
+            int selIdx = mCycleData.SelectedIndex;
             switch (index) {
                 case 0: {
                     // Numbering assumes the list is kept in ascending cycle order, so the last
@@ -129,13 +130,12 @@ namespace Vulcan {
                     break;
                 }
                 case 2: {
-                    RampCycleData d = mTrumpfLaserDBData.RampCycleDatum[mCycleData.SelectedIndex];
+                    RampCycleData d = mTrumpfLaserDBData.RampCycleDatum[selIdx];
                     AddOrEditRampCycleWnd wnd = new(d.CycleNumber, false, d) { Owner = CUILib.Settings.WindowOwner };
                     if (wnd.ShowDialog() == true) {
-                        // The edited cycle is removed and re-added at the end rather than replaced
-                        // in place, so it moves to the last position in the list.
-                        mTrumpfLaserDBData.RampCycleDatum.Remove(d);
-                        mTrumpfLaserDBData.RampCycleDatum.Add(wnd.RampCycleData);
+                        // The edited cycle is replaced in place, so the list stays in ascending
+                        // order and Last() keeps the highest number.
+                        mTrumpfLaserDBData.RampCycleDatum[selIdx] = wnd.RampCycleData;
                         Toast.Show(EMsg.SaveSettings.X());
                         Save();
                         Toast.Kill();
@@ -145,10 +145,10 @@ namespace Vulcan {
                 }
             }
             // The whole page is rebuilt so the combo box picks up the changed cycle list, then the
-            // last entry is selected, which is the cycle just added or edited.
+            // edited cycle, or else the last entry (the cycle just added), is selected.
             mContent.Children.Clear();
             Init();
-            mCycleData.SelectedIndex = mTrumpfLaserDBData.RampCycleDatum.Count - 1;
+            mCycleData.SelectedIndex = index == 2 ? selIdx : mTrumpfLaserDBData.RampCycleDatum.Count - 1;
         }
 
         Window mWnd;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ValdanoLaserDBView;
+using static Vulcan.TrumpfLaserDBView;
 
 namespace Vulcan
 {
@@ -100,9 +100,9 @@ namespace Vulcan
                 {
                     RadioButton rb = new RadioButton { Content = m.X(), Margin = new Thickness(10), Tag = m, FontSize = UILib.Size17 };
                     // Subscribe before setting IsChecked below, so the Checked event runs SetMode
-                    // and DefaultMode starts as Both, matching the selected button.
+                    // and DefaultMode starts as Vulcan, matching the selected button.
                     rb.Checked += SetMode;
-                    if (m == EDefaultsMode.Both)
+                    if (m == EDefaultsMode.Vulcan)
                         rb.IsChecked = true;
 
                     mCtrls.Add(rb);
@@ -117,9 +117,9 @@ namespace Vulcan
             {
                 RadioButton rb = new RadioButton { Content = m.X(), Margin = new Thickness(10), Tag = m, FontSize = UILib.Size17 };
                 // Subscribe before setting IsChecked below, so SetSelection runs and SelectionMode
-                // starts as Active rather than the enum's default value.
+                // starts as CurrentLTT, matching the selected button.
                 rb.Checked += SetSelection;
-                if (m == ELTTSelectionMode.Active)
+                if (m == ELTTSelectionMode.CurrentLTT)
                     rb.IsChecked = true;
 
                 mCtrls2.Add(rb);

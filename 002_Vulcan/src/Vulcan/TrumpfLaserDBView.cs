@@ -292,10 +292,10 @@ public class TrumpfLaserDBView : Window
         }
 
         // Tables whose names are not present yet are added to both lists. The others are replaced
-        // in place.
+        // in place. Each is a copy, so later edits never reach the defaults.
         void RestoreAllLTTs(TrumpfLaserDBData trumpfLaserDB)
         {
-            foreach (var data in trumpfLaserDB.LTTDatum)
+            foreach (var data in trumpfLaserDB.LTTDatum.Select(Copy))
             {
                 int i = mTrumpfLaserDBData.LTTDatum.IndexOf(x => x.Name == data.Name);
                 if (i == -1)
@@ -334,7 +334,7 @@ public class TrumpfLaserDBView : Window
                                                               cloneTrumpfLTTPage.Thickness,
                                                               cloneTrumpfLTTPage.Lens,
                                                               cloneTrumpfLTTPage.NozzleType,
-                                                              trumpfLaserDB);
+                                                              Copy(trumpfLaserDB));
                     mTrumpfLaserDBData.LTTDatum.Add(data);
                     mTrumpfLaserDBData.OriginalLTTDatum.Add(data);
                     // Clone and delete rebuild the panel from the in-memory data (iRecompute
@@ -494,11 +494,11 @@ public class TrumpfLaserDBView : Window
                     UpdateLTT();
 
                     // The update file is saved as the Trumpf defaults before any merge.
-                    TrumpfLaserDBData trumpfLaserDB = new TrumpfLaserDBData(fName, true, false);
-                    trumpfLaserDB.Save(TrumpfLaserDBData.SaveLocation.TrumpfDefaults);
+                    TrumpfLaserDBData updateDB = new TrumpfLaserDBData(fName, true, false);
+                    updateDB.Save(TrumpfLaserDBData.SaveLocation.TrumpfDefaults);
 
                     // Do not touch existing LTT data. Add only if not there
-                    foreach (var lttData in trumpfLaserDB.LTTDatum)
+                    foreach (var lttData in updateDB.LTTDatum)
                     {
                         var data = mTrumpfLaserDBData.LTTDatum.FirstOrDefault(x => x.General.LDMId == lttData.General.LDMId);
                         if (data == null)
@@ -596,14 +596,14 @@ public class TrumpfLaserDBView : Window
                         if (isVulcan)
                         {
                             if (iIsCurrent)
-                                RestoreCurrentLTT(idx, selDB);
+                                RestoreCurrentLTT(idx, Copy(selDB));
                             else
                                 RestoreAllLTTs(Settings.DefaultDBData);
                         }
                         else
                         {
                             if (iIsCurrent)
-                                RestoreCurrentLTT(idx, selDB);
+                                RestoreCurrentLTT(idx, Copy(selDB));
                             else
                                 RestoreAllLTTs(Settings.TrumpfDefaultDBData);
                         }
@@ -674,12 +674,15 @@ public class TrumpfLaserDBView : Window
                         if (iIsCurrent)
                         {
                             if (iIsAdd)
-                                Settings.DefaultDBData.OriginalLTTDatum.Add(trumpfLaserDB);
+                                Settings.DefaultDBData.OriginalLTTDatum.Add(Copy(trumpfLaserDB));
                             else
-                                Settings.DefaultDBData.OriginalLTTDatum[tpIdx] = trumpfLaserDB;
+                                Settings.DefaultDBData.OriginalLTTDatum[tpIdx] = Copy(trumpfLaserDB);
                         }
                         else
-                            Settings.DefaultDBData = mTrumpfLaserDBData;
+                        {
+                            Settings.DefaultDBData.OriginalLTTDatum.Clear();
+                            Settings.DefaultDBData.OriginalLTTDatum.AddRange(mTrumpfLaserDBData.OriginalLTTDatum.Select(Copy));
+                        }
 
                         Settings.DefaultDBData.Save(TrumpfLaserDBData.SaveLocation.Defaults);
 
@@ -755,6 +758,19 @@ public class TrumpfLaserDBView : Window
                 break;
             }
         }
+    }
+
+    // A copy of an LTT, or of one of its sections, whose sections are objects of its own, so the
+    // live tables and the defaults never share what the settings view edits.
+    private static T Copy<T>(T src)
+    {
+        var copy = (T)Activator.CreateInstance(src.GetType());
+        foreach (var pi in src.GetType().GetProperties().Where(a => a.CanWrite))
+        {
+            var val = pi.GetValue(src);
+            pi.SetValue(copy, val != null && pi.PropertyType.IsClass && pi.PropertyType.Namespace == nameof(Vulcan) ? Copy(val) : val);
+        }
+        return copy;
     }
 
     private TabControl MakeTabControl()

@@ -20,13 +20,9 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Vulcan;
 using CAMLib;
-using CAMLib.QUAROFEN;
+using static CAMLib.QUAROFEN;
 using CUILib;
 using Flux.API;
-using Flux.Base;
-using Flux.Core;
-using VulcanExpert;
-using VulcanTester;
 namespace Vulcan
 {
 	public class AddOrEditRampCycleWnd : Window
