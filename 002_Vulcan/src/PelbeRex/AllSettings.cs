@@ -206,7 +206,7 @@ namespace PelbeRex {
             // On machine settings, and on the production-plan flag of display settings, only
             // admins can click the row even when the box is enabled.
             if (o is MachineSettings || (o is DisplaySettings && pi.Name == "IsProductionPlan"))
-                panel.IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Admin;
+                panel.IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Setter;
 
             string[] pNames = { "BackCutOpenPlines", "LimitSwitch", "Spindle", "MeasurementAxis", "Modulo360Axis", "Modulo360AxisShortWay", "GantryAxis", "Handwheel", "ReferenceSwitch", "Modulo360SyncAxis", "SyncAxisWithAbsEncoder", "SpeedLimitControl", "AxisLetter", "SystemControlledAxisReference" };
             // These expert fields start collapsed and are revealed by the "Advanced" checkbox or
@@ -282,7 +282,7 @@ namespace PelbeRex {
                         }
                         foreach (var expertModePanel in expertPanels) {
                             expertModePanel.Visibility = Visibility.Visible;
-                            expertModePanel.IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Admin;
+                            expertModePanel.IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Setter;
                         }
 
                         if (!(o is AxisSettings axisSettings)) return;
@@ -356,7 +356,7 @@ namespace PelbeRex {
             var axisSetting = o as AxisSettings;
             bool hasAxisSetting = axisSetting != null;
             var machineSetting = o as MachineSettings;
-            var isAdmin = Lib.UserRole == Lib.EUserRole.Admin;
+            var isAdmin = Lib.UserRole == Lib.EUserRole.Setter;
 
             // The LPC1/LPC2 axes offer only the enum entries at positions 0 and 2 for their
             // connection. flag marks branches where lst, not evals, maps combo index to value.
@@ -381,7 +381,7 @@ namespace PelbeRex {
             else if (hasAxisSetting && isDriveHomingMode) {
                 flag = true;
                 for (int i = 0; i < evals.Count; i++) {
-                    var item = (AxisSettings.EDriveHomingMode)evals[i];
+                    var item = (AxisSettings.EHomingMode)evals[i];
                     // Drive homing mode leaves out the entries at positions 2 and 3.
                     if (i != 2 && i != 3) {
                         items.Add(item.X());
@@ -454,7 +454,7 @@ namespace PelbeRex {
                         }
                         else indx = -1;
 
-                        if (indx == -1) Toast.Error(CAMLib.EMsg.XMode.X(), 3000);
+                        if (indx == -1) Toast.Error(CAMLib.EMsg.ErrorHomingMode.X(), 3000);
                     }
                     else if(isDriveHomingMode) {
                         // For drive homing mode, index 2 is selected and SetCurrentPosition is
@@ -617,7 +617,7 @@ namespace PelbeRex {
             if (values == null) return;
             var panel = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(4) };
 
-            if (o is MachineSettings) panel.IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Admin;
+            if (o is MachineSettings) panel.IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Setter;
 
             var listBox = new ListBox {
                 ItemsSource = values,
@@ -673,7 +673,7 @@ namespace PelbeRex {
 
             // On machine settings only admins can edit, except the machine id on a simulated
             // machine.
-            if (o is MachineSettings) panel.IsHitTestVisible = (pi.Name == "MachineId" && Vulcan.Settings.Machine is SimMachine) || Lib.UserRole == Lib.EUserRole.Admin;
+            if (o is MachineSettings) panel.IsHitTestVisible = (pi.Name == "MachineId" && Vulcan.Settings.Machine is SimMachine) || Lib.UserRole == Lib.EUserRole.Setter;
 
             string[] pNames = { "CornerRoundingTolerance", "MaxLoopingExtension", "MaxDipIntoSlats", "MaxMicrojoints", "Parameter0", "Parameter1", "Parameter2", "Parameter3", "Parameter4", "Parameter5", "Parameter6", "Parameter7", "Parameter8", "Parameter9", "Parameter10", "Parameter11", "Parameter12", "HP_Gas_Regulator_Command_Correction", "HP_Gas_Regulator_Feedback_Correction", "LP_Gas_Regulator_Command_Correction", "LP_Gas_Regulator_Feedback_Correction" };
             if (pNames.Contains(pName)) {
@@ -948,7 +948,7 @@ namespace PelbeRex {
 
             void addValueToGrid(object val, int row, int col, int idx, string pName = "", PLCKeyType.EPLCKeyState plcKeyState = PLCKeyType.EPLCKeyState.None, int textId = -1) {
                 UIElement c = null;
-                var iAdmin = Lib.UserRole == Lib.EUserRole.Admin;
+                var iAdmin = Lib.UserRole == Lib.EUserRole.Setter;
                 if (val is Flux.API.Size2) {
                     var tb = new TextBox {
                         HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -1422,7 +1422,7 @@ namespace PelbeRex {
                 var cmds = new StackPanel();
                 var scv = new ScrollViewer { Content = CreateTable(iSection ? exhaustSystem.Sections : exhaustSystem.Splitters, null, exhaustSystem), Margin = new Thickness(4), HorizontalAlignment = HorizontalAlignment.Left };
                 cmds.Add(scv);
-                var okCancel = new DockPanel { LastChildFill = false, VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Left, IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Admin };
+                var okCancel = new DockPanel { LastChildFill = false, VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Left, IsHitTestVisible = Lib.UserRole == Lib.EUserRole.Setter };
                 // The +/- buttons are placed just right of the table, and that needs the table's
                 // measured width.
                 scv.Loaded += (s, t) => { okCancel.Margin = new Thickness(scv.ActualWidth + 5, -35, 10, 10); };
@@ -1505,10 +1505,10 @@ namespace PelbeRex {
             mPLCKeyExpanderIdx = 0;
             mExhaustSysExpanderIdx = 0;
 
-            var isAdmin = Lib.UserRole == Lib.EUserRole.Admin;
+            var isAdmin = Lib.UserRole == Lib.EUserRole.Setter;
             var ifAbleToEdit = o is MachineSettings || o is DisplaySettings || o is Flux.API.IOSettings || o is Flux.API.CutCAMSettings || o is Flux.API.LaserCAMSettings || o is Flux.API.LaserSeqSettings || o is Flux.API.WorkSupportSettings || o is Flux.API.SkeletonSettings || o is PLCKeys || o is ExhaustSystem;
             var userRole = Lib.UserRole;
-            var isAdvanced = userRole == Lib.EUserRole.Advanced;
+            var isAdvanced = userRole == Lib.EUserRole.Programmer;
             var isOperator = userRole == Lib.EUserRole.Operator;
             // Operators can interact only with the editable settings types listed above, and
             // simulation mode lifts that restriction.

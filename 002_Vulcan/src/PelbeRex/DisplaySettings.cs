@@ -35,9 +35,9 @@ public class DisplaySettings
 
     public enum EThemeType
     {
-        TMM,
-        TCN,
-        JFY
+        OBVIBEX,
+        FENVATOR,
+        LORMETOR
     }
 
 
@@ -92,7 +92,7 @@ public class DisplaySettings
     {
         // Captured before the dialog so the alert can report the role that was replaced.
         var originalAccess = CAMLib.Lib.UserRole;
-            UserLevel A = new UserLevel() { Owner = Settings.WindowOwner };
+            UserLevel A = new UserLevel() { Owner = CUILib.Settings.WindowOwner };
             // ShowDialog returns bool?; only an explicit true applies the selection, so cancelling
             // or closing leaves the role untouched.
             if (A.ShowDialog() == true)

@@ -19,7 +19,7 @@ namespace PelbeRex
         private object mSource;
         MethodInfo mMethod;
 
-        public DoubleValidation(double fMin, double fMax, object obj, MethodInfo mi)
+        public DoubleValidation(double fMin, double fMax, object obj = null, MethodInfo mi = null)
         {
             mfMin = fMin;
             mfMax = fMax;

@@ -78,7 +78,7 @@ namespace PelbeRex {
             var macId = Vulcan.Settings.Machine.Machine.Id;
             // miMacId is true when the machine id is blank; processing defaults are added only
             // when an id and a cut machine exist.
-            miMacId = macId.IsBlank();
+            miMacId = LangUtils.IsBlank(macId);
             mCutMac = null;
             if (!miMacId) {
                 mCutMac = Vulcan.Settings.CutMac;
@@ -120,7 +120,7 @@ namespace PelbeRex {
                 hb.IsChecked = (i == 0);
             }
             mCloseBtn = new RadioButton {
-                Content = EMsg.Close.X(),
+                Content = CUILib.EMsg.Close.X(),
                 FontSize = UILib.Size20
             };
             mCloseBtn.Style = ResUtils.GetResource("HomeBtnStyle") as Style;
@@ -145,8 +145,8 @@ namespace PelbeRex {
             var beforeDownloadToNC = (sItems[0] as GenSettings).MachineSettings.DownloadToNC;
             var afterDownloadToNC = MLib.General.MachineSettings.DownloadToNC;
             if (IsSettingsChanged()) {
-                string[] opts = { ECmd.SaveMK.X(), ECmd.Cancel.X() };
-                var op = ExitDialog.Ask(ECmd.MachineSettings.X(), opts, this);
+                string[] opts = { Vulcan.ECmd.SaveMK.X(), Vulcan.ECmd.Cancel.X() };
+                var op = ExitDialog.Ask(Vulcan.ECmd.MachineSettings.X(), opts, this);
                 const int cancelOp = -1;
 
                 // -1 and index 1 (Cancel) both discard the edits. UsedAxisNames is rebuilt from
@@ -208,7 +208,7 @@ namespace PelbeRex {
                 FontSize = UILib.Size19,
                 Height = 30,
                 TextAlignment = TextAlignment.Right,
-                Text = EMsg.AxisName.X(),
+                Text = CUILib.EMsg.AxisName.X(),
                 FontFamily = UILib.BigFont,
                 Margin = new Thickness(35, 7, 0, 0),
                 VerticalAlignment = VerticalAlignment.Center,
@@ -358,7 +358,7 @@ namespace PelbeRex {
                     else if (axisName != AxisSettings.EAxisName.None) {
                         txt = axisName.X();
                     }
-                    if (txt.IsBlank()) {
+                    if (LangUtils.IsBlank(txt)) {
                         Toast.Error("Axis name cannot be empty!", 5000);
                         return;
                     }
@@ -440,7 +440,7 @@ namespace PelbeRex {
         /// Removes the named axis after confirmation. First throws if no axis has that name.
         /// </summary>
         public static void DeleteAxis(string axisName) {
-            var msg = string.Format(EMsg.ConfirmDelete.X(), axisName);
+            var msg = string.Format(Vulcan.EMsg.ConfirmDelete.X(), axisName);
             if (!PromptBox.AskYesNo(msg)) {
                 return;
             }
@@ -546,7 +546,7 @@ namespace PelbeRex {
                 // prefix for a negative direction. Enum.Parse throws if the matching "Minus"
                 // member does not exist.
                 var hse = (AxisSettings.EHomingSequence)Math.Abs((int)ax1.HomingDirectionAndSequence);
-                if (hse != AxisSettings.EHomingSequence.None && Enum.IsDefined(typeof(AxisSettings.EHomingSequence), hse)) {
+                if (hse != AxisSettings.EHomingSequence.NoHoming && Enum.IsDefined(typeof(AxisSettings.EHomingSequence), hse)) {
                     var newName = (ax1.HomingDirection == AxisSettings.EDirection.Positive) ? hse.ToString() : ("Minus" + hse.ToString());
                     ax1.HomingDirectionAndSequence = (AxisSettings.EHomingSequence)Enum.Parse(typeof(AxisSettings.EHomingSequence), newName);
                     ax[i] = ax1;
@@ -554,7 +554,7 @@ namespace PelbeRex {
 
             }
             // Axes with a blank name are left out of the saved list.
-            var ax2 = ax.Where(x => !x.AxisName.IsBlank()).ToList();
+            var ax2 = ax.Where(x => !LangUtils.IsBlank(x.AxisName)).ToList();
 
             var hasMac = mCutMac is not null;
             var mac = Vulcan.Settings.Machine;
@@ -608,7 +608,7 @@ namespace PelbeRex {
                 var exSes = (sItems[2] as List<object>)[0] as TechnologySettings;
                 var liSesStrLi = new List<string>();
                 foreach (var exSec in exSes.ExhaustSystem.Sections) {
-                    if (exSec.Xon.IsBlank() && exSec.Xoff.IsBlank() && exSec.Yon.IsBlank() && exSec.Yoff.IsBlank()) {
+                    if (LangUtils.IsBlank(exSec.Xon) && LangUtils.IsBlank(exSec.Xoff) && LangUtils.IsBlank(exSec.Yon) && LangUtils.IsBlank(exSec.Yoff)) {
                         continue;
                     }
                     liSesStrLi.Add($"{exSec.Xon};{exSec.Xoff};{exSec.Yon};{exSec.Yoff}");
@@ -622,7 +622,7 @@ namespace PelbeRex {
                 var exSpl = (sItems[2] as List<object>)[0] as TechnologySettings;
                 var liSplStrLi = new List<string>();
                 foreach (var exSpli in exSpl.ExhaustSystem.Splitters) {
-                    if (exSpli.Xon.IsBlank() && exSpli.Xoff.IsBlank() && exSpli.Yon.IsBlank() && exSpli.Yoff.IsBlank()) {
+                    if (LangUtils.IsBlank(exSpli.Xon) && LangUtils.IsBlank(exSpli.Xoff) && LangUtils.IsBlank(exSpli.Yon) && LangUtils.IsBlank(exSpli.Yoff)) {
                         continue;
                     }
                     liSplStrLi.Add($"{exSpli.Xon};{exSpli.Xoff};{exSpli.Yon};{exSpli.Yoff}");
@@ -639,7 +639,7 @@ namespace PelbeRex {
             var actualSaveList = sItems.Take(actualSaveListItemsCount).ToList();
             // The processing defaults (the last entry) are not saved by MLib; the cut machine
             // saves them in OnClosing.
-            var res = MLib.SaveSettings(hasMac ? list.Take(list.Count - 1).ToList() : list, true);
+            MLib.SaveSettings(hasMac ? list.Take(list.Count - 1).ToList() : list, true);
             ((sItems[3] as List<object>)[0] as PLCSettings).MiscControlParams = null;
             ((sItems[2] as List<object>)[0] as TechnologySettings).ExhaustSystem = null;
             // A SimMachine gets no controller messages and no parameter generation.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using CAMLib;
 using static Vulcan.Extensions;
 
@@ -20,7 +21,7 @@ namespace PelbeRex
         private PLCOptions mPLCOptions;
         private List<Tuple<int, int>> mIds = new List<Tuple<int, int>>();
         private int mPalletIdx = 0;
-        private int mSoftwareLimitActive;
+        private int mSoftwareLimitActive = -1;
         private int mPalletIdx2 = 0;
         private int mFocusIdx1 = 0;
         private int mFocusIdx2 = 0;
@@ -75,6 +76,9 @@ namespace PelbeRex
         /// </summary>
         public void Save(string fileName)
         {
+            // The controller reads numbers with a dot decimal separator, whatever the user's culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             List<string> machineSettings = new();
             List<string> driveSettings = new();
 
@@ -363,8 +367,6 @@ namespace PelbeRex
                     case EMKKey.MK_CFG_HANDWHEEL_FILTER_TIME:
                         {
                             val = $"{mMacSettings.HandwheelFilterTime}";
-                            // Many values below are written with default formatting. Decimal
-                            // separators therefore follow the current culture.
                             break;
                         }
                     case EMKKey.MK_TECH_POLAR_AXIS_COORDINATES:
@@ -854,10 +856,10 @@ namespace PelbeRex
                                             Convert.ToInt32(mPLCOptions.NoCollisionInput) * 64 + Convert.ToInt32(mPLCOptions.BeamModeIndex) * 128;
 
                             // Fourth option bit field. Brush, BasedOn and StateOfPgm count as set
-                            // whenever they differ from None, PgmFinished and Final.
+                            // whenever they differ from InMachine, CuttingLength and StartOfPgm.
                             var features4 = Convert.ToInt32(mPLCOptions.NozzleCleanActive) + Convert.ToInt32(mPLCOptions.HCCalibrationAfterNozzleClean) * 2 +
-                                            Convert.ToInt32(mPLCOptions.XAxisLimitChange) * 4 + Convert.ToInt32(mPLCOptions.Brush != PLCOptions.EBrushOption.None) * 8 +
-                                            Convert.ToInt32(mPLCOptions.BasedOn != PLCOptions.EBasedOn.PgmFinished) * 16 + Convert.ToInt32(mPLCOptions.StateOfPgm != PLCOptions.ECurrentPgmState.Final) * 32;
+                                            Convert.ToInt32(mPLCOptions.XAxisLimitChange) * 4 + Convert.ToInt32(mPLCOptions.Brush != PLCOptions.EBrush.InMachine) * 8 +
+                                            Convert.ToInt32(mPLCOptions.BasedOn != PLCOptions.EAutoClean.CuttingLength) * 16 + Convert.ToInt32(mPLCOptions.StateOfPgm != PLCOptions.EState.StartOfPgm) * 32;
 
                             // PalletLock, PalletDoor and LightBarrier add their weight when they
                             // are off.
@@ -897,6 +899,7 @@ namespace PelbeRex
 
             }
 
+            CultureInfo.CurrentCulture = culture;
             // The main file is written first. If this throws, the drive file is not written.
             File.WriteAllLines(fileName, machineSettings);
             // The drive file always goes to the fixed Lib.MK2Path, whatever fileName is.

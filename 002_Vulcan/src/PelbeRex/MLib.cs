@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -25,6 +26,12 @@ namespace PelbeRex
         private static readonly object sSettingsObj = new object();
         
         private const string DefaultIP = "192.168.100.100";
+
+        // Controller operation modes for IMachine.SetOperationMode.
+        public static class OperationMode
+        {
+            public const int Setup = 1, Automatic = 3;
+        }
 
         private static byte[]      sBufferData;
         public static List<string> UsedAxisNames = new List<string>();
@@ -85,8 +92,7 @@ namespace PelbeRex
 
             archive.ExtractToDirectory(tempFolder);
 
-            var miscControlsDir = "\\comm\\cfg";
-            using (var fileStream = File.Open($"{tempFolder}\\Res{miscControlsDir}\\{defaultsPath}",
+            using (var fileStream = File.Open(Path.Combine(tempFolder, "Res", "comm", "cfg", defaultsPath),
                                         FileMode.Open))
             using (var binReader = new BinaryReader(fileStream))
             {
@@ -117,10 +123,9 @@ namespace PelbeRex
                     if (val != null)
                     {
                         // Expects "name=value;..." and keeps only the text between the first '='
-                        // and the next ';'. A matching line without '=' throws here, and
-                        // Convert.ToSingle uses the current culture, so "1.5" may parse
-                        // differently on a machine with a comma decimal separator.
-                        recipeTuples.Add(new Tuple<ushort, float>(key, Convert.ToSingle(val.Split('=')[1].Split(';')[0])));
+                        // and the next ';'. A matching line without '=' throws here. The value
+                        // is read with a dot decimal separator whatever the culture.
+                        recipeTuples.Add(new Tuple<ushort, float>(key, Convert.ToSingle(val.Split('=')[1].Split(';')[0], CultureInfo.InvariantCulture)));
                     }
                 }
 
@@ -209,12 +214,12 @@ namespace PelbeRex
                     }
                     else if (name == "ControlMethod")
                     {
-                        // Any non-zero value, not only 1, maps to PIERCING.
-                        prop.SetValue(par, val == 0 ? MiscControlParams.EControlMethod.UNKNOWN : MiscControlParams.EControlMethod.PIERCING);
+                        // Any non-zero value, not only 1, maps to Current.
+                        prop.SetValue(par, val == 0 ? MiscControlParams.EControlMethod.Voltage : MiscControlParams.EControlMethod.Current);
                     }
                     else if (name == "Fwd_Rev_Btn_Func_Type")
                     {
-                        prop.SetValue(par, val == 0 ? MiscControlParams.EFwdRevBtnFuncType.TimeOut : MiscControlParams.EFwdRevBtnFuncType.Counter);
+                        prop.SetValue(par, val == 0 ? MiscControlParams.EFwdRevBtnFuncType.Jog : MiscControlParams.EFwdRevBtnFuncType.Auto);
                     }
                     else if (name == "SheetStopPosition")
                     {
@@ -831,19 +836,19 @@ namespace PelbeRex
                 return;
             }
 
-            result = ECommResult.ERROR;
-            result2 = ECommResult.ERROR;
+            result = ECommResult.InCorrect;
+            result2 = ECommResult.InCorrect;
 
             int DownloadMkFile()
             {
                 Console.WriteLine("Entering download");
                 result = result2 = mac.DownloadMK(Lib.MKFileName);
                 Console.WriteLine("Exiting download");
-                if (result == ECommResult.Ok)
+                if (result == ECommResult.Success)
                 {
                     return 0;
                 }
-                if (result == ECommResult.InfoFail)
+                if (result == ECommResult.AlreadyDownloaded)
                 {
                     return -1;
                 }
@@ -869,7 +874,7 @@ namespace PelbeRex
             catch (OperationCanceledException ex)
             {
                 Console.WriteLine("Timed out while downloading MK file");
-                result = ECommResult.Timeout;
+                result = ECommResult.TimeOut;
             }
             catch (Exception ex)
             {
@@ -879,13 +884,13 @@ namespace PelbeRex
                     Console.WriteLine(ex.InnerException.StackTrace);
                 }
                 Console.WriteLine("Error while downloading MK file");
-                result = ECommResult.ERROR;
+                result = ECommResult.InCorrect;
             }
-            // The alert shows for Ok and for InfoFail; a timeout or error produces no message
+            // The alert shows for Success and for AlreadyDownloaded; a timeout or error produces no message
             // here.
-            if(result==ECommResult.Ok || result==ECommResult.InfoFail)
+            if(result==ECommResult.Success || result==ECommResult.AlreadyDownloaded)
             {
-                PromptBox.Alert(EMsg.LHNKG09.X(), null);
+                PromptBox.Alert(CUILib.EMsg.DownloadMKSuccess.X(), null);
             }
         }
 
@@ -910,7 +915,7 @@ namespace PelbeRex
                 // "..." nothing more is sent.
                 for (int i = 0; i < expectedResponses.Length; i++)
                 {
-                    Log.Info(Log.EModule.PLC, ReadToString(tcpc.Client, expectedResponses[i]));
+                    Log.Info(Log.EModule.MachineComm, ReadToString(tcpc.Client, expectedResponses[i]));
                     if (i != expectedResponses.Length - 1)
                         tcpc.Client.Send(Encoding.UTF8.GetBytes(queries[i]));
                 }

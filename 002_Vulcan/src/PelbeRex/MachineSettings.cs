@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using CAMLib;
 using Flux.API;
 
@@ -328,12 +327,12 @@ namespace PelbeRex
         }
 
         /// <summary>
-        /// Hides DownloadToNC from every role except Lib.EUserRole.Admin; every other name,
+        /// Hides DownloadToNC from every role except Lib.EUserRole.Setter; every other name,
         /// including unknown or null ones, passes.
         /// </summary>
         public bool Filter(string name)
         {
-            if (name == "DownloadToNC" && Lib.UserRole != Lib.EUserRole.Admin)
+            if (name == "DownloadToNC" && Lib.UserRole != Lib.EUserRole.Setter)
                return false;
             return true;
         }

@@ -1,4 +1,3 @@
-using PelbeRex.Custom_Attributes;
 using System;
 
 namespace PelbeRex

@@ -82,10 +82,15 @@ namespace PelbeRex
     /// </summary>
     public sealed class GroupSettingsAttribute : Attribute
     {
+        // Text ids of the axis settings groups, after the general groups 1000-1010.
+        public enum EGroup { AxisMapping = 1011, Encoder, ServoPrecision, Machine, LimitSwitch, Homing, Motion, SynchronousAxisOptions, SynchronousAxis, Handwheel }
+
         public GroupSettingsAttribute(int id)
         {
             StrID = id;
         }
+
+        public GroupSettingsAttribute(EGroup group) : this((int)group) { }
 
         public int StrID { get; private set; }
     }

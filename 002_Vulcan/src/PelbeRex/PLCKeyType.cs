@@ -1,6 +1,4 @@
 using CUILib;
-using Xml;
-using Debug;
 namespace PelbeRex 
 {
 	/// <summary>

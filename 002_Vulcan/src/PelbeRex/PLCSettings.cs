@@ -7,6 +7,14 @@ namespace PelbeRex
     /// Groups the three setting blocks that the SettingsName attributes tag. Equals compares them
     /// field by field, so that callers can tell whether a configuration was edited.
     /// </summary>
+    /// <summary>
+    /// Text ids of the PLC settings blocks, the ids AllSettings shows them under.
+    /// </summary>
+    public static class SettingType
+    {
+        public const int PLCOptions = 17, MiscControlParams = 13, PLCKeys = 12;
+    }
+
     public class PLCSettings
     {
         /// <summary>

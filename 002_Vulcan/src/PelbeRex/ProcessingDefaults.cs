@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using Flux.API;
 
 namespace PelbeRex;

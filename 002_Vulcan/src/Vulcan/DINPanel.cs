@@ -492,7 +492,7 @@ namespace Vulcan {
 			// the paste.
 			bool empty = string.IsNullOrEmpty(string.Join("", Lines));
 			for(int i = 0; i < lineSplit.Length; i++) {
-				FTRun run = new FTRun(lineSplit[i]);
+				FTRun run = new FTRun(lineSplit[i], 0);
                 FTLine line = i == 0 ? mLines[mCaret.Line] : new();
                 if(i == 0) {
 					mInsert = lineSplit[i];
@@ -505,7 +505,7 @@ namespace Vulcan {
 					mCaret.Column += mInsert.Length;
 				}
 				else if (i == lineSplit.Length - 1) {
-					run = new FTRun(lineSplit[i] + lineEnd);
+					run = new FTRun(lineSplit[i] + lineEnd, 0);
 					line.Runs.Add(run);
 					mLines.Insert(mCaret.Line + 1, line);
 					mCaret.Column = lineSplit[i].Length;
@@ -634,7 +634,7 @@ namespace Vulcan {
 					string end = mLines[mCaret.Line].FullText.Substring(mCaret.Column);
                     mLines[mCaret.Line].Delete(mCaret.Column, int.MaxValue);
 					for(int i = 0; i < lines.Length; i++) {
-						FTRun run = i == lines.Length - 1 ? new FTRun(lines[i] + end) : new FTRun(lines[i]);
+						FTRun run = i == lines.Length - 1 ? new FTRun(lines[i] + end, 0) : new FTRun(lines[i], 0);
 						line = i == 0 ? mLines[mCaret.Line] : new();
 						if (i == 0) {
 							mInsert = lines[i];
@@ -783,12 +783,12 @@ namespace Vulcan {
         void InsertNewLine(FTLine line) {
             var content = new FTLine();
             if(mCaret.Column == line.FullTextLength) {
-                content.Runs.Add(new FTRun(new string(' ', line.LeadingSpaceCount)));
+                content.Runs.Add(new FTRun(new string(' ', line.LeadingSpaceCount), 0));
             }
             else {
                 // At column 0 the whole line moves down without extra indent, so splitting "  abc"
                 // at 0 leaves an empty line above "  abc".
-                content.Runs.Add(new FTRun((mCaret.Column == 0 ? "" : new string(' ', line.LeadingSpaceCount)) + line.FullText.Substring(mCaret.Column)));
+                content.Runs.Add(new FTRun((mCaret.Column == 0 ? "" : new string(' ', line.LeadingSpaceCount)) + line.FullText.Substring(mCaret.Column), 0));
                 mLines[mCaret.Line].Delete(mCaret.Column, line.FullTextLength - mCaret.Column);
             }
             mLines.Insert(mCaret.Line + 1, content);

@@ -470,6 +470,17 @@ namespace Vulcan
             return new Bound2(xMin, yMin, xMax, yMax);
         }
 
+        public static T As<T>(this object obj) => (T)obj;
+
+        /// <summary>
+        /// Translation of an enum member ("Type.Member" key), of a text, or of a formatted enum text.
+        /// Generic, so these take precedence over the CUILib and CAMLib forms for enum values.
+        /// </summary>
+        public static string X<T>(this T e) where T : Enum => CUILib.Extensions.X(e);
+        public static string X<T>(this T e, params object[] args) where T : Enum => CUILib.Extensions.X(e, args);
+        public static string X(string input) => CUILib.Extensions.X(input);
+        public static string ToS<T>(this T e) where T : Enum => CUILib.Extensions.ToS(e);
+
         public static string XLTranslate(this MemberInfo mi)
         {
             var attr = mi.GetCustomAttribute<SettingsNameAttribute>();
@@ -501,7 +512,7 @@ namespace Vulcan
             if (page == null)
             {
                 data = BitConverter.GetBytes(-1);
-                Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+                Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
                 return;
             }
             ushort id_PF_DBId = 2006, id_PF_DCAsDBId = 2001;
@@ -557,10 +568,10 @@ namespace Vulcan
             }
 
             // WRITE & CHECK
-            Machine.WritePFields(ids.ToArray(), values.ToArray());
+            Settings.Machine.WritePFields(ids.ToArray(), values.ToArray());
 
             data = BitConverter.GetBytes(DBId);
-            Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
 
             if (!iPrompt) return;
 
@@ -571,17 +582,17 @@ namespace Vulcan
             {
                 // Wait start CDA
                 Thread.Sleep(100);
-                var val = Machine.ReadPField(id_PF_DCAsDBId);
+                var val = Settings.Machine.ReadPField(id_PF_DCAsDBId);
                 bChanged = (val == 0); // Complete apply new DB
             }
             else
             {
-                var val = Machine.ReadPField(id_PF_DBId);
+                var val = Settings.Machine.ReadPField(id_PF_DBId);
                 bChanged = (val == DBId); // New DB
             }
             // The id field is put back to 0 whether or not the check passed, so the next write
             // starts from a known state.
-            Machine.WritePFields(new ushort[] { id_PF_DBId }, new double[] { 0 }); // Reset ID_PF_DBId
+            Settings.Machine.WritePFields(new ushort[] { id_PF_DBId }, new double[] { 0 }); // Reset ID_PF_DBId
             if (owner != null)
                 PromptBox.Alert(bChanged ? EMsg.WritePFieldsDone.X() : EMsg.WritePFieldsError.X(), owner, false, PromptBox.EType.Info);
         }
@@ -592,7 +603,7 @@ namespace Vulcan
             if (page == null)
             {
                 data = BitConverter.GetBytes(-1);
-                Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+                Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
                 return;
             }
             ushort id_PF_DBId = 2006;
@@ -629,7 +640,7 @@ namespace Vulcan
             }
 
             // WRITE & CHECK
-            Machine.WritePFields(ids.ToArray(), values.ToArray());
+            Settings.Machine.WritePFields(ids.ToArray(), values.ToArray());
 
             // The payload is a fixed 20 bytes. Bytes 0 to 3 hold DBId in BitConverter order, bytes
             // 4 to 19 hold the nozzle name in ASCII, and any unused bytes stay 0.
@@ -648,14 +659,14 @@ namespace Vulcan
                 arrPart1[ptrDt] = data[j];
 
             data = arrPart1.ToArray();
-            Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
 
             if (!iPrompt) return;
 
             // In this overload there is no DCA branch: the read-back is always against DBId.
-            var val1 = Machine.ReadPField(id_PF_DBId);
+            var val1 = Settings.Machine.ReadPField(id_PF_DBId);
             var bChanged1 = val1 == DBId; // New DB
-            Machine.WritePFields(new ushort[] { id_PF_DBId }, new double[] { 0 }); // Reset ID_PF_DBId
+            Settings.Machine.WritePFields(new ushort[] { id_PF_DBId }, new double[] { 0 }); // Reset ID_PF_DBId
             if (owner != null)
                 PromptBox.Alert(bChanged1 ? EMsg.WritePFieldsDone.X() : EMsg.WritePFieldsError.X(), owner, false, PromptBox.EType.Info);
         }
@@ -693,10 +704,10 @@ namespace Vulcan
             }
 
             // WRITE & CHECK
-            Machine.WritePFields(ids.ToArray(), values.ToArray());
+            Settings.Machine.WritePFields(ids.ToArray(), values.ToArray());
 
             var data = BitConverter.GetBytes(DBId);
-            Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x90, 0x00, (short)data.Length, data); // DBPage use cmd 0x90
+            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x90, 0x00, (short)data.Length, data); // DBPage use cmd 0x90
         }
         #endregion LayoutEditor
 

@@ -127,7 +127,7 @@ namespace Vulcan
 			FocusVisualStyle = null;
 			Cursor = Cursors.IBeam;
 			mEditorTick.Tick += EditorHeartbeat;
-			this.SetFont(CUILib.Theme.EFont.Monospace);
+			this.SetFont(CUILib.Theme.EFont.Mono);
 			FontSize = 20;
 			var face = new Typeface(FontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
 			LMargin = (int)new FormattedText("99999", mCulture, FlowDirection.LeftToRight, face, FontSize, mbrLineNumBgrd,
@@ -494,11 +494,11 @@ namespace Vulcan
 					var newLine = new FTLine();
 					if (mCaret.Column == line.FullTextLength)
 					{
-						newLine.Runs.Add(new FTRun(new string(' ', line.LeadingSpaceCount)));
+						newLine.Runs.Add(new FTRun(new string(' ', line.LeadingSpaceCount), 0));
 					}
 					else
 					{
-						newLine.Runs.Add(new FTRun((mCaret.Column == 0 ? "" : new string(' ', line.LeadingSpaceCount)) + line.FullText.Substring(mCaret.Column)));
+						newLine.Runs.Add(new FTRun((mCaret.Column == 0 ? "" : new string(' ', line.LeadingSpaceCount)) + line.FullText.Substring(mCaret.Column), 0));
 						mLines[mCaret.Line].Delete(mCaret.Column, line.FullTextLength - mCaret.Column);
 					}
 					mLines.Insert(mCaret.Line + 1, newLine);
@@ -964,7 +964,7 @@ namespace Vulcan
 
 			for (int i = 0; i < pasteArr.Length; i++)
 			{
-				var run = new FTRun(pasteArr[i]);
+				var run = new FTRun(pasteArr[i], 0);
 				var line = i == 0 ? mLines[mCaret.Line] : new FTLine();
 
 				if (i == 0)

@@ -1289,7 +1289,7 @@ namespace Vulcan
 
 			// The resource archive is unpacked to a temporary folder and deleted again once the
 			// needed files have been taken.
-			using var za = new ZipArchive(File.OpenRead(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Vulcan.wad") ?? ""));
+			using var za = new ZipArchive(File.OpenRead("Vulcan.wad"));
 			var dir = Path.Combine(ProgramDataPath, "VulcanWad");
 			if (Directory.Exists(dir))
 				Directory.Delete(dir, true);

@@ -9,7 +9,6 @@ using WPF = System.Windows;
 
 namespace Vulcan
 {
-	using static NCCodeEnums;
 	using static DINPanel;
 
 	public class Lexer

@@ -45,7 +45,7 @@ namespace Vulcan
 
             Background = UILib.CtrlsPageBgrd;
             Style = ResUtils.GetResource("VulcanDialog") as Style;
-            Name = UILib.EVNames.RemnantCutDialog.ToString();
+            Name = UILib.EVNames.RemnantCutSettingsWnd.ToString();
          
             Loaded += SetMargin;
 

@@ -19,7 +19,6 @@ using CAMLib;
 using CUILib;
 using PelbeRex;
 using static Flux.LaserDBExchange;
-using static PelbeRex.PLCDataInterface;
 using static CUILib.UILib;
 using Toast = CUILib.Toast;
 using Path = System.IO.Path;
@@ -63,7 +62,7 @@ namespace Vulcan
           {
             // Only X, Y and Z axes get homing offsets; other axis names, or names that do not
             // parse as EAxis, are skipped.
-            if (Enum.TryParse(item.AxisName, out EAxis axis) && (axis == EAxis.XAxis || axis == EAxis.YAxis || axis == EAxis.ZAxis))
+            if (Enum.TryParse(item.AxisName, out EAxis axis) && (axis == EAxis.X || axis == EAxis.Y || axis == EAxis.Z))
               sMachine.HomingOffset.Add(new (axis, item.HomingOffset));
           }
         }
@@ -139,7 +138,7 @@ namespace Vulcan
           LaserType = plcOption.LaserType;
           HeadType = plcOption.LaserCutHeadType;
           Lib.IsNanoJointNotSupported = !plcOption.NanoJoints;
-          CAMLibLangUtils.Language = (ELangCode)Enum.Parse(typeof(ELangCode), sGenSettings.Display.LangCode.ToString());
+          CAMLibLangUtils.Language = (CAMLib.ELangCode)Enum.Parse(typeof(CAMLib.ELangCode), sGenSettings.Display.LangCode.ToString());
           // GetPLCKeysInfo must run before the loop below, which reads the controller info tables
           // it is expected to fill.
           GetPLCKeysInfo();
@@ -184,7 +183,7 @@ namespace Vulcan
           Lib.LoadingType = (byte)sGenSettings.MachineSettings.LoadingType;
           Lib.IsAxisKORDownload = sGenSettings.MachineSettings.DownloadToNC;
           Lib.ShowPLCServiceMsgs = CUILib.Experimental.ShowPLCServiceMsgs;
-          Lib.IsJFYTheme = sGenSettings.Display.ThemeType == DisplaySettings.EThemeType.JFY;
+          Lib.IsLORMETORTheme = sGenSettings.Display.ThemeType == DisplaySettings.EThemeType.LORMETOR;
           PopulateSettings(items);
         }
         return sGenSettings;
@@ -737,7 +736,7 @@ namespace Vulcan
         Console.ForegroundColor = ConsoleColor.Red;
         Console.WriteLine(msg);
         Console.ResetColor();
-        Log.Error(EModule.UI, msg);
+        Log.Error(EModule.LaserDB, msg);
         Application.Current.Shutdown();
       }
     }
@@ -864,7 +863,7 @@ namespace Vulcan
     {
       LuxPanel = new Window() { ShowInTaskbar = false, ShowActivated = false, WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize };
       // Set the Lux background color based on theme type UI screen Theme (light or dark)
-      Sys.ScreenBgrd = ThemeType == DisplaySettings.EThemeType.TMM ? new Color32(200, 200, 208) : new Color32(247, 247, 247);
+      Sys.ScreenBgrd = ThemeType == DisplaySettings.EThemeType.OBVIBEX ? new Color32(200, 200, 208) : new Color32(247, 247, 247);
       LuxPanel.Deactivated += (s, t) =>
       {
         // Ensure LuxPanel remains Topmost.  Can get behind MessageBox
@@ -1072,19 +1071,19 @@ namespace Vulcan
       string KORFilePath = Path.Combine(CAMLib.Lib.ProgramDataPath, "AXIS.KOR");
       if (!File.Exists(KORFilePath))
         msg = CUILib.EMsg.KORFileMissing.X();
-      else if (Machine.ControllerStatus != EControllerStatus.Ok)
-        msg = CUILib.EMsg.KORFailedControllerNotReady.X();
+      else if (Machine.ControllerStatus != EControllerStatus.Idle)
+        msg = CUILib.EMsg.KORDownloadErr2.X();
       if (!string.IsNullOrWhiteSpace(msg))
       {
         PromptBox.Alert(msg, owner, false, PromptBox.EType.Error);
-        Log.Error(EModule.Hardware, msg);
+        Log.Error(EModule.MachineComm, msg);
         return;
       }
-      // KOR download needs AXIS.KOR in the program data folder and a controller reporting Ok;
+      // KOR download needs AXIS.KOR in the program data folder and an idle controller;
       // otherwise an error is shown and nothing is sent.
-      msg = Machine.LoadKOR(KORFilePath).Failed ? CUILib.EMsg.KORFileLoadFailed.X() : CUILib.EMsg.KORLoadCompleted.X();
-      PromptBox.Alert(msg, owner, false, PromptBox.EType.Information);
-      Log.Info(EModule.Hardware, msg);
+      msg = Machine.LoadKOR(KORFilePath).Failed ? CUILib.EMsg.KORDownloadErr.X() : CUILib.EMsg.KORDownloadDone.X();
+      PromptBox.Alert(msg, owner, false, PromptBox.EType.Info);
+      Log.Info(EModule.MachineComm, msg);
     }
 
 
@@ -1095,24 +1094,24 @@ namespace Vulcan
       Type ty;
       string[] names;
       string fileName = "";
-      // Themes other than TMM, TCN and JFY leave the file name empty, so the path resolves to the
+      // Themes other than these three leave the file name empty, so the path resolves to the
       // Res folder itself.
       switch (sGenSettings.Display.ThemeType)
       {
-        case DisplaySettings.EThemeType.TMM:
-          // IsTMMTheme is only ever set to true here.
-          Lib.IsTMMTheme = true;
+        case DisplaySettings.EThemeType.OBVIBEX:
+          // IsOBVIBEXTheme is only ever set to true here.
+          Lib.IsOBVIBEXTheme = true;
           fileName = "UI/TMM.thm";
           break;
-        case DisplaySettings.EThemeType.TCN:
+        case DisplaySettings.EThemeType.FENVATOR:
           fileName = "UI/TCN.thm";
           break;
-        case DisplaySettings.EThemeType.JFY:
+        case DisplaySettings.EThemeType.LORMETOR:
           fileName = "UI/JFY.thm";
           break;
       }
 
-      var res = new ZipResource("Vulcan.wad");
+      var res = new CAMLib.ZipResource("Vulcan.wad");
       lines = res.Open(Path.Combine("Res", fileName ?? "")).ReadAllLines();
       ini = new IniFile(lines, "Brushes");
       ty = typeof(CUILib.UILib);

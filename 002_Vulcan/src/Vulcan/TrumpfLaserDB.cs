@@ -524,7 +524,7 @@ namespace Vulcan {
                 foreach (var propInfo in obj.GetType().GetProperties()) {
                     // This test uses the short CLR type name, for example "Double" for double.
                     // Enum-typed and float-typed properties do not match it.
-                    if (!mPrimitives.Contains(propInfo.PropertyType.Name)) break;
+                    if (!mPrimitives.Contains(propInfo.PropertyType.Name)) continue;
 
                     var attr = propInfo.GetCustomAttribute<LTTPFieldIdAttribute>();
                     // StrID is converted with Convert.ToInt16. A value outside -32768..32767

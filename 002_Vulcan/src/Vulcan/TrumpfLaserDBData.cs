@@ -168,6 +168,23 @@ namespace Vulcan
             S5Point0,
         }
 
+        public enum SaveLocation { Main, Defaults = 1, TrumpfDefaults = 2 }
+
+        /// <summary>
+        /// Reads an .lttBin file, or an LDM XML after building its .lttBin in Lib.LDMPath.
+        /// </summary>
+        public TrumpfLaserDBData(string path, bool computeSTAMM = false, bool importOrUpdate = false)
+        {
+            LTTDatum = new();
+            OriginalLTTDatum = new();
+            RampCycleDatum = new();
+            RuleDatum = new();
+            if (Path.GetExtension(path).Equals(".xml", StringComparison.OrdinalIgnoreCase))
+                path = ConstructBinFile(path);
+            ReadBinFile(path, computeSTAMM);
+            OriginalLTTDatum.AddRange(LTTDatum);
+        }
+
 		public List<LTTData> LTTDatum { get; set; }
 
         public List<LTTData> OriginalLTTDatum { get; set; }
@@ -232,6 +249,8 @@ namespace Vulcan
         /// rules, the unfiltered OriginalLTTDatum pages and ramp cycles, in that order. saveId 1
         /// and 2 pick the defaults files, and any other value picks the main data file.
         /// </summary>
+        public void Save(SaveLocation location) => Save((int)location);
+
         public void Save(int saveId = 0)
         {
             string saveFile = Lib.LTTDataPath;

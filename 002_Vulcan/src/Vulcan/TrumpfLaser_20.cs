@@ -746,4 +746,79 @@ namespace Vulcan
         }
     }
 
+    // Controller P-field ids of the LTT groups in this file, numbered like PierceNormal's 70xx/71xx/72xx
+    // fields (see LTTData.mSTAMMIds): gentle 73xx/74xx, levels 75xx/76xx, vaporize 79xx, dot marking 80xx.
+    // Vaporize and Marking reuse the gentle-pierce ids of the same name.
+    public enum ELTTParameters_20
+    {
+        FocusLineSettingValue = 7400, PiercingTime = 7401, RampCycleNumber = 7402, NozzleDistance = 7403,
+        BlowoutTimeAfterPierce = 7404, GasType = 7405, GasPressure = 7406, PierceSensors = 7407,
+        LateralAirBlast = 7408, LateralAirBlastPressure = 7410, FocusDiameter = 7411, OilSpray = 7413,
+        PiercingMode = 7414, Varimode = 7416,
+
+        WithOutSensorPiercingTime = 7300, WithOutSensorNozzleDistance = 7302, WithOutSensorBlowoutTimeAfterPierce = 7303,
+        WithOutSensorGasType = 7304, WithOutSensorGasPressure = 7305, WithOutSensorOilSpray = 7306,
+
+        Level2FocusLineSettingValue = 7500, Level2PiercingTime = 7501, Level2RampCycleNumber = 7502, Level2NozzleDistance = 7503,
+        Level2BlowoutTimeAfterPierce = 7504, Level2GasType = 7505, Level2GasPressure = 7506, Level2PierceSensors = 7507,
+        Level2LateralAirBlast = 7508, Level2LateralAirBlastPressure = 7510, Level2FocusDiameter = 7511, Level2OilSpray = 7512,
+        Level2Varimode = 7514,
+
+        Level3FocusLineSettingValue = 7600, Level3PiercingTime = 7601, Level3RampCycleNumber = 7602, Level3NozzleDistance = 7603,
+        Level3BlowoutTimeAfterPierce = 7604, Level3GasType = 7605, Level3GasPressure = 7606, Level3PierceSensors = 7607,
+        Level3LateralAirBlast = 7608, Level3LateralAirBlastPressure = 7610, Level3FocusDiameter = 7611, Level3OilSpray = 7612,
+        Level3Varimode = 7614,
+
+        LaserPower = 7900, GatingFrequency = 7901, Speed = 7902, MaximumPulsePower = 7903, EvaporatingTime = 7904,
+        SpeedLowerLimit = 7905, LaserPowerLowerLimit = 7906, GatingFrequencyLowerLimit = 7907,
+
+        OnPointFocusDiameter = 8000, MarkingMaximumPulsePower = 8001, DM_Varimode = 8002, MarkingPower = 8003,
+        MarkingGatingFrequency = 8004, MarkingSpeed = 8005, MarkingGasType = 8006, MarkingGasPressure = 8007,
+        MarkingPiercingTime = 8008, MarkingRampCycleNumber = 8009, MarkingNozzleDistance = 8010, PointGasType = 8011,
+        PointGasPressure = 8012, PointNozzleDistance = 8013,
+    }
+
+    public enum ELTTParameters
+    {
+        ENozzleType = 8200,
+    }
+
+    // STAMM parameter numbers: mSTAMMIds of the element's P-field where it has one, otherwise free numbers.
+    public enum ETrumpfElement
+    {
+        PG_FocusPosition = 2180, PG_Time = 2190, PG_Ramp = 2200, PG_NozzleDistance = 2210, PG_BlowOutTime = 2220,
+        PG_GasType = 2230, PG_GasPressure = 2240, PG_PierceSensor = 2250, PG_LateralAirBlast = 2260,
+        PG_LateralAirBlastPressure = 3010, PG_FocusDiameter = 3080, PG_OilSpray = 3700, PG_PiercingMode = 3980,
+        PG_Varimode = 4887,
+        PG_WithOutSensorPiercingTime = 650, PG_WithOutSensorNozzleDistance = 670, PG_WithOutSensorBlowoutTimeAfterPierce = 680,
+        PG_WithOutSensorGasType = 690, PG_WithOutSensorGasPressure = 700, PG_WithOutSensorOilSpray = 710,
+
+        PGLevel2_FocusPosition = 3710, PGLevel2_Time = 3720, PGLevel2_Ramp = 3730, PGLevel2_NozzleDistance = 3740,
+        PGLevel2_BlowOutTime = 3750, PGLevel2_GasType = 3760, PGLevel2_GasPressure = 3770, PGLevel2_PierceSensor = 3780,
+        PGLevel2_LateralAirBlast = 3790, PGLevel2_LateralAirBlastPressure = 3810, PGLevel2_FocusDiameter = 3820,
+        PGLevel2_OilSpray = 3830, PGLevel2_Varimode = 4888,
+
+        PGLevel3_FocusPosition = 3840, PGLevel3_Time = 3850, PGLevel3_Ramp = 3860, PGLevel3_NozzleDistance = 3870,
+        PGLevel3_BlowOutTime = 3880, PGLevel3_GasType = 3890, PGLevel3_GasPressure = 3900, PGLevel3_PierceSensor = 3910,
+        PGLevel3_LateralAirBlast = 3920, PGLevel3_LateralAirBlastPressure = 3940, PGLevel3_FocusDiameter = 3950,
+        PGLevel3_OilSpray = 3960, PGLevel3_Varimode = 4889,
+
+        VP_Power = 720, VP_Frequency = 730, VP_Speed = 740, VP_MaximumPower = 750, VP_Time = 760,
+        VP_SpeedLowerLimit = 770, VP_LaserPowerLowerLimit = 780, VP_GatingFrequencyLowerLimit = 790,
+        VP_GasType = 5100, VP_GasPressure = 5110, VP_FocusPosition = 5120, VP_NozzleDistance = 5130,
+        VP_FocusDiameter = 5140, VP_Varimode = 5150, VP_LateralAirBlast = 5160, VP_LateralAirBlastPressure = 5170,
+
+        MA_Power = 5200, MA_Frequency = 5210, MA_Speed = 5220, MA_GasType = 5230, MA_GasPressure = 5240,
+        MA_MaximumPower = 5250, MA_FocusPosition = 5260, MA_NozzleDistance = 5270, MA_FocusDiameter = 5280,
+        MA_Varimode = 5290, MA_SpeedLowerLimit = 5300, MA_LaserPowerLowerLimit = 5310, MA_GatingFrequencyLowerLimit = 5320,
+
+        DM_OnPointFocusDiameter = 800, DM_MarkingMaximumPulsePower = 810, DM_Vari_mode = 820, DM_MarkingPower = 830,
+        DM_MarkingGatingFrequency = 840, DM_MarkingSpeed = 850, DM_MarkingGasType = 860, DM_MarkingGasPressure = 5400,
+        DM_MarkingPiercingTime = 2360, DM_MarkingRampCycleNumber = 2370, DM_MarkingNozzleDistance = 2400,
+        DM_PointGasType = 3030, DM_PointGasPressure = 5410, DM_PointNozzleDistance = 4893,
+        DM_FocusPosition = 5420, DM_LateralAirBlast = 5430, DM_LateralAirBlastPressure = 5440,
+
+        CuttingHead = 940,
+    }
+
 }
