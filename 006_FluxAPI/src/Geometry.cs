@@ -84,7 +84,7 @@ namespace Flux.API
 	}
 
 	// Axis-aligned 2D box; Empty is inverted so that unions (+) with it give the other box
-	public struct Bound2
+	public partial struct Bound2
 	{
 		public float XMin, YMin, XMax, YMax;
 

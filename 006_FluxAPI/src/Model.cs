@@ -73,7 +73,7 @@ namespace Flux.API
 		public string GenerateCode(string ncFile) => Q.GenerateCode(ncFile);
 	}
 
-	public class Part
+	public partial class Part
 	{
 		internal readonly global::Flux.Part Q;
 

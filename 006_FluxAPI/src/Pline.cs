@@ -5,7 +5,7 @@ using System.Linq;
 namespace Flux.API
 {
 	// A line from A to B, or an arc from A to B about Center (a full circle when A == B)
-	public struct Segment
+	public partial struct Segment
 	{
 		public Point2 A, B, Center;
 		readonly bool mCurved, mCCW;
