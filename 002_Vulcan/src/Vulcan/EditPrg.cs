@@ -118,7 +118,7 @@ public class EditPrg : Window
 
 	void OnClick(int id)
 	{
-		switch ((ECmd)id)
+		switch (Enum.Parse<ECmd>(mToolbar!.Cmds[id].Split('.')[1]))
 		{
 		case Cancel: Close(); break;
 

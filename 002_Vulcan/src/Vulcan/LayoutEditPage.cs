@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime;
 using System.Windows;
 using System.Windows.Controls;
@@ -22,9 +25,9 @@ internal class LayoutEditpage : Window
     public LayoutEditpage(Flux.API.Layout lyt, bool iJob)
     {
         mLayout = lyt;
-        // Part-mode toolbar commands; the first slot is Edit when opened for a job and Settings
-        // otherwise, and the rest are shared by both.
-        mPartCmds = [ iJob ? ECmd.Edit : ECmd.Settings, ECmd.MoveInsert, ECmd.RotateInsert, ECmd.PartStepSize,
+        // Part-mode toolbar commands; the first slot is Edit (back to the job settings) when opened
+        // for a job and the layout settings otherwise, and the rest are shared by both.
+        mPartCmds = [ iJob ? ECmd.Edit : ECmd.PartSettings, ECmd.MoveInsert, ECmd.RotateInsert, ECmd.PartStepSize,
             ECmd.Toggle, ECmd.Delete, ECmd.Renest, ECmd.PartSettings, ECmd.LaserDB];
         Left = Top = 0; // bcos the window has no width or height and MacToolbars dance around
         Background = UILib.MacInfoTabBgrd;
@@ -111,6 +114,12 @@ internal class LayoutEditpage : Window
                 miLaserDBDirty = lsrWin.IsDirty;
                 break;
             }
+            case ECmd.Edit:
+                // Job only: the layout goes to its file, which HomePage hands back to JobSettings
+                // (UpdateJobLayout) when this window closes.
+                mEditor.Layout.Save();
+                CloseWin();
+                break;
             // These two are only for JobLayout. LayoutFactory doesn't have these commands
             case ECmd.Back:
                 CancelAppMode();

@@ -22,7 +22,7 @@ namespace Vulcan
         /// </summary>
         public SaveAsDialog()
         {
-            Name = UILib.EVNames.SaveDialog.ToString();
+            Name = UILib.EVNames.SaveAsDlg.ToString();
 
             if (Experimental.IsSingleBorderActive)
                 WindowStyle = WindowStyle.None;

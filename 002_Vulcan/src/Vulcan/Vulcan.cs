@@ -178,7 +178,7 @@ namespace Vulcan
                                         "G1 X0",
                                         "G1 Y0",
                                     };
-                                    Log.Info(Log.EModule.WIN, $"Rectangle program of dimension X: {paramValues[0].Item2}, Y: {paramValues[1].Item2} is added");
+                                    Log.Info(Log.EModule.Program, $"Rectangle program of dimension X: {paramValues[0].Item2}, Y: {paramValues[1].Item2} is added");
                                 }
 
                                 else if (isCircle)
@@ -187,7 +187,7 @@ namespace Vulcan
                                     {
                                         $"G2 X{x} Y{y} I{paramValues[2].Item2} J{paramValues[3].Item2}",
                                     };
-                                    Log.Info(Log.EModule.WIN, $"Circle program of dimension X: {paramValues[0].Item2}, Y: {paramValues[1].Item2},"
+                                    Log.Info(Log.EModule.Program, $"Circle program of dimension X: {paramValues[0].Item2}, Y: {paramValues[1].Item2},"
                                                             + $" I: {paramValues[2].Item2}, J: {paramValues[3].Item2} is added");
                                 }
 
@@ -264,7 +264,7 @@ namespace Vulcan
                 }
 
                 File.WriteAllLines(filepath, lines);
-                Log.Info(Log.EModule.WIN, $"Program: {filepath} created");
+                Log.Info(Log.EModule.Program, $"Program: {filepath} created");
                 mSaveDlg.Close();
                 Close();
             }

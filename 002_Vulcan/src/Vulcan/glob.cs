@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using static CAMLib.Helper;
 using CAMLib;
 using Flux.API;
 using System.Windows;
 using System.Linq;
-using Vulcan.uLib;
 using CUILib;
-using CUILib.dlg;
 
 namespace Vulcan {
     /// <summary>
