@@ -290,12 +290,8 @@ internal class LayoutEditpage : Window
                 };
                     mSlicelineDlg.Closed += (s, t) => mSlicelineDlg.OnToolBarClicked -= OnSlicelineDlgToolBarClicked;
                     mSlicelineDlg.OnToolBarClicked += OnSlicelineDlgToolBarClicked;
-                    // The flag is reset before showing; Show does not block, so this check only
-                    // sees moves made before it returns.
                     mMoveSliceLineErr = false;
                     mSlicelineDlg.Show();
-                    if (mMoveSliceLineErr)
-                        PromptBox.Alert(EMsg.MoveSliceLineErr.X(), null, false, PromptBox.EType.Warning);
                     break;
 
                 case ECmd.PartSettings:
@@ -453,6 +449,9 @@ internal class LayoutEditpage : Window
     {
         ECmd cmd = mSliceCmds[i];
         ExecuteCmd(cmd, mSlicelineDlg.ToolbarPosition);
+        // Show does not block, so a refused move is reported here, after each move.
+        if (mMoveSliceLineErr)
+            PromptBox.Alert(EMsg.MoveSliceLineErr.X(), null, false, PromptBox.EType.Warning);
     }
     void OnToolBarClicked(ECmd a)
     {

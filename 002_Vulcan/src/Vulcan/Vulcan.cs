@@ -10,6 +10,7 @@ using static System.Windows.Forms.LinkLabel;
 using System.Windows.Media;
 using System.Collections.Generic;
 using System;
+using static System.FormattableString;
 
 namespace Vulcan
 {
@@ -173,8 +174,8 @@ namespace Vulcan
                                     // itself when the block starts at (0,0).
                                     newLines = new()
                                     {
-                                        $"G1 X{x}",
-                                        $"G1 Y{y}",
+                                        Invariant($"G1 X{x}"),
+                                        Invariant($"G1 Y{y}"),
                                         "G1 X0",
                                         "G1 Y0",
                                     };
@@ -185,7 +186,7 @@ namespace Vulcan
                                 {
                                     newLines = new()
                                     {
-                                        $"G2 X{x} Y{y} I{paramValues[2].Item2} J{paramValues[3].Item2}",
+                                        Invariant($"G2 X{x} Y{y} I{paramValues[2].Item2} J{paramValues[3].Item2}"),
                                     };
                                     Log.Info(Log.EModule.Program, $"Circle program of dimension X: {paramValues[0].Item2}, Y: {paramValues[1].Item2},"
                                                             + $" I: {paramValues[2].Item2}, J: {paramValues[3].Item2} is added");
@@ -226,9 +227,6 @@ namespace Vulcan
 
         void OnOkCancelClicked(bool ok)
         {
-            // The scratch file is deleted on both OK and Cancel, before the target file is
-            // written. It is not recreated if the user goes back to the save dialog.
-            File.Delete(mFilepath);
             if(ok)
             {
                 string filename = mSaveDlg.FilePath;
@@ -265,6 +263,9 @@ namespace Vulcan
 
                 File.WriteAllLines(filepath, lines);
                 Log.Info(Log.EModule.Program, $"Program: {filepath} created");
+                // The scratch file goes only with the page: AddCycle reads it again while the
+                // page stays open.
+                File.Delete(mFilepath);
                 mSaveDlg.Close();
                 Close();
             }
