@@ -417,8 +417,8 @@ namespace CAMLib {
                 // Segments made from marking text do not advance the running segment counter.
                 void AddSegment (Segment s, bool iNotG253 = true) {
                     var call = new Call(progNum, lineNum, 0);
-                    // G0 moves are always stored as traverse whatever the current segment type.
-                    var ncSeg = Drawing.AddSegment(s, g == 0 ? NCDrawing.ESegmentType.Traverse : mSegmentType, mSegsCnt, call, contourCnt);
+                    // G0 moves are always stored as traverse whatever the current segment type; marking text is not a move.
+                    var ncSeg = Drawing.AddSegment(s, g == 0 && iNotG253 ? NCDrawing.ESegmentType.Traverse : mSegmentType, mSegsCnt, call, contourCnt);
                     ncSeg.IsCWCircle = s.IsCircle && g == 2;
                     segments.Add(ncSeg);
 
@@ -464,10 +464,10 @@ namespace CAMLib {
                 else if (line.StartsWith("TC_WRITE")) {
                     var val = line.Split('[')[1].Split(';');
                     if (!mMarkTxt.IsBlank()) {
-                        var xy = new Flux.Point2(mPrevPt.X, mPrevPt.Y);
+                        var xy = new Point2(mPrevPt.X, mPrevPt.Y);
                         // Text height is the given value scaled by 0.75 and its angle is converted
                         // from degrees to radians.
-                        Flux.Pline[] texts = new Flux.E2Text(mMarkTxt, xy, val[0].ToDouble() * 0.75, "simplex", val[1].ToDouble().D2R(), false).Plines.ToArray();
+                        Pline[] texts = new Flux.E2Text(mMarkTxt, xy, val[0].ToDouble() * 0.75, "simplex", val[1].ToDouble().D2R(), false).Plines.ToArray();
                         var plines = new List<Pline>();
                         foreach (var text in texts) {
                             var pline = text;

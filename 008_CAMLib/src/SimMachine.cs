@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using Flux.API;
 using static CAMLib.NCDrawing;
 
