@@ -11,9 +11,9 @@ using System.Text;
 
 namespace Flux
 {
-	// Text form of an object graph: objects as { Member = value ... } over their public fields and
+	// Text form of an object graph: objects as { Member = value ... } over their public fields (but [NonSerialized] ones) and
 	// read/write properties, lists and arrays as [ value ... ], dictionaries as [ key = value ... ],
-	// scalars (numbers, enums, strings, dates) as quoted invariant text, null as null. A value whose
+	// scalars (numbers, enums, strings, dates, polylines) as quoted invariant text, null as null. A value whose
 	// type is not the declared one is preceded by (its type name).
 	public static class AuCurl
 	{
@@ -43,12 +43,12 @@ namespace Flux
 			return v;
 		}
 
-		static bool IsScalar(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(TimeSpan) || t == typeof(Guid);
+		static bool IsScalar(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(TimeSpan) || t == typeof(Guid) || t == typeof(API.Pline);
 		static string TypeName(Type t) => t.FullName + ", " + t.Assembly.GetName().Name;
 		static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : GenericArgs(t, typeof(IList<>))?[0] ?? typeof(object);
 		static Type[] GenericArgs(Type t, Type generic) => t.GetInterfaces().Append(t).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == generic)?.GetGenericArguments();
 
-		static IEnumerable<MemberInfo> Members(Type t) => t.GetFields(BindingFlags.Public | BindingFlags.Instance).Cast<MemberInfo>()
+		static IEnumerable<MemberInfo> Members(Type t) => t.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => !f.IsNotSerialized).Cast<MemberInfo>()
 			.Concat(t.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0));
 		static Type MemberType(MemberInfo m) => m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
 
@@ -114,6 +114,7 @@ namespace Flux
 			if (t == typeof(DateTime)) return DateTime.Parse(s, Inv, DateTimeStyles.RoundtripKind);
 			if (t == typeof(TimeSpan)) return TimeSpan.Parse(s, Inv);
 			if (t == typeof(Guid)) return Guid.Parse(s);
+			if (t == typeof(API.Pline)) return new API.Pline(s);
 			return Convert.ChangeType(s, t, Inv);
 		}
 
