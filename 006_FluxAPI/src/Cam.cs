@@ -106,7 +106,7 @@ namespace Flux.API
 	{
 		internal readonly global::Flux.Drawing2 Q;
 
-		Drawing2(global::Flux.Drawing2 q) => Q = q;
+		internal Drawing2(global::Flux.Drawing2 q) => Q = q;
 		internal static Drawing2 Wrap(global::Flux.Drawing2 q) => q is null ? null : new Drawing2(q);
 
 		public Size2 Size => Q.Size;

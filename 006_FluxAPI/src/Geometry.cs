@@ -230,10 +230,11 @@ namespace Flux.API
 		public static Color32 Transparent => new(0, 0, 0, 0);
 	}
 
-	public struct DRange
+	public partial struct DRange
 	{
 		public double Min, Max;
 		public DRange(double min, double max) { Min = min; Max = max; }
+		internal DRange(DRange q) => this = q;
 	}
 
 	public struct Size3
