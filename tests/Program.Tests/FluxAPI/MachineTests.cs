@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Program.Tests.FluxAPI;
 
+[Collection("Flux data dir")]
 public class MachineTests
 {
     [Fact]
