@@ -140,7 +140,7 @@ namespace Vulcan
             new TextBlock() { Text = str, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(20, 0, 20, 0) }, row, col);
 
         void AddCell(UIElement elem, int row, int col) {
-            if(Settings.ThemeType != EThemeType.Vulcan && elem is ComboBox)
+            if(Settings.ThemeType != DisplaySettings.EThemeType.OBVIBEX && elem is ComboBox)
                 (elem as ComboBox).BorderThickness = new Thickness(0);
             SetColumn(elem, col);
             SetRow(elem, row);

@@ -425,11 +425,11 @@ namespace Vulcan
                                 {
                                     // hide "common" table
                                     lastTab.Visibility = Visibility.Collapsed;
-                                    tag = lastTab.Parent.As<TabControl>().Parent.As<TabItem>();
+                                    tag = (lastTab.Parent as TabControl).Parent as TabItem;
                                     if (tag == null && isCutTab)
                                     {
-                                        var dockPanel = lastTab.Parent.As<TabControl>().Parent.As<DockPanel>();
-                                        tag = dockPanel.Parent.As<TabItem>();
+                                        var dockPanel = (lastTab.Parent as TabControl).Parent as DockPanel;
+                                        tag = dockPanel.Parent as TabItem;
                                     }
                                 }
                                 DrawCommonTables(CurrentPage.Id, common, tag, o.Length > 2);
@@ -564,7 +564,7 @@ namespace Vulcan
                 if (string.IsNullOrEmpty(mTable) || mRefTables == null || !mRefTables.First().S.Name.StartsWith(mTable))
                 {
                     PromptBox.Alert(EMsg.InvalidTable.X(), this);
-                    Log.Info(Log.EModule.DB, $"Invalid table of name : {mTable}");
+                    Log.Info(Log.EModule.LaserDB, $"Invalid table of name : {mTable}");
                 }
                 else
                 {
@@ -752,7 +752,7 @@ namespace Vulcan
                 case ECmd.DeletePage:
                     {
                         if (CurrentPage == null || !PromptBox.AskYesNo(EMsg.ConfirmDelete.X())) return;
-                        Log.Info(Log.EModule.DB, "Deleted page : " + CurrentPage.Name);
+                        Log.Info(Log.EModule.LaserDB, "Deleted page : " + CurrentPage.Name);
                         DBBook.Delete(CurrentPage);
                         iDBModified = true;
                         // When the last page is deleted, the view is rebuilt without the selector
@@ -774,7 +774,7 @@ namespace Vulcan
                         {
                             var sel = pd.SelectedFiles.First();
                             Settings.CutMac.ImportVulcanLaserDB(sel);
-                            Log.Info(Log.EModule.LaserMaster, "Imported file: " + sel);
+                            Log.Info(Log.EModule.LaserDB, "Imported file: " + sel);
                             // Import replaces the book on disk, so this view is closed and a new
                             // one opens on the chosen file. Unsaved edits here are dropped without
                             // a prompt.
@@ -800,10 +800,10 @@ namespace Vulcan
                         {
                             var path = Path.Combine(folder, file.Name);
                             file.CopyTo(path);
-                            Log.Info(Log.EModule.DB, "Exported file : " + path);
+                            Log.Info(Log.EModule.LaserDB, "Exported file : " + path);
                         }
                         PromptBox.Alert(EMsg.LaserDBExported.X(folder), null, false, PromptBox.EType.Success);
-                        Log.Info(Log.EModule.LaserMaster, "Laser DB exported");
+                        Log.Info(Log.EModule.LaserDB, "Laser DB exported");
                     }
                     break;
                 case ECmd.RestoreDefaults:
@@ -837,7 +837,7 @@ namespace Vulcan
                                             // If the current page has no matching default page,
                                             // nothing happens.
                                             CurrentPage.Tables = GetTables(defPage);
-                                            Log.Info(Log.EModule.LaserMaster, "Restore to Vulcan defaults - Current LTT page : " + CurrentPage.Name);
+                                            Log.Info(Log.EModule.LaserDB, "Restore to Vulcan defaults - Current LTT page : " + CurrentPage.Name);
                                         }
                                     }
                                     else
@@ -848,7 +848,7 @@ namespace Vulcan
                                         DBBook.Pages.Clear();
                                         DefaultDBBook.LaserDBBook.Pages.ForEach(x => DBBook.Pages.Add(CopyPage(x)));
                                         CurrentPage = DBBook.Pages.FirstOrDefault(x => x.Id == CurrentPage.Id);
-                                        Log.Info(Log.EModule.LaserMaster, "Restore to Vulcan defaults - ALL LTT pages of file : " + Lib.LTTDefaultsDataPath);
+                                        Log.Info(Log.EModule.LaserDB, "Restore to Vulcan defaults - ALL LTT pages of file : " + Lib.LTTDefaultsDataPath);
                                     }
                                 }
                                 else
@@ -862,7 +862,7 @@ namespace Vulcan
                                         if (defPage != null)
                                         {
                                             CurrentPage.Tables = GetTables(defPage);
-                                            Log.Info(Log.EModule.LaserMaster, "Restore to Trumpf defaults - Current LTT page : " + CurrentPage.Name);
+                                            Log.Info(Log.EModule.LaserDB, "Restore to Trumpf defaults - Current LTT page : " + CurrentPage.Name);
                                         }
                                     }
                                     else
@@ -870,7 +870,7 @@ namespace Vulcan
                                         DBBook.Pages.Clear();
                                         TrumpfDefaultDBBook.LaserDBBook.Pages.ForEach(x => DBBook.Pages.Add(CopyPage(x)));
                                         CurrentPage = DBBook.Pages.FirstOrDefault(x => x.Id == CurrentPage.Id);
-                                        Log.Info(Log.EModule.LaserMaster, "Restore to Trumpf defaults - ALL LTT pages of file : " + Lib.LTTDefaultsDataPath);
+                                        Log.Info(Log.EModule.LaserDB, "Restore to Trumpf defaults - ALL LTT pages of file : " + Lib.LTTDefaultsDataPath);
                                     }
                                 }
 
@@ -917,7 +917,7 @@ namespace Vulcan
                                         // saved defaults instance.
                                         defPage.Tables = CurrentPage.Tables.ToList();
                                     }
-                                    Log.Info(Log.EModule.LaserMaster, "Save to Vulcan defaults - Current LTT page : " + CurrentPage.Name);
+                                    Log.Info(Log.EModule.LaserDB, "Save to Vulcan defaults - Current LTT page : " + CurrentPage.Name);
 
                                 }
                                 else
@@ -926,7 +926,7 @@ namespace Vulcan
                                     // the defaults book.
                                     DefaultDBBook.LaserDBBook.Pages.Clear();
                                     DBBook.Pages.ForEach(x => DefaultDBBook.LaserDBBook.Pages.Add(CopyPage(x)));
-                                    Log.Info(Log.EModule.LaserMaster, "Save to Vulcan defaults - ALL LTT pages");
+                                    Log.Info(Log.EModule.LaserDB, "Save to Vulcan defaults - ALL LTT pages");
                                 }
 
                                 DefaultDBBook.Save(false);
@@ -1000,7 +1000,7 @@ namespace Vulcan
                             Settings.LaserBook = mLaserdb.LaserDBBook;
 
                             mDCAdb.Save(false);
-                            Log.Info(Log.EModule.DB, "Saved to DB file");
+                            Log.Info(Log.EModule.LaserDB, "Saved to DB file");
 
                             Settings.CutMac.ImportVulcanLaserDB(Path.Combine(Lib.ProgramDataPath, Lib.CNCName + "\\LaserMaster.config"));
                         }

@@ -11,16 +11,6 @@ using System.Windows.Media;
 
 namespace Vulcan
 {
-    public enum ELaserMsg
-    {
-        Material,
-        Thickness,
-        NozzleDiameter,
-        GasType,
-        SurfaceTreatment,
-        Film
-    }
-
     internal class LaserMethods : UserControl
     {
         public LaserMethods(bool iPortrait)

@@ -8,6 +8,7 @@ using System.Windows.Shapes;
 using Flux.API;
 using CAMLib;
 using LaserTableConfigurator;
+using LaserDBPage = LaserTableConfigurator.LaserDBPage;
 using CUILib;
 using System.IO;
 
@@ -282,12 +283,12 @@ namespace Vulcan
                 }
 
                 //常规,气体种类
-                if (ncCut.Acceleration == EAcceleration.No)
+                if (ncCut.Acceleration == EAcceleration.Normal)
                 {
                     gasType = (int)LTTData.GeneralCut.GasType;
                 }
                 //减速,气体种类
-                else if (ncCut.Acceleration == EAcceleration.Slower)
+                else if (ncCut.Acceleration == EAcceleration.Reduced)
                 {
                     gasType = (int)LTTData.GeneralCut.ReducedGasType;
                 }
@@ -307,8 +308,8 @@ namespace Vulcan
             }
             else
             {
-                bool isSpecial = ncCut.Process == ECutProcess.Special1 || ncCut.Process == ECutProcess.Special2;
-                // For Special1 and Special2, Substring(7) drops the first seven characters of the
+                bool isSpecial = ncCut.Process == ECutProcess.SpecialCutting || ncCut.Process == ECutProcess.SpecialMarking;
+                // For SpecialCutting and SpecialMarking, Substring(7) drops the first seven characters of the
                 // enum name to form the table prefix.
                 var process = isSpecial ? ncCut.Process.ToString().Substring(7) : ncCut.Process.ToString();
                 var cmTab = LaserPage.Tables.FirstOrDefault((a) =>
@@ -413,7 +414,7 @@ namespace Vulcan
 
             var mach = Settings.Machine;
 
-            if (mach.ControllerStatus == EControllerStatus.Unknown)
+            if (mach.ControllerStatus == EControllerStatus.Demo)
             {
                 mRunningTimeTB.Text = "0 min";
             }

@@ -161,7 +161,7 @@ namespace Vulcan
 				}
 				else
 				{
-					PromptBox.Alert ( ETxt.ResetWrongPwd.X ( ), type: PromptBox.EType.Error );
+					PromptBox.Alert ( ETxt.ResetWrongPwd.X ( ), iWarn: PromptBox.EType.Error );
 					return;
 				}
 			}

@@ -363,7 +363,7 @@ public class TrumpfLaserDBView : Window
                 mLaserDBViewSettings.ModifiedLTTDatum.Add(trumpfLaserDB);
                 mLaserDBPanel.Children.Clear();
                 SetLaserDBContent("", false);
-                Log.Info(Log.EModule.UI_CONTROL, "Deleted page : " + trumpfLaserDB.Name);
+                Log.Info(Log.EModule.LaserDB, "Deleted page : " + trumpfLaserDB.Name);
                 // Selecting the same index after removal shows the table that followed the deleted
                 // one.
                 mTechData.SelectedIndex = idx;
@@ -410,7 +410,7 @@ public class TrumpfLaserDBView : Window
                     if (!IsActive)
                         break;
                     PromptBox.Alert(EMsg.FileImported.X(Path.GetFileName(fName)), this, false, PromptBox.EType.Info);
-                    Log.Info(Log.EModule.UI_CONTROL, "Imported file : " + fName);
+                    Log.Info(Log.EModule.LaserDB, "Imported file : " + fName);
                 }
                 else
                 {
@@ -465,7 +465,7 @@ public class TrumpfLaserDBView : Window
                     {
                         var file = Path.Combine(destPath, f.Name);
                         f.CopyTo(file);
-                        Log.Info(Log.EModule.TOOL_DEFINITION, "Exported file: " + file);
+                        Log.Info(Log.EModule.LaserDB, "Exported file: " + file);
                     }
 
                     Activate();
@@ -729,7 +729,7 @@ public class TrumpfLaserDBView : Window
                         Settings.LaserDBData = mTrumpfLaserDBData;
                         Settings.ExportTrumpfLTT();
                         Toast.Kill();
-                        Log.Info(Log.EModule.TOOL_DEFINITION, "Saved to file : " + Lib.LTTDataPath);
+                        Log.Info(Log.EModule.LaserDB, "Saved to file : " + Lib.LTTDataPath);
                     }
                     else
                     {
@@ -740,7 +740,7 @@ public class TrumpfLaserDBView : Window
                         Settings.LaserDBData = new TrumpfLaserDBData(Lib.LTTDataPath, true, false);
                         Settings.ExportTrumpfLTT();
                         Toast.Kill();
-                        Log.Info(Log.EModule.TOOL_DEFINITION, "Changes are reverted.");
+                        Log.Info(Log.EModule.LaserDB, "Changes are reverted.");
                     }
                 }
 

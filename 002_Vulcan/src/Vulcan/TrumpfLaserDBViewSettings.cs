@@ -25,8 +25,6 @@ public class TrumpfLaserDBViewSettings : Grid
 
     private readonly TabControl mTabs;
 
-    private readonly List<FrameworkElement> mHandlers = [];
-
     private readonly List<TextBlock> mDefaults = [];
 
     private bool miDisplayDefaults;
@@ -57,13 +55,9 @@ public class TrumpfLaserDBViewSettings : Grid
             mTabs.Items.Add(new TabItem { Header = AllSettings.Translate(sect.Name), Content = MakeSection(sect) });
         // selIdx is the tab the previous view showed when it asked to be rebuilt (code 5).
         mTabs.SelectedIndex = selIdx;
+        // The handlers stay attached for the view's life: its controls go with it, and
+        // TrumpfLaserDBView unloads and reloads it when its main tab changes.
         Children.Add(mTabs);
-
-        Unloaded += (s, t) => mHandlers.ForEach(a =>
-        {
-            if (a is ComboBox cBox) cBox.SelectionChanged -= OnComboSelectionChanged;
-            else a.LostFocus -= OnEditLostFocus;
-        });
     }
 
     #endregion
@@ -170,7 +164,6 @@ public class TrumpfLaserDBViewSettings : Grid
 
         if (ctrl is not ComboBox)
             ctrl.LostFocus += OnEditLostFocus;
-        mHandlers.Add(ctrl);
         return ctrl;
     }
 

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using CUILib;
 using Flux;
+using Flux.API;
 namespace Vulcan
 {
 	/// <summary>
