@@ -66,24 +66,24 @@ namespace Flux.API
                     // The offsets move the part origin to the rotated device origin. For example,
                     // at 180 degrees on a 400 x 200 part the offsets are x=400 and y=200. At 0
                     // degrees, or any angle other than 90, 180 and 270, both offsets stay 0.
-                    Flux.Bound2 partBound = ((Tech)tech.Q).Owner.Dwg.Bound;
+                    Bound2 partBound = ((Tech)tech.Q).Owner.Dwg.Bound;
                     double xOffset = 0.0;
                     double yOffset = 0.0;
                     // The angle is compared with the EQ helper here, but the device rotation below
                     // uses exact == comparison.
                     if (MiscExtensions1.EQ(memo.BoostTheta, 90.0))
                     {
-                        yOffset = partBound.YSpan.Length;
+                        yOffset = partBound.Height;
                         xOffset = 0.0;
                     }
                     else if (MiscExtensions1.EQ(memo.BoostTheta, 180.0))
                     {
-                        xOffset = partBound.XSpan.Length;
-                        yOffset = partBound.YSpan.Length;
+                        xOffset = partBound.Width;
+                        yOffset = partBound.Height;
                     }
                     else if (MiscExtensions1.EQ(memo.BoostTheta, 270.0))
                     {
-                        xOffset = partBound.XSpan.Length;
+                        xOffset = partBound.Width;
                         yOffset = 0.0;
                     }
                     var interval = new JsonObject
@@ -154,7 +154,7 @@ namespace Flux.API
                         }
                     }
                 };
-                JsonObject GetPline(Flux.Pline p)
+                JsonObject GetPline(Pline p)
                 {
                     var outerContour = new JsonObject();
                     if (!p.IsClosed)
@@ -169,14 +169,14 @@ namespace Flux.API
                     {
                         while (enumerator.MoveNext())
                         {
-                            Flux.Segment seg = enumerator.Current;
+                            Segment seg = enumerator.Current;
                             if (seg.IsCurved)
                             {
                                 // An arc wider than 180 degrees is split at its midpoint into two
                                 // ARC entries. A single end point plus radius and direction would
                                 // be ambiguous, because it could describe either the minor or the
                                 // major arc.
-                                if (seg.AngularSpan > 180.0)
+                                if (seg.IsMajorArc)
                                 {
                                     Emit("ARC", seg.GetPointAt(0.5), seg.Radius, seg.IsCCW);
                                 }
@@ -189,7 +189,7 @@ namespace Flux.API
                     outerContour["segments"] = segments;
                     return outerContour;
 
-                    void Emit(string type, Flux.Point2 pt, double? radius, bool? isCCW)
+                    void Emit(string type, Point2 pt, double? radius, bool? isCCW)
                     {
                         JsonObject obj = Format(pt);
                         obj["type"] = type;
@@ -209,7 +209,7 @@ namespace Flux.API
                 return root;
             }
 
-            internal static JsonObject Format(Flux.Point2 pt)
+            internal static JsonObject Format(Point2 pt)
             {
                 return new JsonObject
                 {
