@@ -10,6 +10,7 @@ using EFlags = Flux.KB40Pallet.Data.EFlags;
 
 namespace Program.Tests.FluxAPI;
 
+[Collection("Flux data dir")]
 public class BendBoostTests
 {
     static string TempDir()
@@ -25,6 +26,18 @@ public class BendBoostTests
         var file = Path.Combine(dir, name);
         Sys.SaveCurl(part, file);
         return file;
+    }
+
+    // a bend machine in a fresh Flux data dir; returns its id
+    static string InstallBendMachine(string curl = null)
+    {
+        var id = Guid.NewGuid().ToString("N");
+        var dir = Path.Combine(Flux.FX.DataDir = TempDir(), "Machine", id);
+        Directory.CreateDirectory(dir);
+        File.WriteAllLines(Path.Combine(dir, "options.ini"), ["[Data]", "Name=Brake", "Kind=Bend"]);
+        if (curl != null)
+            File.WriteAllText(Path.Combine(dir, "machine.curl"), curl);
+        return id;
     }
 
     static Flux.ProgOutput Output(EKind kind, string file) => new() { Kind = kind, OutputFile = file };
@@ -106,5 +119,31 @@ public class BendBoostTests
         Assert.Equal([files[0], files[2]], (List<string>)Sys.LoadCurl(Path.Combine(outDir, "boost.tso")));
         Assert.Equal([(Flux.FBoost.E.NotReadyForTSO, files[1]), (Flux.FBoost.E.CantLoadPart, files[3])], boost.Messages.Select(m => (m.E, (string)m.Args[0])));
         Assert.False(new BendBoost().BatchTSO(false, [files[3]], outDir));
+    }
+
+    [Fact]
+    public void BendMachineToolMapSortsTheToolsOfACombinedAlias()
+    {
+        var id = InstallBendMachine("(Flux.BendMachine, FluxAPI) { ToolMap = [ \"P2 + D1\" = \"T1\" \"D2\" = \"T2\" ] }");
+
+        Assert.Equal(new Dictionary<string, string> { ["D1+P2"] = "T1", ["D2"] = "T2" }, BendMachine.Get(id).ToolMap);
+        Assert.Null(BendMachine.Get(id + "x"));
+    }
+
+    [Fact]
+    public void BoostMessagesSplitStageStatesIntoErrorsAndWarningsAndTranslateThem()
+    {
+        var id = InstallBendMachine();
+        var stage = new Flux.BendOp { Name = "Bend 2", State = Flux.EBStatus.DieOverload | Flux.EBStatus.ACBNoRef, LinearForce = 150, UsedDie = new() { MaxLoad = 200 }, ACB = { RefBend = 2 } };
+        var file = SavePart(TempDir(), "P.fx", new Flux.Part { BendTech = new() { MachineId = id, Stages = { stage } } });
+
+        var msgs = BendBoost.GetMessagesFromFX(file);
+
+        Assert.Equal([(true, Flux.EBStatus.DieOverload, "75.0"), (false, Flux.EBStatus.ACBNoRef, "3"), (true, 0, null)],
+            msgs.Select(m => (m.Error, m.EB, m.Args.Skip(1).FirstOrDefault()?.ToString())));
+        Assert.Equal(Flux.FBoost.E.NoMCLicense, msgs[2].E);
+        var text = BendBoost.TranslateMessage(msgs[0]);
+        Assert.Equal("Bend 2: DieOverload", text.Msg["German"]);
+        Assert.Equal(["75.0"], text.Args);
     }
 }
