@@ -12,6 +12,7 @@ namespace Flux.API
 	public static class Library
 	{
 		public static void Init(ELib lib) { }
+		public static void LoadMetadata(Stream stm) => FX.LoadMetadata(stm);
 	}
 
 	// the engine's configuration (machines, materials, ...)
