@@ -104,7 +104,7 @@ if (Experimental.IsTraceGathererActive)
 		p.Dispose();
 	}
 }
-Log.Info(Log.EModule.APP, EMsg.ShutDownMsg.X());
+Log.Info(Log.EModule.General, EMsg.ShutDownMsg.X());
 }
 /// <summary>
 /// Called when all exceptions have not been handled.

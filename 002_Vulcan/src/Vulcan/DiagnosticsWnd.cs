@@ -84,7 +84,7 @@ namespace Vulcan
 
                 case ECmd.LoadBackUp:
                     var d = new FileOpenDlg(ECmd.LoadBackUp.X(), CAMLib.Lib.ProgramBackUpPath, "*.zip", false) { MultiSelect = false };
-                    var vEName = UILib.EVNames.LoadBackupDlg;
+                    var vEName = UILib.EVNames.LoadBackUp;
                     d.Name = vEName.ToString();
                     var tpath = "";
                     if (d.ShowDialog() == true)
@@ -123,8 +123,8 @@ namespace Vulcan
                                     }
                                     catch (Exception ex)
                                     {
-                                        PromptBox.Alert(ex.Message, null, eType: PromptBox.EType.Error);
-                                        CAMLib.Log.Error(CAMLib.Log.EModule.Core, "Messge: " + ex.Message + ", Stack: " + ex.StackTrace);
+                                        PromptBox.Alert(ex.Message, null, iWarn: PromptBox.EType.Error);
+                                        CAMLib.Log.Error(CAMLib.Log.EModule.Diagnostics, "Messge: " + ex.Message + ", Stack: " + ex.StackTrace);
                                     }
                                 }
                                 PromptBox.Alert(EMsg.LoadBackup.X(), null);
@@ -134,7 +134,7 @@ namespace Vulcan
                         catch (Exception)
                         {
                             PromptBox.Alert(EMsg.LoadBackupError.X(), null,
-                                eType: PromptBox.EType.Error);
+                                iWarn: PromptBox.EType.Error);
                         }
 
                         // The extracted folder is removed whether or not the restore worked.

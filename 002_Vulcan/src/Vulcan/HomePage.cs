@@ -125,7 +125,7 @@ namespace Vulcan
 				}
 				catch (Exception ex)
 				{
-					Log.Error(Log.EModule.CAMTool, ex.Message);
+					Log.Error(Log.EModule.General, ex.Message);
 				}
 			};
 
@@ -177,13 +177,13 @@ namespace Vulcan
 		{
 			switch (cmd)
 			{
-				case CAMLib.ECmd.Progl:
+				case CAMLib.ECmd.RefreshPrograms:
 					if (mMode != EMasterMode.Programs)
 						return false;
 
 					mProgList.Refresh(true);
 					return true;
-				case CAMLib.ECmd.Control:
+				case CAMLib.ECmd.SwitchToPrograms:
 					mModeSelector.Selection = 1;
 					return true;
 				default:
@@ -312,9 +312,9 @@ namespace Vulcan
 			if (mMode == EMasterMode.Controls && Settings.IsPLCPgmActive)
 			{
 				var mac = Settings.Machine;
-				if (mac.ControllerStatus == CAMLib.EControllerStatus.Controller_Off)
+				if (mac.ControllerStatus == CAMLib.EControllerStatus.Idle)
 				{
-					mac.SendPLCMsg(0xe, 0xf4, 0x81, 0x00, 0x1, new byte[] { 0x01 });
+					mac.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xf4, 0x81, 0x00, 0x1, new byte[] { 0x01 });
 					Settings.IsPLCPgmActive = false;
 					return true;
 				}
@@ -356,7 +356,7 @@ namespace Vulcan
 				if (string.IsNullOrEmpty(name))
 					return null;
 
-				var stream = Settings.PgmSrc.Open(name);
+				var stream = CUILib.Settings.PgmSrc.Open(name);
 				if (stream == null)
 					return null;
 
@@ -387,7 +387,7 @@ namespace Vulcan
 
 			NCCodeFile nc = null;
 
-			string filePath = Settings.PgmSrc.GetProgramName(name);
+			string filePath = CUILib.Settings.PgmSrc.GetProgramName(name);
 
 			if (iMiniPlayer || mModeSelector.Selection == mModes.IndexOf(EMasterMode.Run.X()))
 			{
@@ -492,7 +492,7 @@ namespace Vulcan
 						else
 						{
 							result = 1;
-							PromptBox.Alert(EMachineErr.G252OutOfRangeWarning.X(mac.G252MinNum, mac.G252MaxNum), Application.Current.MainWindow, iWarn: BoxType.Error);
+							PromptBox.Alert(EMachineErr.G252LimitError.X(mac.G252MinNum, mac.G252MaxNum), Application.Current.MainWindow, iWarn: BoxType.Error);
 						}
 					}
 					else
@@ -503,7 +503,7 @@ namespace Vulcan
 
 					if (orderDone)
 					{
-						mac.SendPLCMsg(0x3, 0xb, 0x0, 0x0, 1, new byte[] { result });
+						mac.SendPLCMsg(QUAROFEN.ESB0.Assignment, 0xb, 0x0, 0x0, 1, new byte[] { result });
 						mac.G252Pfields.RemoveAt(i);
 					}
 					else
@@ -518,7 +518,7 @@ namespace Vulcan
 					if (reply)
 						mac.WritePFields(new ushort[] { (ushort) pfield }, new double[] { 1 });
 
-					mac.SendPLCMsg(0x3, 0xb, 0x0, 0x0, 1, new byte[] { result });
+					mac.SendPLCMsg(QUAROFEN.ESB0.Assignment, 0xb, 0x0, 0x0, 1, new byte[] { result });
 					mac.G252Pfields.RemoveAt(i);
 				}
 			}
@@ -588,11 +588,11 @@ namespace Vulcan
 
 				// Without the simulator feature the console runs in demo mode.
 				IsDemo = EnterpriseVulcan.Permit.IsFeatureValid(EnterpriseVulcan.EFeature.Simulator) == false;
-				// A warning is shown within 10 days of expiry. Message 203 is the singular form,
-				// used when exactly 1 day is left.
+				// A warning is shown within 10 days of expiry. Message 203 (LicenseExpiryToday) is
+				// used on the day of expiry, when no day is left.
 				var daysLeft = (EnterpriseVulcan.Permit.ExpiryDate - DateTime.Today).Days;
 				if (daysLeft <= 10)
-					PromptBox.Alert(((EMsg) (daysLeft == 1 ? 203 : 202)).X(daysLeft));
+					PromptBox.Alert((daysLeft == 0 ? EMsg.LicenseExpiryToday : EMsg.LicenseExpiryDays).X(daysLeft));
 
 				// Input is enabled only while the toasts load the laser databases, then blocked
 				// again until the machine is initialised.
@@ -659,7 +659,7 @@ namespace Vulcan
 				var allModes = typeof(EMasterMode).X();
 				// When the Praxis link is active, the Create mode is hidden. Mode indexes are then
 				// looked up through mModes, never as fixed numbers.
-				mModes = Settings.IsPraxisLinkActive ? allModes.Where(x => x != EMasterMode.Create.X()).ToArray() : allModes;
+				mModes = CUILib.Settings.IsPraxisLinkActive ? allModes.Where(x => x != EMasterMode.Create.X()).ToArray() : allModes;
 
 				mModeSelector = new ModeSelector() { Left = ModeSelectorMargin, HorizontalAlignment = HorizontalAlignment.Left, Modes = mModes };
 				mModeSelector.Margin = new Thickness(ModeSelectorMargin, LargeButtonTopMargin, 0, 0);
@@ -748,7 +748,7 @@ namespace Vulcan
 
 			mDiagnosticsBtn = new Button()
 			{
-				Name = EVNames.Diag.ToString(),
+				Name = EVNames.BtnDiagnostics.ToString(),
 				Content = wrench,
 				Margin = new Thickness(0, 0, 5, 0),
 				Style = ResUtils.GetResource("Res_ExpandOnClick") as Style
@@ -805,6 +805,34 @@ namespace Vulcan
 		void							InitMacEvents()
 		{
 			var mac = Settings.Machine;
+			// A machine that failed is replaced by the demo machine before the events are attached,
+			// so the machine in use gets them.
+			if (mac.Errors != EMachineErr.None)
+			{
+				switch (mac.Errors)
+				{
+					case EMachineErr.LoadDINError:
+					case EMachineErr.UnexpectedResponse:
+					case EMachineErr.ControllerInitError:
+					case EMachineErr.EllipseNotSupported:
+					case EMachineErr.MissingXYLogField:
+						SetToDemoMachine();
+						ShowError(mac.Errors.X(), 5);
+						break;
+					default:
+						ShowError(mac.Errors.X(), 2);
+						break;
+				}
+			}
+
+			AttachMacEvents();
+			Lib.GetOffsetFile += OnGetOffsetFile;
+			NCCodeFile.NCException += OnNCException;
+		}
+
+		void							AttachMacEvents()
+		{
+			var mac = Settings.Machine;
 			mac.LaserPageChanged += OnMachineLaserPageChanged;
 			mac.TrumpfLaserPageChanged += OnTrumpfLaserPageChanged;
 			mac.Error += OnMachineError;
@@ -842,27 +870,7 @@ namespace Vulcan
 				});
 			};
 
-			if (mac.Errors != EMachineErr.NoError)
-			{
-				switch (mac.Errors)
-				{
-					case EMachineErr.LoadDINFailed:
-					case EMachineErr.UnexpectedResponse:
-					case EMachineErr.PLCConnectionFailed:
-					case EMachineErr.EllipseNotSupported:
-					case EMachineErr.MissingXYLogField:
-						SetToDemoMachine();
-						ShowError(mac.Errors.X(), 5);
-						break;
-					default:
-						ShowError(mac.Errors.X(), 2);
-						break;
-				}
-			}
-
 			mAxisJogPanel.InitEvents();
-			Lib.GetOffsetFile += OnGetOffsetFile;
-			NCCodeFile.NCException += OnNCException;
 		}
 
 		void							OnMaterialStockInfo(string msg, string innerPalletSheetInfo, short innerPalletState, string outerPalletSheetInfo, short outerPalletState)
@@ -908,7 +916,7 @@ namespace Vulcan
 				((ReadOnlySpan<byte>) OuterPallet).CopyTo(span.Slice(Next, OuterPallet.Length)); Next += OuterPallet.Length;
 
 				var data = list.ToArray();
-				int er = Settings.Machine.SendPLCMsg(0xE, 0xFB, 0x81, 0, (short) data.Length, data);
+				int er = Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xFB, 0x81, 0, (short) data.Length, data);
 
 				Console.ForegroundColor = ConsoleColor.Yellow;
 				Console.WriteLine($"Message to PLC: 251, 129: {er}");
@@ -929,7 +937,7 @@ namespace Vulcan
 
 				if (activePlan == null)
 				{
-					var res = mac.SendPLCMsg(0xE, 0xED, 0xFF, 0x0, 0x1, new byte[] { 0x03 });
+					var res = mac.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xED, 0xFF, 0x0, 0x1, new byte[] { 0x03 });
 					Console.ForegroundColor = ConsoleColor.Yellow;
 					Console.WriteLine($"Message to PLC: 237, 255, 3: {res}");
 					Console.ResetColor();		
@@ -941,7 +949,7 @@ namespace Vulcan
 				bool valid = activePlan.Info.All(x => x.Actual == x.Target);
 				if (valid)
 				{
-					var res = mac.SendPLCMsg(0xE, 0xED, 0xFF, 0x0, 0x1, new byte[] { 0x02 });
+					var res = mac.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xED, 0xFF, 0x0, 0x1, new byte[] { 0x02 });
 					activePlan.Info.ForEach(x => x.State = ProductionPlanInfo.EState.Completed);
 
 					Console.ForegroundColor = ConsoleColor.Yellow;
@@ -969,7 +977,7 @@ namespace Vulcan
 						// The program is reloaded only when the controller has a different program
 						// loaded, compared by file name without extension.
 						if (firstInfo.Program != currentProgramName)
-							mac.LoadProgram(Path.Combine(DINsPath, firstInfo.Program + ".din"));
+							mac.LoadProgram(Path.Combine(DINsPath, firstInfo.Program + ".din"), true);
 
 						// The second slot names the job that follows this sheet. If at most one
 						// part of the current job remains, that is the next plan entry, or none at
@@ -988,7 +996,7 @@ namespace Vulcan
 							secondInfo = firstInfo;
 						}
 
-						var res = mac.SendPLCMsg(0xE, 0xED, 0xFF, 0x0, 169, ConstructSheetLoadInfo(firstInfo, secondInfo, activePlan.SheetInfo));
+						var res = mac.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xED, 0xFF, 0x0, 169, ConstructSheetLoadInfo(firstInfo, secondInfo, activePlan.SheetInfo));
 						Console.ForegroundColor = ConsoleColor.Yellow;
 						Console.WriteLine($"Message to PLC: 237, 255, 1: {res}");
 						Console.ResetColor();
@@ -1118,6 +1126,15 @@ namespace Vulcan
 			return data;
 		}
 
+		// A suction-cup group text of the sheet-load block: its ASCII bytes, padded with zeros or
+		// cut to 4.
+		static byte[]					pp(string s)
+		{
+			var bytes = Encoding.ASCII.GetBytes(s);
+			Array.Resize(ref bytes, 4);
+			return bytes;
+		}
+
 		void InitPLC()
 		{
 			// This list stores a tuple for each PLC Key.
@@ -1149,8 +1166,8 @@ namespace Vulcan
 
 			Left = Top = 0;
 
-			Settings.FileExtension = ["*.din", "*.zyk", "*.fxlyt", "*.lst"];
-			Settings.WindowOwner = this;
+			CUILib.Settings.FileExtension = ["*.din", "*.zyk", "*.fxlyt", "*.lst"];
+			CUILib.Settings.WindowOwner = this;
 
 			ResUtils.WadPath = "Vulcan.wad";
 			ResUtils.ImageMap = new() {
@@ -1352,13 +1369,13 @@ namespace Vulcan
 						}
 
 						var wnd = new LaserDBView(mLaserDB, mDCA) { Owner = this };
-						wnd.Unloaded += (a, b) => Settings.PgmSrc.SyncConfig();
+						wnd.Unloaded += (a, b) => CUILib.Settings.PgmSrc.SyncConfig();
 						wnd.Show();
 					}
 					else
 					{
 						var wnd = new TrumpfLaserDBView() { Owner = this };
-						wnd.Unloaded += (a, b) => Settings.PgmSrc.SyncConfig();
+						wnd.Unloaded += (a, b) => CUILib.Settings.PgmSrc.SyncConfig();
 						if (Settings.LaserDBData.LTTDatum.Count > 0 && Settings.LaserDBData.RampCycleDatum.Count > 0)
 						{
 							wnd.Show();
@@ -1378,7 +1395,7 @@ namespace Vulcan
 					{
 						if (sUserLevel == null || !sFlag)
 						{
-							sUserLevel = new UserLevel() { Owner = Settings.WindowOwner };
+							sUserLevel = new UserLevel() { Owner = CUILib.Settings.WindowOwner };
 							var mask = new Mask();
 							mask.Show();
 							sFlag = sUserLevel.ShowDialog() == true;
@@ -1446,10 +1463,10 @@ namespace Vulcan
 			}
 		}
 
-		void OnLangChanged(ELangCode lang)
+		void OnLangChanged(CUILib.ELangCode lang)
 		{
 			var allModes = typeof(EMasterMode).X();
-			mModes = Settings.IsPraxisLinkActive ? allModes.Where(x => x != EMasterMode.Create.X()).ToArray() : allModes;
+			mModes = CUILib.Settings.IsPraxisLinkActive ? allModes.Where(x => x != EMasterMode.Create.X()).ToArray() : allModes;
 			var mainPanel = mMainPanel.Children.OfType<DockPanel>().FirstOrDefault();
 			if (mainPanel != null)
 			{
@@ -1460,7 +1477,7 @@ namespace Vulcan
 					int index = mainPanel.Children.IndexOf(modeSelector);
 
 					mainPanel.Children.RemoveAt(index);
-					modeSelector.Modes = typeof(EMasterMode).X();
+					modeSelector.Modes = mModes;
 					
 					mainPanel.Children.Insert(index, modeSelector);
 
@@ -1568,7 +1585,7 @@ namespace Vulcan
 					 */
 					if (!string.IsNullOrEmpty(folder))
 					{
-						Settings.ImportFolder = folder;
+						CUILib.Settings.ImportFolder = folder;
 						mDXFList.UpdateScrollBtns();
 					}
 					break;
@@ -1625,7 +1642,10 @@ namespace Vulcan
 				PromptBox.Alert(s, this, false, BoxType.Error);
 
 				if (LoadPLCDlg.Init())
+				{
 					SetToDemoMachine();
+					AttachMacEvents();
+				}
 			});
 		}
 
@@ -1701,7 +1721,7 @@ namespace Vulcan
 
 				bool completed = info.Actual == info.Target;
 
-				info.State = completed ? ProductionPlanInfo.EState.Completed : ProductionPlanInfo.EState.NotStarted;
+				info.State = completed ? ProductionPlanInfo.EState.Completed : ProductionPlanInfo.EState.Pending;
 				// The plan is saved before any reply to the PLC, so the count survives even if the
 				// following steps fail.
 				Sys.SaveCurl(UILib.ProductionPlans, ProductionPlanCurlPath);
@@ -1710,7 +1730,7 @@ namespace Vulcan
 				{
 					if (index == first.Info.Count - 1)
 					{
-						var posFirst = machine.SendPLCMsg(0xE, 0xED, 0xFE, 0x0, 1, new byte[] { 0x02 });
+						var posFirst = machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xED, 0xFE, 0x0, 1, new byte[] { 0x02 });
 						Console.ForegroundColor = ConsoleColor.Yellow;
 						Console.WriteLine($"Message to PLC: 237, 254, 2: {posFirst}");
 						Console.ResetColor();
@@ -1725,7 +1745,7 @@ namespace Vulcan
 						index++;
 						if (index == first.Info.Count)
 						{
-							var pos = machine.SendPLCMsg(0xE, 0xED, 0xFE, 0x0, 1, new byte[] { 0x02 });
+							var pos = machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xED, 0xFE, 0x0, 1, new byte[] { 0x02 });
 							Console.ForegroundColor = ConsoleColor.Yellow;
 							Console.WriteLine($"Message to PLC: 237, 254, 2: {pos}");
 							Console.ResetColor();
@@ -1743,7 +1763,7 @@ namespace Vulcan
 				info.IsSelected = true;
 
 				if (info.Program != name)
-					machine.LoadProgram(Path.Combine(DINsPath, info.Program + ".din"));
+					machine.LoadProgram(Path.Combine(DINsPath, info.Program + ".din"), true);
 
 				// This uses the same next-job rule as OnSendPgmStatus: the following entry when
 				// the current job is on its last part, otherwise the current job again.
@@ -1759,7 +1779,7 @@ namespace Vulcan
 					next = info;
 				}
 			
-				var res = machine.SendPLCMsg(0xE, 0xED, 0xFE, 0x0, 169, ConstructSheetLoadInfo(info, next, activePlan.SheetInfo));
+				var res = machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xED, 0xFE, 0x0, 169, ConstructSheetLoadInfo(info, next, activePlan.SheetInfo));
 				
 				Console.ForegroundColor = ConsoleColor.Yellow;
 				Console.WriteLine($"Message to PLC: 237, 254, 1: {res}");
@@ -1809,7 +1829,7 @@ namespace Vulcan
 			{
 				// -1 sent as a 4-byte int tells the PLC that no laser page was selected.
 				byte[] empty = BitConverter.GetBytes(-1);
-				Settings.Machine.SendPLCMsg(0xE, 0xFA, 0x80, 0x0, (byte) empty.Length, empty);
+				Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xFA, 0x80, 0x0, (byte) empty.Length, empty);
 				return;
 			}
 
@@ -1849,7 +1869,7 @@ namespace Vulcan
 				// holds five.
 				byte result = bReply ? (byte) 1 : (byte) 2;
 
-				Settings.Machine.SendPLCMsg(0xE, 0xFB, 0x81, 0x0, 4, new byte[] { result, 0, 0, 0, 0 });
+				Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xFB, 0x81, 0x0, 4, new byte[] { result, 0, 0, 0, 0 });
 				if (bReply)
 				{
 					// After a yes, there is a short wait before resuming the program.
@@ -1901,7 +1921,7 @@ namespace Vulcan
 			else if (s.EndsWith(".zyk", StringComparison.InvariantCultureIgnoreCase))
 			{
 				mMacProgWnd.ZykFileProgress = progress.ToString();
-				Log.Info(Log.EModule.CAMTool, "Sub-program download progress: " + progress.ToString());
+				Log.Info(Log.EModule.MachineComm, "Sub-program download progress: " + progress.ToString());
 			}
 		}
 
@@ -1969,9 +1989,9 @@ namespace Vulcan
 					break;
 				case EMasterMode.Create:
 					SetImgFolder();
-					Settings.ImportFolder = DXFProgramsPath;
-					Settings.FileExtension = ["*.dxf"];
-					Settings.ProgramFolder = mDXFList.PrgFolder;
+					CUILib.Settings.ImportFolder = DXFProgramsPath;
+					CUILib.Settings.FileExtension = ["*.dxf"];
+					CUILib.Settings.ProgramFolder = mDXFList.PrgFolder;
 					mDXFList.VerticalBarCmds = [ECmd.CreateJob.ToS(), ECmd.Import.ToS(), .. Enumerable.Repeat(ECmd._unused_.ToS(), 7)];
 
 					mDXFList.FolderView.AllowMultipleSelection = true;
@@ -1980,9 +2000,9 @@ namespace Vulcan
 					break;
 				case EMasterMode.Programs:
 					mac.SetOperationMode(0x4);
-					Settings.ImportFolder = ProgramsPath;
-					Settings.FileExtension = Settings.IsPraxisLinkActive ? ["*.fxlyt"] : ["*.din", "*.zyk", "*.fxlyt", "*.lst"];
-					Settings.ProgramFolder = mProgList.PrgFolder;
+					CUILib.Settings.ImportFolder = ProgramsPath;
+					CUILib.Settings.FileExtension = CUILib.Settings.IsPraxisLinkActive ? ["*.fxlyt"] : ["*.din", "*.zyk", "*.fxlyt", "*.lst"];
+					CUILib.Settings.ProgramFolder = mProgList.PrgFolder;
 					Console.WriteLine("Main mode: Programs");
 					Console.WriteLine("Sub mode");
 
@@ -1991,7 +2011,7 @@ namespace Vulcan
 
 					SetImgFolder();
 
-					if (Settings.IsPraxisLinkActive)
+					if (CUILib.Settings.IsPraxisLinkActive)
 						mProgList.VerticalBarCmds = [ECmd.Edit.ToS(), ECmd.Simulate.ToS(), ECmd.Run.ToS(), .. Enumerable.Repeat(ECmd._unused_.ToS(), 7)];
 					else
 						mProgList.VerticalBarCmds = [ECmd.Create.ToS(), ECmd.Import.ToS(), ECmd.Edit.ToS(), ECmd.Simulate.ToS(), ECmd.Run.ToS(), .. Enumerable.Repeat(ECmd._unused_.ToS(), 4)];
@@ -2021,7 +2041,7 @@ namespace Vulcan
 						Toast.Kill();
 						// When the Praxis link is active, the Run page opens empty unless a load
 						// was asked for.
-						mCurrentProgram = new RunPage(miLoad ? nc : Settings.IsPraxisLinkActive ? null : nc, mLyt, mCurrentLyt) { Margin = new Thickness(ProgListLeftMargin, 13, 0, 0) };
+						mCurrentProgram = new RunPage(miLoad ? nc : CUILib.Settings.IsPraxisLinkActive ? null : nc, mLyt, mCurrentLyt) { Margin = new Thickness(ProgListLeftMargin, 13, 0, 0) };
 						mac.IsBlockSearchActive = false;
 						if (nc != null)
 							mPgmFile = nc.FilePath;
@@ -2093,7 +2113,7 @@ namespace Vulcan
 
 					// Close and shutdown of the application itself are offered only in demo mode
 					// or to the Tech role.
-					if (IsDemo || Lib.UserRole == Lib.EUserRole.Tech)
+					if (IsDemo || Lib.UserRole == Lib.EUserRole.Programmer)
 					{
 						choices.Add(ECmd.CloseVulcan.X());
 						choices.Add(ECmd.ShutdownVulcan.X());
@@ -2197,7 +2217,7 @@ namespace Vulcan
 		void							OnProgListToolBarClicked(int id)
 		{
 			// Trumpf doesn't have create part option so need to incremnet btn id by 1
-			if (Settings.IsPraxisLinkActive)
+			if (CUILib.Settings.IsPraxisLinkActive)
 				++id;
 
 			var ccp = new UIElement[mCorePanel.Children.Count];
@@ -2245,7 +2265,7 @@ namespace Vulcan
 					 */
 					if (!string.IsNullOrEmpty(folder))
 					{
-						Settings.ImportFolder = folder;
+						CUILib.Settings.ImportFolder = folder;
 						mProgList.UpdateScrollBtns();
 						mProgList.FolderView.SelectedFile = path;
 						OnProgListToolBarClicked(4);
@@ -2254,7 +2274,7 @@ namespace Vulcan
 				case 2: // Edit
 					if (ext == ".zyk" || ext == ".lst")
 					{
-						var prg = new EditPrg(Settings.PgmSrc.GetProgramName(mProgList.SelectedFile), iZyk) { Owner = this };
+						var prg = new EditPrg(CUILib.Settings.PgmSrc.GetProgramName(mProgList.SelectedFile), iZyk) { Owner = this };
 						prg.Closing += (s, e) => { Activate(); if (!iZyk) OnMachineEditPageClose(prg.IsEdited); };
 						prg.Show();
 					}
@@ -2302,7 +2322,7 @@ namespace Vulcan
 
 						// A layout is opened for editing only after it has been checked out.
 						// Closing the editor checks it back in.
-						if (!Settings.CanCheckOut(lyt))
+						if (!Settings.CanCheckOut(lyt, ECheckoutReason.EditProgram))
 							return;
 
 						var wnds = new LayoutEditpage(lyt, miCreateLyt) { Owner = this };
@@ -2316,7 +2336,7 @@ namespace Vulcan
 								mLyt = "";
 								if (miCreateLyt)
 								{
-									mJobSettings.UpdateJobLayout(Flux.API.Layout.Load(Settings.PgmSrc.Open(name)));
+									mJobSettings.UpdateJobLayout(Flux.API.Layout.Load(CUILib.Settings.PgmSrc.Open(name)));
 									System.IO.File.Delete(name);
 									miCreateLyt = false;
 								}
@@ -2337,7 +2357,7 @@ namespace Vulcan
 							Activate();
 							if (miCreateLyt)
 							{
-								mJobSettings.UpdateJobLayout(Flux.API.Layout.Load(Settings.PgmSrc.Open(name)));
+								mJobSettings.UpdateJobLayout(Flux.API.Layout.Load(CUILib.Settings.PgmSrc.Open(name)));
 								System.IO.File.Delete(name);
 								miCreateLyt = false;
 							}
@@ -2424,7 +2444,7 @@ namespace Vulcan
 			{
 				var mac = Settings.Machine;
 				int runModeIndex = mModes.IndexOf(EMasterMode.Run.X());
-				if (Settings.IsPraxisLinkActive && mModeSelector.Selection != runModeIndex && mCurrentProgram != null && mCurrentProgram.NCCode != null && mCurrentProgram.NCCode.Drawing != null)
+				if (CUILib.Settings.IsPraxisLinkActive && mModeSelector.Selection != runModeIndex && mCurrentProgram != null && mCurrentProgram.NCCode != null && mCurrentProgram.NCCode.Drawing != null)
 				{
 					// When the Praxis link is active and the simulated progress reaches the last
 					// segment, the view switches back to Run. The 0.5 absorbs rounding.
@@ -2509,7 +2529,7 @@ namespace Vulcan
 					IsHitTestVisible = true;
 				}
 
-				if (Settings.Machine.ControllerStatus == CAMLib.EControllerStatus.Controller_Off)
+				if (Settings.Machine.ControllerStatus == CAMLib.EControllerStatus.Idle)
 					mPLCHintMsgPane.Text = Settings.Machine.G253MsgTxt = "";
 
 				string fileDelete = ECmd.Delete.ToS();
@@ -2543,7 +2563,7 @@ namespace Vulcan
 					mProgList.ToolBar.Disable(ECmd.Rename.ToS(), false);
 					mProgList.ToolBar.Disable(import, false);
 
-					if (!(Lib.UserRole == Lib.EUserRole.Tech))
+					if (!(Lib.UserRole == Lib.EUserRole.Programmer))
 					{
 						mProgList.ToolBar.Disable(fileEdit, false);
 					}
@@ -2590,12 +2610,12 @@ namespace Vulcan
 				// tick.
 				if (!(mac is SimMachine) && mac.ReadPField(612) != 0)
 				{
-					mac.SendPLCMsg(0xFF, 3, 0, 0, 0, null);
+					mac.SendPLCMsg(QUAROFEN.ESB0.Exception, 3, 0, 0, 0, null);
 				}
 			});
 			HandleG252();
 
-			if (Settings.IsPraxisLinkActive)
+			if (CUILib.Settings.IsPraxisLinkActive)
 				mProgList.Refresh(true);
 
 			if (string.IsNullOrWhiteSpace(mDXFList.FolderView.SearchStatus))
@@ -2647,7 +2667,7 @@ namespace Vulcan
 			if (Settings.LaserDBData == null)
 			{
 				byte[] empty = BitConverter.GetBytes(-1);
-				Settings.Machine.SendPLCMsg(0xE, 0xFA, 0x80, 0x0, (byte) empty.Length, empty);
+				Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xFA, 0x80, 0x0, (byte) empty.Length, empty);
 				return;
 			}
 
@@ -2668,7 +2688,7 @@ namespace Vulcan
 			{
 				mLogo = new Image()
 				{
-					Name = EVNames.GELogoImage.ToString(),
+					Name = EVNames.ImgLogo.ToString(),
 					Stretch = Stretch.Uniform,
 					Margin = new Thickness(24, 0, 24, 8),
 					Height = 35,
@@ -2709,7 +2729,7 @@ namespace Vulcan
 		void							SetImgFolder()
 		{
 			bool portrait = Settings.GeneralSettings.Display.Orientation == DisplaySettings.EOrientation.Portrait;
-			Settings.ImageFolder = Path.Combine(ProgramsPath, portrait ? "Portrait" : "Landscape");
+			CUILib.Settings.ImageFolder = Path.Combine(ProgramsPath, portrait ? "Portrait" : "Landscape");
 		}
 
 		void							SetToDemoMachine()
@@ -2767,10 +2787,10 @@ namespace Vulcan
 					wnds1[0].Topmost = false;
 
 				// hard stop
-				if (s == EMachineErr.PLCConnectionFailed.X() ||
+				if (s == EMachineErr.ControllerInitError.X() ||
 					s == EMachineErr.EllipseNotSupported.X() ||
-					s == EMachineErr.LoadDINFailed.X() ||
-					s == EMachineErr.UnexpectedResponse.X().X() ||
+					s == EMachineErr.LoadDINError.X() ||
+					s == EMachineErr.UnexpectedResponse.X() ||
 					s == EMachineErr.MissingXYLogField.X())
 				{
 					var wdlg = PromptBox.AskYesNo(s, false);
@@ -2793,7 +2813,7 @@ namespace Vulcan
 				// soft stop, yet an error
 				else if (errClass == 2 || errClass == 3)
 				{
-					PromptBox.Alert(s, this, iWarn: BoxType.Warn);
+					PromptBox.Alert(s, this, iWarn: BoxType.Warning);
 					Settings.Machine.ResetBlockSearchError();
 				}
 				// hard stop
@@ -2906,9 +2926,9 @@ namespace Vulcan
 			Size2 size = Size2.Zero;
 			try
 			{
-				string name = Settings.PgmSrc.GetProgramName(s.ToLower());
+				string name = CUILib.Settings.PgmSrc.GetProgramName(s.ToLower());
 				var ext = Path.GetExtension(name);
-				var imagePath = Settings.GetImagePath(s);
+				var imagePath = CUILib.Settings.GetImagePath(s);
 				// The old thumbnail is deleted first, so a failed render leaves no stale image.
 				// Any error is ignored and the size stays zero.
 				File.Delete(imagePath);
@@ -2927,7 +2947,7 @@ namespace Vulcan
 						fig.Save(imagePath);
 						break;
 					case ".fxlyt":
-						var lyt = Layout.Load(Settings.PgmSrc.Open(s));
+						var lyt = Layout.Load(CUILib.Settings.PgmSrc.Open(s));
 						Bound2 community = Bound2.Empty;
 						foreach (LayInsert insert in lyt.Inserts)
 							community = community.Union(insert.GetBound());

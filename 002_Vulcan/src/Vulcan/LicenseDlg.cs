@@ -186,7 +186,10 @@ namespace Vulcan
 
                 // Passing true releases the licence, and false updates it.
                 if (await Permit.Update(true))
-                    Toast.Error(EMsg.ReleaseSuccess.X());
+                {
+                    Toast.Kill();
+                    PromptBox.Alert(EMsg.ReleaseSuccess.X(), this, false, PromptBox.EType.Success);
+                }
             }
             catch (Exception e1)
             {

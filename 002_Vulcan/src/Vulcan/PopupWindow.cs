@@ -146,14 +146,14 @@ namespace Vulcan
 
             // Tag 0 makes OnClick return a false DialogResult. Tag 1 on the Yes button makes it
             // true.
-            this.mCancelBtn = new Button() { Name = UILib.EVNames.mBtnCancel.ToString(), HorizontalAlignment = HorizontalAlignment.Left, Content = image1, Style = style, IsCancel = true, Tag = 0 };
+            this.mCancelBtn = new Button() { Name = UILib.EVNames.BtnCancel.ToString(), HorizontalAlignment = HorizontalAlignment.Left, Content = image1, Style = style, IsCancel = true, Tag = 0 };
             this.mCancelBtn.Click += this.OnClick;
 
             DockPanel2.Children.Add(this.mCancelBtn);
             DockPanel.SetDock(this.mCancelBtn, Dock.Left);
 
             Image image2 = new Image() { Source = ResUtils.GetImage("done.png"), Width = 40, Height = 40 };
-            this.mYesBtn = new Button() { Name = UILib.EVNames.mBtnYes.ToString(), HorizontalAlignment = HorizontalAlignment.Right, IsDefault = true, Content = image2, Style = style, Tag = 1 };
+            this.mYesBtn = new Button() { Name = UILib.EVNames.BtnYes.ToString(), HorizontalAlignment = HorizontalAlignment.Right, IsDefault = true, Content = image2, Style = style, Tag = 1 };
             this.mYesBtn.Click += this.OnClick;
             DockPanel2.Children.Add(this.mYesBtn);
             DockPanel.SetDock(this.mYesBtn, Dock.Right);
