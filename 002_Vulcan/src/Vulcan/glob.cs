@@ -532,7 +532,7 @@ namespace Vulcan {
             }
             // Only Rounded and Arced (radius) and Dwell and Backup (dwell time) carry a parameter;
             // other treatments show no Param row.
-            if (name.IsBlank()) return;
+            if (LangUtils.IsBlank(name)) return;
             mContents.Add((name, "Param", mCornerData.Param));
         }
     }
