@@ -113,7 +113,7 @@ namespace PelbeRex {
                 // Recursion stops at leaf types listed in sTypes, at tuple-typed properties and at
                 // the array or list types handled as tables, so only nested settings objects
                 // become tabs of their own.
-                if(!pi.PropertyType.Name.Contains("Tuple") && classType != typeof(Flux.API.EAppType[]) && classType != typeof(Flux.API.FinishRule[]) && classType != typeof(List<Section>) && classType != typeof(List<Splitter>) && sTypes.IndexOf(pi.PropertyType.Name) < 0) AddTabItem(pi.GetValue(a, null), pi.XLTranslate(), rbtn);
+                if(!pi.PropertyType.Name.Contains("Tuple") && classType != typeof(Sheaf.EAppType[]) && classType != typeof(Flux.API.FinishRule[]) && classType != typeof(List<Section>) && classType != typeof(List<Splitter>) && sTypes.IndexOf(pi.PropertyType.Name) < 0) AddTabItem(pi.GetValue(a, null), pi.XLTranslate(), rbtn);
             }
         }
 

@@ -648,7 +648,7 @@ namespace PelbeRex {
                 // An exhaust-system change sends its own command. In that case the database and
                 // loading-type message is not sent.
                 if (MLib.IsExhaustSystemDirty) {
-                    mac.SendPLCMsg(CAMLib.QUAROFEN.ESB0.QUAROFEN_PLC_COMMAND, 0xFA, 0x89, 0x00, 0, null);
+                    mac.SendPLCMsg(CAMLib.QUAROFEN.ESB0.RawDataTransfer, 0xFA, 0x89, 0x00, 0, null);
                 }
                 else if (osDBType != MLib.TechnologySettings.MachineDatabase.DatabaseType ||
                         loadingType != MLib.General.MachineSettings.LoadingType) {
@@ -666,7 +666,7 @@ namespace PelbeRex {
                     }
                     cmd[30] = Convert.ToByte(Lib.IsTrumpfLTTDB);
                     cmd[31] = (byte)loadingType;
-                    mac.SendPLCMsg(CAMLib.QUAROFEN.ESB0.QUAROFEN_PLC_COMMAND, 0xFF, 0x80, 0, (short)32, cmd);
+                    mac.SendPLCMsg(CAMLib.QUAROFEN.ESB0.RawDataTransfer, 0xFF, 0x80, 0, (short)32, cmd);
                 }
             }
             // The stored settings are cleared, so later reads see the newly saved values.

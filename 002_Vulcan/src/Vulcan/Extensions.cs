@@ -512,7 +512,7 @@ namespace Vulcan
             if (page == null)
             {
                 data = BitConverter.GetBytes(-1);
-                Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+                Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xfa, 0x80, 0x00, (short)data.Length, data);
                 return;
             }
             ushort id_PF_DBId = 2006, id_PF_DCAsDBId = 2001;
@@ -571,7 +571,7 @@ namespace Vulcan
             Settings.Machine.WritePFields(ids.ToArray(), values.ToArray());
 
             data = BitConverter.GetBytes(DBId);
-            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xfa, 0x80, 0x00, (short)data.Length, data);
 
             if (!iPrompt) return;
 
@@ -603,7 +603,7 @@ namespace Vulcan
             if (page == null)
             {
                 data = BitConverter.GetBytes(-1);
-                Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+                Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xfa, 0x80, 0x00, (short)data.Length, data);
                 return;
             }
             ushort id_PF_DBId = 2006;
@@ -659,7 +659,7 @@ namespace Vulcan
                 arrPart1[ptrDt] = data[j];
 
             data = arrPart1.ToArray();
-            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x80, 0x00, (short)data.Length, data);
+            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xfa, 0x80, 0x00, (short)data.Length, data);
 
             if (!iPrompt) return;
 
@@ -707,7 +707,7 @@ namespace Vulcan
             Settings.Machine.WritePFields(ids.ToArray(), values.ToArray());
 
             var data = BitConverter.GetBytes(DBId);
-            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.DBPageData, 0xfa, 0x90, 0x00, (short)data.Length, data); // DBPage use cmd 0x90
+            Settings.Machine.SendPLCMsg(QUAROFEN.ESB0.RawDataTransfer, 0xfa, 0x90, 0x00, (short)data.Length, data); // DBPage use cmd 0x90
         }
         #endregion LayoutEditor
 

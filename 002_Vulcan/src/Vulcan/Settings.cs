@@ -14,6 +14,7 @@ using System.Xml.Linq;
 
 using Flux;
 using Flux.API;
+using Sheaf;
 
 using CAMLib;
 using CUILib;

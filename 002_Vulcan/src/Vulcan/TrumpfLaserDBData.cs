@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using CAMLib;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 namespace Vulcan
 {
@@ -484,8 +485,8 @@ private string ConstructBinFile(string xmlPath)
                         {
                             case "0": sw.Write(res[i]); break;
                             case "1": sw.Write(Convert.ToInt32(res[i])); break;
-                            case "2": sw.Write(Convert.ToDouble(res[i])); break;
-                            case "3": sw.Write(Convert.ToSingle(res[i])); break;
+                            case "2": sw.Write(Convert.ToDouble(res[i], CultureInfo.InvariantCulture)); break;
+                            case "3": sw.Write(Convert.ToSingle(res[i], CultureInfo.InvariantCulture)); break;
                             case "4": sw.Write(Convert.ToBoolean(res[i])); break;
                             case "5": sw.Write(Convert.ToUInt32(res[i])); break;
                             case "6": sw.Write(Convert.ToUInt16(res[i])); break;

@@ -396,7 +396,7 @@ namespace Vulcan {
   /// <summary>
   /// None is last, with value 4, so a default EJogMode is Modal, not None.
   /// </summary>
-  public enum EJogMode { Modal, Step, TargetPoint, Homing, None }
+  public enum EJogMode { Modal, Step, TargetPoint, Homing, None, Ramp, Single, Spot, Continuous }
 
   /// <summary>
   /// _unused_ holds the slot before Off, keeping Off at value 7; removing it changes Off to 6.
