@@ -108,7 +108,7 @@ namespace Vulcan
             {
                 ECmd.Homing,
                 ECmd.WorkOffset,
-                Settings.UseExternalOverride ? ECmd.Blank : ECmd.SpeedOverride,
+                Settings.UseExternalOverride ? ECmd._unused_ : ECmd.SpeedOverride,
                 ECmd.JogSettings
             };
 
@@ -224,11 +224,11 @@ namespace Vulcan
                 var override1 = (mOverride * speed) / 100.0;
 
                 Settings.Machine.SetSpeedOverride(override1);
-                Log.Info(Log.EModule.UI, $"Jog mode set to Modal. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
-                Log.Info(Log.EModule.UI, $"Speed: {speed}, Speed override: {override1}%");
+                Log.Info(Log.EModule.Jog, $"Jog mode set to Modal. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
+                Log.Info(Log.EModule.Jog, $"Speed: {speed}, Speed override: {override1}%");
 
                 Mode = EJogMode.Modal;
-                Settings.Machine.Jog(SelectedAxis, whereIsIt: 0, IsAxisInPositiveDir, incremental: true, isTarget: false, isHoming: false);
+                Settings.Machine.Jog(SelectedAxis, step: 0, IsAxisInPositiveDir, iModal: true, iTarget: false, iHome: false);
             };
 
             btn.PreviewMouseDown += (s, e) =>
@@ -273,7 +273,7 @@ namespace Vulcan
                             Settings.Machine.SetSpeedOverride(mOverride);
                             Settings.Machine.StopAxis();
 
-                            Log.Info(Log.EModule.UI, $"Jog mode set to None");
+                            Log.Info(Log.EModule.Jog, $"Jog mode set to None");
                             break;
                         }
                     // Released before 300 ms, so this press becomes one step move of the distance
@@ -282,12 +282,12 @@ namespace Vulcan
                         {
                             var step = Speed is ESpeed.Fast ? JogSettingsDialog.FastStep :
                                 Speed is ESpeed.Medium ? JogSettingsDialog.MediumStep : JogSettingsDialog.SlowStep;
-                            Log.Info(Log.EModule.UI, $"Jog mode set to step. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
-                            Log.Info(Log.EModule.UI, $"Step value: {step}");
+                            Log.Info(Log.EModule.Jog, $"Jog mode set to step. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
+                            Log.Info(Log.EModule.Jog, $"Step value: {step}");
 
                             UpdateBtns(iBlink: false, iRestore: true);
-                            Settings.Machine.Jog(SelectedAxis, step, IsAxisInPositiveDir, incremental: false, isTarget: false, isHoming: false);
-                            Log.Info(Log.EModule.UI, $"Jog mode set to None");
+                            Settings.Machine.Jog(SelectedAxis, step, IsAxisInPositiveDir, iModal: false, iTarget: false, iHome: false);
+                            Log.Info(Log.EModule.Jog, $"Jog mode set to None");
 
                             break;
                         }
@@ -448,7 +448,7 @@ namespace Vulcan
                     if (Mode is EJogMode.TargetPoint && SelectedAxis == tuple.Item1)
                     {
                         ctx.StopProgram(true);
-                        Log.Info(Log.EModule.UI, $"Target point travel stopped. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
+                        Log.Info(Log.EModule.Jog, $"Target point travel stopped. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
                         mReset = true;
                     }
 
@@ -512,9 +512,9 @@ namespace Vulcan
                 }
 
                 ctx.TargetPoint = value;
-                Log.Info(Log.EModule.UI, $"Jog mode set to Target. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
-                Log.Info(Log.EModule.UI, $"Target point: {value}");
-                ctx.Jog(SelectedAxis, value, true, incremental: false, isTarget: true, isHoming: false);
+                Log.Info(Log.EModule.Jog, $"Jog mode set to Target. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
+                Log.Info(Log.EModule.Jog, $"Target point: {value}");
+                ctx.Jog(SelectedAxis, value, true, iModal: false, iTarget: true, iHome: false);
                 // Short pause after sending the jog so the controller reports motion before Mode
                 // switches and the tick starts watching velocity.
                 System.Threading.Thread.Sleep(100);
@@ -547,7 +547,7 @@ namespace Vulcan
                 if (SelectedAxis == tuple.Item1)
                 {
                     Thread.Sleep(30);
-                    ctx.StopProgram(wait: false);
+                    ctx.StopProgram(false);
                 }
             };
 
@@ -822,7 +822,7 @@ namespace Vulcan
 
             mToolBar = new VerticalToolbar
             {
-                Name = EVNames.JogToolbar.ToString(),
+                Name = EVNames.VTJogPage.ToString(),
                 Width = 80,
                 VerticalAlignment = VerticalAlignment.Stretch,
                 VerticalContentAlignment = VerticalAlignment.Center,
@@ -905,17 +905,17 @@ namespace Vulcan
         /////////////////////////////////////////////////////////////////
         private void OnLimitSwitchError(bool iNegative)
         {
-            Log.Error(Log.EModule.UI, $"Limit switch active. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
-            Log.Info(Log.EModule.UI, $"Axis stopped");
+            Log.Error(Log.EModule.Jog, $"Limit switch active. Axis:{SelectedAxis} Dir:{IsAxisInPositiveDir}");
+            Log.Info(Log.EModule.Jog, $"Axis stopped");
 
             // The axis is stopped before the mode is reset, so the motion ends even if the reset
             // throws.
             Settings.Machine.StopAxis();
 
             Mode = EJogMode.None;
-            Log.Info(Log.EModule.UI, $"Jog mode set to None");
+            Log.Info(Log.EModule.Jog, $"Jog mode set to None");
 
-            var err = iNegative ? EMachineErr.NegativeLimitSwitch.X() : EMachineErr.PositiveLimitSwitch.X();
+            var err = iNegative ? EMachineErr.JogMinLimitError.X() : EMachineErr.JogMaxLimitError.X();
             // The limit event may come from a non-UI thread, so the alert is queued on the
             // dispatcher.
             Dispatcher.BeginInvoke(new Action(() =>
@@ -936,7 +936,7 @@ namespace Vulcan
             {
                 if (mAutoHoming)
                 {
-                    Log.Info(Log.EModule.UI, $"Automatic homing started");
+                    Log.Info(Log.EModule.Jog, $"Automatic homing started");
 
                     if (isSim)
                     {
@@ -957,7 +957,7 @@ namespace Vulcan
                 }
                 else
                 {
-                    Log.Info(Log.EModule.UI, $"Manual homing started. Axis:{SelectedAxis}");
+                    Log.Info(Log.EModule.Jog, $"Manual homing started. Axis:{SelectedAxis}");
                     StartHoming();
                 }
 
@@ -979,7 +979,7 @@ namespace Vulcan
                         {
                             return;
                         }
-                        Log.Info(Log.EModule.UI, $"Automatic homing stopped");
+                        Log.Info(Log.EModule.Jog, $"Automatic homing stopped");
                         Settings.Machine.StopProgram(true);
                     }
                     else
@@ -991,7 +991,7 @@ namespace Vulcan
                 else
                 {
                     Settings.Machine.StopAxis();
-                    Log.Info(Log.EModule.UI, $"Manual homing stopped. Axis:{SelectedAxis}");
+                    Log.Info(Log.EModule.Jog, $"Manual homing stopped. Axis:{SelectedAxis}");
                 }
             }
         }
@@ -1043,7 +1043,7 @@ namespace Vulcan
                 // own velocity until both axes stand still.
                 if (Mode is EJogMode.Homing && mAutoHoming && SelectedAxis is CAMLib.EAxis.Z && ctx.GetCurrentVelocity(CAMLib.EAxis.Z).EQ(0))
                 {
-                    Log.Info(Log.EModule.UI, $"Automatic homing: Z axis homing done");
+                    Log.Info(Log.EModule.Jog, $"Automatic homing: Z axis homing done");
                     Dispatcher.Invoke(new Action(() =>
                     {
                         HighlightAll();
@@ -1081,7 +1081,7 @@ namespace Vulcan
                     if (atXZero && atYZero)
                     {
                         Mode = EJogMode.None;
-                        Log.Info(Log.EModule.UI, $"Automatic homing completed");
+                        Log.Info(Log.EModule.Jog, $"Automatic homing completed");
                     }
                     else
                     {
@@ -1128,7 +1128,7 @@ namespace Vulcan
                         {
                             var completedMode = Mode;
                             Mode = EJogMode.None;
-                            Log.Info(Log.EModule.UI, $"{completedMode} completed");
+                            Log.Info(Log.EModule.Jog, $"{completedMode} completed");
                         }
                     }
                     else
@@ -1174,7 +1174,7 @@ namespace Vulcan
 
                         // UKN is given to the dialog during automatic homing because no single
                         // axis is selected.
-                        var axis = Mode is EJogMode.Homing && mAutoHoming ? CAMLib.EAxis.UKN : SelectedAxis;
+                        var axis = Mode is EJogMode.Homing && mAutoHoming ? CAMLib.EAxis.All : SelectedAxis;
                         mHomingDlg = new HomingDialog(axis)
                         {
                             Left = loc.X,
@@ -1287,11 +1287,10 @@ namespace Vulcan
             }
 
             var s = Settings.Machine.LoadSOffsets(Lib.SOffsetPath);
-            // Both results are shown with the success style; only the text differs.
             var msg = s.Failed ? EMsg.WorkOffsetDownloadErr : EMsg.WorkOffsetDownloadDone;
 
-            PromptBox.Alert(msg.X(), mainWnd, false, PromptBox.EType.Success);
-            Log.Info(Log.EModule.UI, $"Work offset downloaded. S1:{x},{y}");
+            PromptBox.Alert(msg.X(), mainWnd, false, s.Failed ? PromptBox.EType.Error : PromptBox.EType.Success);
+            Log.Info(Log.EModule.Jog, $"Work offset downloaded. S1:{x},{y}");
         }
 
         /////////////////////////////////////////////////////////////////

@@ -10,7 +10,6 @@ using Flux.API;
 using System.IO;
 using System.Windows.Markup;
 using System.Windows;
-using static CUILib.NCFile2D;
 using static CAMLib.NCDrawing;
 using System.Runtime.InteropServices;
 
@@ -233,7 +232,7 @@ namespace Vulcan
 								// the lookup adds 1 back; 10 entered matches an entry holding 11.
 								var next = lineInfo.IndexOf(a => a.Item1 == blockNum && a.Item2 == lineNum + 1);
 								if (next == -1)
-									PromptBox.Alert($"{string.Format(EMsg.LineNotFound.X(), $"\"{blockNum}\"", $"\"{lineNum}\"")}", type: PromptBox.EType.Error);
+									PromptBox.Alert($"{string.Format(EMsg.LineNotFound.X(), $"\"{blockNum}\"", $"\"{lineNum}\"")}", iWarn: PromptBox.EType.Error);
 								else
 									mDINPanel.LineNo = next;
 							}

@@ -14,13 +14,16 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using TrumpfLaserDBData;
+using static Vulcan.TrumpfLaserDBData;
 using static CAMLib.Lib;
 
 namespace Vulcan
 {
     internal class ControlsPage : UserControl
     {
+        // The program-control buttons in the order DrawStartStopBtns draws them; a button's Tag is its value.
+        enum ECtrlPgmCmd { Help, Save, Cancel, Start, Stop }
+
         #region GUI Members
 
         private LaserParamsPanel? mPanel;
@@ -718,7 +721,7 @@ namespace Vulcan
                         // and id 2 for Operator or Engineer. Other ids keep the default hit
                         // testing.
                         var ctrlReadOnly = CAMLib.Lib.UserRole;
-                        var ctrlActionable = EUserRole.Engineer;
+                        var ctrlActionable = EUserRole.Programmer;
                         if (t.Item1 == 0)
                         {
                             uie.IsHitTestVisible = true;
@@ -729,7 +732,7 @@ namespace Vulcan
                         }
                         else if (t.Item1 == 2)
                         {
-                            uie.IsHitTestVisible = ctrlReadOnly == EUserRole.Operator || ctrlReadOnly == EUserRole.Engineer;
+                            uie.IsHitTestVisible = ctrlReadOnly == EUserRole.Operator || ctrlReadOnly == EUserRole.Programmer;
                         }
                         if (isContaining)
                         {
@@ -911,7 +914,7 @@ namespace Vulcan
             // byte of the byte count.
             var cmdBytes = Encoding.ASCII.GetBytes(ttKeyWord + ":" + combo.SelectedValue.ToString());
             CAMLib.Lib.DBPageId = Convert.ToInt32(((KeyValuePair<string, object?>)combo.SelectedItem).Key);
-            machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.TyMamCom, 250, 145, 0, (short)(byte)cmdBytes.Length, cmdBytes);
+            machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.RawDataTransfer, 250, 145, 0, (short)(byte)cmdBytes.Length, cmdBytes);
         }
 
         private void OnChecked(object sender, RoutedEventArgs e)
@@ -1502,7 +1505,7 @@ namespace Vulcan
                         // event, or when the timer sees no program running.
                         if (miStart)
                         {
-                            machine.StartProgram();
+                            machine.StartProgram(0, true);
                             miStartMouseDown = true;
                             miStart = false;
                         }
@@ -1532,7 +1535,7 @@ namespace Vulcan
                     case (int)ECtrlPgmCmd.Save:
                         if (PromptBox.AskYesNo(EMsg.SaveParams.X()))
                         {
-                            int res = machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.TyMamCom, 244, 132, 0, 1, new byte[] { 1 });
+                            int res = machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.RawDataTransfer, 244, 132, 0, 1, new byte[] { 1 });
                             if(res == 1)
                             {
                                 Console.ForegroundColor = ConsoleColor.Yellow;
@@ -1554,9 +1557,9 @@ namespace Vulcan
                         machine.G253MsgTxt = "";
                         break;
                     case (int)ECtrlPgmCmd.Start:
-                        // A mouse-up on Start sends a second start with iContinue false, after the
+                        // A mouse-up on Start sends a second start with iPressed false, after the
                         // one sent on mouse-down.
-                        machine.StartProgram(iContinue: false);
+                        machine.StartProgram(0, false);
                         miStartMouseDown = false;
                         break;
                     case (int)ECtrlPgmCmd.Stop:
@@ -1599,7 +1602,7 @@ namespace Vulcan
             {
                 // Sent only for a user cancel. Calls made from the PLC side pass false, so no
                 // message goes back.
-                Settings.Machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.TyMamCom, 244, 129, 0, 1, new byte[] { 1 });
+                Settings.Machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.RawDataTransfer, 244, 129, 0, 1, new byte[] { 1 });
             }
             if (mGrid is null) return;
             var p = mGrid.Children.OfType<DockPanel>().
@@ -1675,11 +1678,11 @@ namespace Vulcan
             UpdatePLCKeys();
             mPrgCtrlPanel!.UpdateCtrlKeysState();
             var pgmRunning = machine.IsProgramRunning;
-            // If Start is still held once the program is running, a non-continue start is sent
+            // If Start is still held once the program is running, a released start (iPressed false) is sent
             // once and the held flag is cleared.
             if (miStartMouseDown & pgmRunning)
             {
-                machine.StartProgram(iContinue: false);
+                machine.StartProgram(0, false);
                 miStartMouseDown = false;
             }
             if (!pgmRunning)
@@ -1692,7 +1695,7 @@ namespace Vulcan
                 // The inline value is read again on every tick while a type 19 row exists.
                 mInlineLabel.Content = $"{machine.ReadPField(mInlinePField)}";
             }
-            if (machine.ControllerStatus == EControllerStatus.Stopped)
+            if (machine.ControllerStatus == EControllerStatus.Idle)
             {
                 // While stopped, the highlighted row follows the selected-row pfield; while
                 // running, it follows the active-row pfield. The timer moves the highlight even
@@ -1707,7 +1710,7 @@ namespace Vulcan
                     SelectRow(null);
                 }
             }
-            else if (machine.ControllerStatus == EControllerStatus.Running)
+            else if (machine.ControllerStatus == EControllerStatus.Run)
             {
                 var v = mTableTBs.FirstOrDefault(x => x.Item1 == machine.ReadPField(mActiveIdx));
                 if (v is not null)
@@ -1766,7 +1769,7 @@ namespace Vulcan
                             if (si is not null)
                             {
                                 var cmdBytes = Encoding.ASCII.GetBytes($"{ttKeyWord}:{si}");
-                                Settings.Machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.TyMamCom, 250, 145, 0, (short)(byte)cmdBytes.Length, cmdBytes);
+                                Settings.Machine.SendPLCMsg(CAMLib.QUAROFEN.ESB0.RawDataTransfer, 250, 145, 0, (short)(byte)cmdBytes.Length, cmdBytes);
                                 label.Text = $"{si} {unit}";
                             }
                             else
@@ -1845,7 +1848,7 @@ namespace Vulcan
             if (plcSysInfoExist)
             {
                 // The parameter panel is locked while the controller runs.
-                t1!.IsHitTestVisible = !(machine.ControllerStatus == EControllerStatus.Running);
+                t1!.IsHitTestVisible = !(machine.ControllerStatus == EControllerStatus.Run);
             }
             if (temp)
             {
@@ -1880,12 +1883,12 @@ namespace Vulcan
                 return;
             }
 
-            if (machine.ControllerStatus == EControllerStatus.Stopped)
+            if (machine.ControllerStatus == EControllerStatus.Idle)
             {
                 (mStart.Content as Image)!.Source = ResUtils.GetImage(ResUtils.GetImageName(ECmd.Start.ToS()));
                 (mStop.Content as Image)!.Source = ResUtils.GetImage(ResUtils.GetImageName(ECmd.Stop.ToS()));
             }
-            else if (machine.ControllerStatus == EControllerStatus.Running)
+            else if (machine.ControllerStatus == EControllerStatus.Run)
             {
                 mCancel!.IsEnabled = false;
                 if (machine.IsPgmInPausedState)

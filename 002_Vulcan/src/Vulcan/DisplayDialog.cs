@@ -27,7 +27,7 @@ namespace Vulcan
             WindowStartupLocation = WindowStartupLocation.Manual;
             Topmost = true;
             Style = ResUtils.GetResource("VulcanDialog") as Style;
-            var vEName = UILib.EVNames.DisplayDialog;
+            var vEName = UILib.EVNames.DisplayDlgWnd;
             Name = vEName.ToString();
             Init();
             // The editor and code are stored after Init; this works only because they are first

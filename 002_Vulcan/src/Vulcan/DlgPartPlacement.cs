@@ -56,7 +56,7 @@ namespace Vulcan
                 pgmPanelList.Add(ECmd.BlockStopOn);
 
             // For DFC
-            var iAS = MLib.AxisSettings.FirstOrDefault(x => x.AxisName == nameof(HMI.LPC1));
+            var iAS = MLib.AxisSettings.FirstOrDefault(x => x.AxisName == nameof(AxisSettings.EAxisName.LPC1));
             // DFC is offered only when the LPC1 axis reports at least 6000 for MaxLaserPower; with
             // no LPC1 axis it stays off.
             if (iAS != null)

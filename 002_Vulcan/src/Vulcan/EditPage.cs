@@ -16,7 +16,7 @@ using static CUILib.UILib;
 using Point = Flux.API.Point2;
 using Lux = Flux.API.Lux;
 using NCSegment = CAMLib.NCDrawing.NCSegment;
-using PelbeRex.DisplaySettings;
+using static PelbeRex.DisplaySettings;
 using SegType = CAMLib.NCDrawing.ESegmentType;
 using static CAMLib.Lib;
 using static System.Environment;
@@ -92,7 +92,7 @@ public class EditPage : Window, INotifyPropertyChanged {
 
       // The editor is unplugged while the rotation angle changes and plugged in again afterwards.
       mDwgEditor.Unplug();
-      mDwgEditor.GeometryRotation = Settings.Machine.ReadPField((ushort)PField.GeometryRotationAngle);
+      mDwgEditor.GeometryRotation = Settings.Machine.ReadPField((ushort)ESysPF.PF_SHEET_ANGLE);
       mDwgEditor.Plugin();
       var a = mPanZoomCtrl.LuxPanelInfo;
       // Reassigning the panel info with the UI scene makes the pan/zoom control pick up the
@@ -152,8 +152,8 @@ public class EditPage : Window, INotifyPropertyChanged {
       float offset = RemnantCutSettings.CutOffset;
       float measureDist = RemnantCutSettings.CutMeasureDist;
       float pierceDist = RemnantCutSettings.PierceDist;
-      // A result of 1 means the cut was added; -1 and -2 pick their own messages and any other
-      // value is reported as a sheet that is too small.
+      // A result of 1 means the cut was added; -1 (a remnant cut already exists) has its own
+      // message, any other value (no sheet size, or a strip narrower than the width) cannot add one.
       int result = NCCode.AddRemnantCut(width, offset, measureDist, pierceDist);
       if (result == 1) {
         ModifyLaserPage();
@@ -163,7 +163,7 @@ public class EditPage : Window, INotifyPropertyChanged {
         return;
       }
 
-      var error = result == -1 ? EMsg.RemnantSheetOpenError : result == -2 ? EMsg.RemnantSheetNotRectErorr : EMsg.RemnantSheetTooSmallError;
+      var error = result == -1 ? EMsg.RemnantAlreadyExists : EMsg.CannotAddRemnant;
       PromptBox.Alert(error.X());
       return;
     }
@@ -321,7 +321,7 @@ public class EditPage : Window, INotifyPropertyChanged {
     // span is replaced.
     var i = line.ToLower().IndexOf(':') + 1;
 
-    if (i == -1)
+    if (i == 0)
       return;
 
     var j = line.ToLower().IndexOf('"', i);

@@ -186,7 +186,7 @@ namespace Vulcan
                     // segment.
                     var segIdx = (int)mNCDwgEditor.Progress;
                     // Only Normal segments are stops; when none lies ahead nothing changes.
-                    seg = mSegs.FirstOrDefault(x => x.Index > segIdx && x.SegType == NCDrawing.ESegmentType.Normal);
+                    seg = mSegs.FirstOrDefault(x => x.Index > segIdx && x.SegType == NCDrawing.ESegmentType.PartContour);
                     if(seg != null)
                     {
                         mNCDwgEditor.Progress = seg.Index + mLie;
@@ -203,7 +203,7 @@ namespace Vulcan
                     if (segIdx == 0)
                     {
                         // Throws if there are no contours.
-                        seg = mContours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.Normal);
+                        seg = mContours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
                         if(seg != null)
                         {
                             mNCDwgEditor.Progress = seg.Index + mLie;
@@ -257,7 +257,7 @@ namespace Vulcan
                         // part's last Normal segment.
                         if (mParts.Count == 1)
                         {
-                            seg = mParts[0].Contours.Last().Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.Normal);
+                            seg = mParts[0].Contours.Last().Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
                             if (seg == null)
                             {
                                 return;
@@ -269,7 +269,7 @@ namespace Vulcan
                         }
                         else
                         {
-                            seg = mParts[0].Contours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.Normal);
+                            seg = mParts[0].Contours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
                             if (seg != null)
                             {
                                 mNCDwgEditor.Progress = seg.Index + mLie;
@@ -328,7 +328,7 @@ namespace Vulcan
                         NCDrawing.NCSegment seg = null;
                         var segIdx = (int)mNCDwgEditor.Progress;
                         bool foundSeg = false;
-                        seg = mSegs.LastOrDefault(x => x.Index < segIdx && x.SegType == NCDrawing.ESegmentType.Normal);
+                        seg = mSegs.LastOrDefault(x => x.Index < segIdx && x.SegType == NCDrawing.ESegmentType.PartContour);
                         if(seg != null)
                         {
                             foundSeg = true;
@@ -354,7 +354,7 @@ namespace Vulcan
                         // segment stands in for the current one.
                         if (segIdx == mSegs.Length)
                         {
-                            seg = mSegs.LastOrDefault(x => x.Index < segIdx && x.SegType == NCDrawing.ESegmentType.Normal);
+                            seg = mSegs.LastOrDefault(x => x.Index < segIdx && x.SegType == NCDrawing.ESegmentType.PartContour);
                         }
                         else
                             seg = mSegs.FirstOrDefault(x => x.Index == segIdx);
@@ -407,7 +407,7 @@ namespace Vulcan
                             }
                             else
                             {
-                                seg = mSegs.LastOrDefault(x => x.Index < segIdx && x.SegType == NCDrawing.ESegmentType.Normal);
+                                seg = mSegs.LastOrDefault(x => x.Index < segIdx && x.SegType == NCDrawing.ESegmentType.PartContour);
                             }
                         }
                         else

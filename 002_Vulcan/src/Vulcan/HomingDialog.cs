@@ -15,7 +15,7 @@ namespace Vulcan {
 	{
 		public HomingDialog(EAxis axis)
 		{
-			Name					= VulcanDialog.ToString();
+			Name					= UI.EVNames.HomingDialog.ToString();
 			miSingleBorder			= Experimental.IsSingleBorderActive;
 			if(miSingleBorder) { WindowStyle = WindowStyle.SingleBorderWindow; }
 			WindowStartupLocation	= System.Windows.WindowStartupLocation.Manual;
@@ -93,18 +93,18 @@ namespace Vulcan {
 			};
 			var axesPanel		= new StackPanel { Margin = new Thickness(5,0,0,0) };
 			// Takes the text after the first dot of the axis name and compares it with each axis
-			// button's caption to pick the initially checked button; a name without a dot throws
+			// button's command name to pick the initially checked button; a name without a dot throws
 			// here.
 			var addIn			= mSelectedAxis.ToS().Split('.')[1];
-			mXBtn				= new RadioButton { Name = VulcanDialogX.ToString(),  Content		= ECmd.X.X(), Margin = new Thickness(5), Tag=ECmd.X, FontSize= 17, 				IsChecked = addIn==ECmd.X.X() };
+			mXBtn				= new RadioButton { Name = RBtnX.ToString(),  Content		= ECmd.X.X(), Margin = new Thickness(5), Tag=ECmd.X, FontSize= 17, 				IsChecked = addIn==ECmd.X.ToString() };
 			mXBtn.Checked		+= OnAxisChecked;
 			axesPanel.Children.Add(mXBtn);
 
-			mYBtn				= new RadioButton { Name = VulcanDialogY.ToString(),  Content		= ECmd.Y.X(), Margin = new Thickness(5), Tag=ECmd.Y, FontSize= 17, 				IsChecked = addIn==ECmd.Y.X() };
+			mYBtn				= new RadioButton { Name = RBtnY.ToString(),  Content		= ECmd.Y.X(), Margin = new Thickness(5), Tag=ECmd.Y, FontSize= 17, 				IsChecked = addIn==ECmd.Y.ToString() };
 			mYBtn.Checked		+= OnAxisChecked;
 			axesPanel.Children.Add(mYBtn);
 
-			mZBtn				= new RadioButton { Name = VulcanDialogZ.ToString(), Content		= ECmd.Z.X(), Margin = new Thickness(5), Tag=ECmd.Z, FontSize= 17,					IsChecked = addIn==ECmd.Z.X() };
+			mZBtn				= new RadioButton { Name = RBtnZ.ToString(), Content		= ECmd.Z.X(), Margin = new Thickness(5), Tag=ECmd.Z, FontSize= 17,					IsChecked = addIn==ECmd.Z.ToString() };
 			mZBtn.Checked		+= OnAxisChecked;
 			axesPanel.Children.Add(mZBtn);
 

@@ -26,7 +26,7 @@ namespace Vulcan
     public JogSettingsDialog (bool iExternal)
     {
       mCtrls = new List<UIElement> () ;
-      Name = UILib.EVNames.JogSettingsDlg.ToString () ;
+      Name = UILib.EVNames.JogSettingsDialog.ToString () ;
       miSingleBorder = Experimental.IsSingleBorderActive ;
 
       if (miSingleBorder)
@@ -254,31 +254,31 @@ namespace Vulcan
       AddText (EMsg.Step.X (), 0, 2, false, panel) ;
       AddText (EMsg.Speed.X (), 0, 4, false, panel) ;
 
-      mFastStep = CreateEdit (UILib.EVNames.FastStepEdit.ToString (), FastStep, 1, 2, panel) ;
+      mFastStep = CreateEdit (UILib.EVNames.NEditFastStep.ToString (), FastStep, 1, 2, panel) ;
       mFastStep.LostFocus += OnFastStep ;
       AddText ("mm", 1, 3, panel : panel) ;
 
-      mFastSpeed = CreateEdit (UILib.EVNames.FastSpeedEdit.ToString (), FastSpeed, 1, 4, panel) ;
+      mFastSpeed = CreateEdit (UILib.EVNames.NEditFastSpeed.ToString (), FastSpeed, 1, 4, panel) ;
       mFastSpeed.LostFocus += OnFastSpeed ;
       AddText ("%", 1, 5, panel : panel) ;
 
       AddDashLine (2, 1, panel) ;
 
-      mMediumStep = CreateEdit (UILib.EVNames.MedStepEdit.ToString (), MediumStep, 2, 2, panel) ;
+      mMediumStep = CreateEdit (UILib.EVNames.NEditMediumStep.ToString (), MediumStep, 2, 2, panel) ;
       mMediumStep.LostFocus += OnMediumStep ;
       AddText ("mm", 2, 3, panel : panel) ;
 
-      mMediumSpeed = CreateEdit (UILib.EVNames.MedSpeedEdit.ToString (), MediumSpeed, 2, 4, panel) ;
+      mMediumSpeed = CreateEdit (UILib.EVNames.NEditMediumSpeed.ToString (), MediumSpeed, 2, 4, panel) ;
       mMediumSpeed.LostFocus += OnMediumSpeed ;
       AddText ("%", 2, 5, panel : panel) ;
 
       AddDashLine (3, 1, panel) ;
 
-      mSlowStep = CreateEdit (UILib.EVNames.SlowStepEdit.ToString (), SlowStep, 3, 2, panel) ;
+      mSlowStep = CreateEdit (UILib.EVNames.NEditSlowStep.ToString (), SlowStep, 3, 2, panel) ;
       mSlowStep.LostFocus += OnSlowStep ;
       AddText ("mm", 3, 3, panel : panel) ;
 
-      mSlowSpeed = CreateEdit (UILib.EVNames.SlowSpeedEdit.ToString (), SlowSpeed, 3, 4, panel) ;
+      mSlowSpeed = CreateEdit (UILib.EVNames.NEditSlowSpeed.ToString (), SlowSpeed, 3, 4, panel) ;
       mSlowSpeed.LostFocus += OnSlowSpeed ;
       AddText ("%", 3, 5, panel : panel) ;
 

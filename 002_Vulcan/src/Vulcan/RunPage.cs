@@ -14,8 +14,8 @@ using System.Windows.Data;
 using System.Windows.Controls;
 using Console = System.Console;
 using System.Threading.Tasks;
-using static System.Math;
-using static LaserTableConfigurator;
+using LaserTableConfigurator;
+using LaserDBPage = LaserTableConfigurator.LaserDBPage;
 using Grid = System.Windows.Controls.Grid;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using System.Windows.Threading;
@@ -26,6 +26,13 @@ using Path = System.IO.Path;
 
 namespace Vulcan
 {
+    // Controller addresses, with the numbers the other pages use for them: the DPR request byte 0xE80 (HomePage,
+    // BlockSearchDialog write 10 there while a production plan is active) and the P-fields of the current block
+    // (529, 530) and of the sheet angle the geometry is rotated by (1122), as BlockSearchDialog reads them.
+    enum ADDRESSES : short { PROD_PLAN_REQ = 0xE80 }
+    static class Enums { public enum EProdPlanReqs : byte { PROD_PLAN_ACTIVE = 10 } }
+    enum ESysPF : ushort { W_NC_BLOCK_NO = 529, W_LOGIC_BLOCK_NO = 530, PF_SHEET_ANGLE = 1122 }
+
     public class RunPage : UserControl
     {
         #region member variables
@@ -77,7 +84,7 @@ namespace Vulcan
         private CircularProgressBar mLoadPgmProgressBar = null!;
         private Mask mMask = null!;
         private NCDrawing.NCSegment[] mSegs = null!;
-        private OpResult mLoadPgmRes = null!;
+        private OpResult mLoadPgmRes = default;
         private NCCodeFile? mNCCode;
         
         #endregion
@@ -128,7 +135,7 @@ namespace Vulcan
             mLoadPgmWnd.Closing += (s, t) =>
             {
                 miLoadWndClosed = true;
-                Log.Info(Log.EModule.TTY, "Load Pgm Wnd Closed");
+                Log.Info(Log.EModule.Run, "Load Pgm Wnd Closed");
                 Console.ForegroundColor = ConsoleColor.Yellow;
                 Console.WriteLine("Load Pgm Wnd Closed");
                 Console.ResetColor();
@@ -178,7 +185,7 @@ namespace Vulcan
                     if (!miLoadWndClosed)
                     {
                         mLoadPgmWnd.Show();
-                        Log.Info(Log.EModule.TTY, "Load Pgm Wnd shown");
+                        Log.Info(Log.EModule.Run, "Load Pgm Wnd shown");
                         Console.ForegroundColor = ConsoleColor.Yellow;
                         Console.WriteLine("Load Pgm Wnd shown");
                         Console.ResetColor();
@@ -302,6 +309,16 @@ namespace Vulcan
                     Sys.SaveCurl(UILib.ProductionPlans, Lib.ProductionPlanCurlPath);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Resumes the program as the Start key does: a pressed start is released by the tick once
+        /// the program runs (HomePage, after the operator answers a PLC query with yes).
+        /// </summary>
+        public void AutoResumeProgram(bool iPressed)
+        {
+            Settings.Machine.StartProgram(mNCNull ? 0 : NCDwgEditor.Progress, iPressed);
+            miStartMouseDown = iPressed;
         }
 
         public void Init(bool iLoad)
@@ -449,13 +466,13 @@ namespace Vulcan
 
             mBlockSearchPane.Text = machine.IsBlockSearchActive ? EMsg.BlockSearchActive.X() : "";
             if (!string.IsNullOrWhiteSpace(mBlockSearchPane.Text))
-                Log.Info(Log.EModule.TTY, EMsg.BlockSearchActive.X());
+                Log.Info(Log.EModule.Run, EMsg.BlockSearchActive.X());
             
             var curPos = machine.GetCurrentPosition();
             var curPos2 = new Point2(curPos.X, curPos.Y);
             if (!mNCNull && NCCode.RotateGeometry)
             {
-                double d = machine.ReadPField((ushort)DPR_ADD.W_RCP_RISE_POINT);
+                double d = machine.ReadPField((ushort)ESysPF.PF_SHEET_ANGLE);
                 // A value of -1 from the controller is treated as no rotation.
                 double rotation = d == -1.0 ? 0 : d;
                 // The editor is rebuilt only when the rotation changes or on the first tick after
@@ -578,7 +595,7 @@ namespace Vulcan
                 case ECmd.Start:
                     if (miLST && LTTData == null && LaserPage == null)
                     {
-                        PromptBox.Alert($"{EMsg.PageNotFound} : \"{NCCode.LaserPageInfo}\"", style: PromptBox.EType.CONF);
+                        PromptBox.Alert($"{EMsg.PageNotFound.X()} : \"{NCCode.LaserPageInfo}\"", iWarn: PromptBox.EType.CONF);
                         break;
                     }
 
@@ -591,11 +608,11 @@ namespace Vulcan
                     if (wa.X < wo.Item1 + bnds.Width || wa.Y < wo.Item2 + bnds.Height)
                     {
                         string? str = EMsg.JobSizeBiggerThanMachineSize.X(string.Join("x", (float[])[bnds.Width, bnds.Height]), string.Join("x", (double[])[wo.Item1, wo.Item2]), string.Join("x", (float[])[wa.X, Settings.WorkArea.Y])) ?? "";
-                        PromptBox.Alert(str, style: PromptBox.EType.STAR);
+                        PromptBox.Alert(str, iWarn: PromptBox.EType.STAR);
                         break;
                     }
 
-                    Log.Info(Log.EModule.TTY, "Program: " + mNCFilePath + " started");
+                    Log.Info(Log.EModule.Run, "Program: " + mNCFilePath + " started");
                     // Starting cancels an active block search and also clears the restart flag, so
                     // the program resumes from the searched position instead of being reset to 0.
                     if (machine.IsBlockSearchActive)
@@ -613,7 +630,7 @@ namespace Vulcan
                     break;
 
                 case ECmd.Stop:
-                    Log.Info(Log.EModule.TTY, "Program: " + mNCFilePath + " stopped");
+                    Log.Info(Log.EModule.Run, "Program: " + mNCFilePath + " stopped");
 
                     // When the machine is idle, Stop stops the program. Otherwise it pauses, and
                     // the buttons become Continue and Abort.
@@ -727,14 +744,14 @@ namespace Vulcan
             Lib.WorkOffset = new Tuple<double, double>(x, y);
             if (Settings.Machine is SimMachine)
             {
-                PromptBox.Alert(EMsg.WorkOffsetDownloadDone.X(), mw, style: PromptBox.EType.CONF);
+                PromptBox.Alert(EMsg.WorkOffsetDownloadDone.X(), mw, iWarn: PromptBox.EType.CONF);
                 return;
             }
 
             if (Settings.Machine.LoadSOffsets(Lib.SOffsetPath).Failed)
-                PromptBox.Alert(EMsg.WorkOffsetDownloadErr.X(), mw, style: PromptBox.EType.CONF);
+                PromptBox.Alert(EMsg.WorkOffsetDownloadErr.X(), mw, iWarn: PromptBox.EType.Error);
             else
-                PromptBox.Alert(EMsg.WorkOffsetDownloadDone.X(), mw, style: PromptBox.EType.CONF);
+                PromptBox.Alert(EMsg.WorkOffsetDownloadDone.X(), mw, iWarn: PromptBox.EType.CONF);
         }
 
         private void OnPgmCompleted()
@@ -761,7 +778,7 @@ namespace Vulcan
             // is complete is the next command issued.
             if (qtyDone < qtyTotal)
             {
-                PromptBox.Alert(EMsg.ReloadSheet.X(qtyDone, qtyTotal), style: PromptBox.EType.CONF);
+                PromptBox.Alert(EMsg.ReloadSheet.X(qtyDone, qtyTotal), iWarn: PromptBox.EType.CONF);
                 return;
             }
             if (qtyDone == qtyTotal)
@@ -779,14 +796,14 @@ namespace Vulcan
             switch (mCmds[id])
             {
                 case ECmd.Start:
-                    Log.Info(Log.EModule.TTY, "Program: " + mNCFilePath + " started");
+                    Log.Info(Log.EModule.Run, "Program: " + mNCFilePath + " started");
                     // With no program, the start is sent from position 0.
                     machine.StartProgram(mNCNull ? 0 : NCDwgEditor.Progress, true);
                     miStartMouseDown = true;
                     break;
 
                 case ECmd.Stop:
-                    Log.Info(Log.EModule.TTY, "Program: " + mNCFilePath + " stopped");
+                    Log.Info(Log.EModule.Run, "Program: " + mNCFilePath + " stopped");
                     machine.StopProgram(true);
                     break;
             }
@@ -1418,7 +1435,7 @@ namespace Vulcan
                     miPgmStart = false;
                 }
             }
-            else if (machine.ControllerStatus == EControllerStatus.Cycle)
+            else if (machine.ControllerStatus == EControllerStatus.Run)
             {
                 if (machine.IsPgmInPausedState)
                 {
@@ -1614,8 +1631,8 @@ namespace Vulcan
             if (mNCNull || NCCode.LineInfo == null)
                 return;
 
-            double blockNum = machine.ReadPField((ushort)DPR_ADD.W_NC_BLOCK_NO);
-            double logicBlockNum = machine.ReadPField((ushort)DPR_ADD.W_LOGIC_BLOCK_NO);
+            double blockNum = machine.ReadPField((ushort)ESysPF.W_NC_BLOCK_NO);
+            double logicBlockNum = machine.ReadPField((ushort)ESysPF.W_LOGIC_BLOCK_NO);
             // Looks up the line whose block number matches and whose second field is one past the
             // logic block number read from the controller; a match at index 0 still shows an empty
             // line, as does no match (-1) or an index past the end of Lines.

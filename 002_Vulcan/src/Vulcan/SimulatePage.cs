@@ -37,7 +37,7 @@ namespace Vulcan
             Background = UILib.MacInfoTabBgrd;
             Foreground = UILib.OuterFrameTxt;
             Style = ResUtils.GetResource("VulcanDialog") as Style;
-            Name = UIE.SimulatePage.ToString();
+            Name = UIE.SimulateWnd.ToString();
             mNCCode = ncCodeFile;
             mSegs = mNCCode.Drawing.Segs;
             var size = Settings.ScreenSize;

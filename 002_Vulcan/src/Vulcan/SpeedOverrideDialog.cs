@@ -15,7 +15,7 @@ namespace Vulcan
    {
       public SpeedOverrideDialog()
       {
-         Name = nameof(CUILib.UILib.EVNames.WndSpeedOverride);
+         Name = nameof(CUILib.UILib.EVNames.SpeedOverrideDialog);
          miSingleBorder = Experimental.IsSingleBorderActive;
          if (miSingleBorder)
             WindowStyle = WindowStyle.SingleBorderWindow;

@@ -9,7 +9,6 @@ using CUILib;
 using CAMLib;
 
 using PelbeRex;
-using PelbeRex.MLib;
 
 using static Vulcan.EWorkOffsetMode;
 
@@ -212,7 +211,7 @@ namespace Vulcan
             var sp = new StackPanel();
 
             var leValues = Enum.GetValues(typeof(EWorkOffsetMode)).Cast<EWorkOffsetMode>();
-            var pe = PLCOptions.ActivateSheetEdgeFunction;
+            var pe = MLib.PLCOptions.ActivateSheetEdgeFunction;
             foreach (var e in leValues)
             {
                 // Edge-detection modes are offered only when the sheet edge function is activated.

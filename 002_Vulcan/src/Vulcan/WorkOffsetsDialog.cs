@@ -473,13 +473,13 @@ namespace Vulcan
 			if (!result.Failed)
 			{
 				string text = EMsg.WorkOffsetDownloadDone.X();
-				Log.Info(Log.EModule.Gen, text);
+				Log.Info(Log.EModule.MachineComm, text);
 				PromptBox.Alert(text, this, false, PromptBox.EType.Warning);
 			}
 			else
 			{
 				string text2 = EMsg.WorkOffsetDownloadErr.X();
-				Log.Error(Log.EModule.Gen, text2);
+				Log.Error(Log.EModule.MachineComm, text2);
 				PromptBox.Alert(text2, this, false, PromptBox.EType.Warning);
 			}
 		}
