@@ -34,7 +34,12 @@ namespace Vulcan
                 SheetSize = sheet.Size,
                 SheetMargin = sheet.Margin
             };
-            mLayout.Config.LaserPage = Settings.CutMac.LaserDB.Pages.FirstOrDefault();
+            if (Settings.CutMac.LaserDB.Pages.FirstOrDefault() is LaserDBPage page)
+            {
+                mLayout.Config.LaserPage = page;
+                mLayout.Config.MaterialName = page.MatrlName;
+                mLayout.Config.Thickness = page.Thickness;
+            }
             mLayout.AddParts([.. files]);
             mLayout.Renest();
 
