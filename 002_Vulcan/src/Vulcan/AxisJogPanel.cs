@@ -1172,7 +1172,7 @@ namespace Vulcan
                             OnAxisChanged(ECmd.Automatic);
                         }
 
-                        // UKN is given to the dialog during automatic homing because no single
+                        // All is given to the dialog during automatic homing because no single
                         // axis is selected.
                         var axis = Mode is EJogMode.Homing && mAutoHoming ? CAMLib.EAxis.All : SelectedAxis;
                         mHomingDlg = new HomingDialog(axis)
