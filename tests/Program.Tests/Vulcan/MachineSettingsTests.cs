@@ -5,7 +5,7 @@ using static Program.Tests.Vulcan.VulcanTestData;
 
 namespace Program.Tests.Vulcan;
 
-[Collection("Vulcan")]
+[Collection("CAMLib")]
 public class MachineSettingsTests
 {
     [Fact]

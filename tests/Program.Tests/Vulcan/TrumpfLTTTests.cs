@@ -5,7 +5,7 @@ using static Program.Tests.Vulcan.VulcanTestData;
 
 namespace Program.Tests.Vulcan;
 
-[Collection("Vulcan")]
+[Collection("CAMLib")]
 public class TrumpfLTTTests
 {
     static LTTData Page(string name, string laser, int ldmId) => new()

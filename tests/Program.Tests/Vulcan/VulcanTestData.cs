@@ -1,23 +1,17 @@
 using System.Globalization;
 using CAMLib;
-using Xunit;
 
 namespace Program.Tests.Vulcan;
 
-[CollectionDefinition("Vulcan", DisableParallelization = true)]
-public class VulcanCollection { }
-
-/// <summary>Points CAMLib's data paths at one temp folder.</summary>
+/// <summary>
+/// A temp folder for the files the tests write. The tests run in CAMLib's collection, whose fixture points
+/// Lib.ProgramDataPath at a temp folder and which keeps Lib's statics to one test at a time.
+/// </summary>
 static class VulcanTestData
 {
-    public static readonly string Dir = Path.Combine(Path.GetTempPath(), "VulcanTests" + Environment.ProcessId);
+    public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vulcan-" + Guid.NewGuid().ToString("n"))).FullName;
 
-    static VulcanTestData()
-    {
-        Directory.CreateDirectory(Dir);
-        Lib.ProgramDataPath = Dir;
-        Lib.PLCMiscParamsPath = Path.Combine(Dir, "MiscCtrlParam.bin");
-    }
+    static VulcanTestData() => Lib.PLCMiscParamsPath = Path.Combine(Dir, "MiscCtrlParam.bin");
 
     public static string TempFile(string name) => Path.Combine(Dir, name);
 
