@@ -11,6 +11,10 @@ namespace PelbeRex
     /// </summary>
     public class PLCOptions
     {
+        // Controller P-fields of the work-offset dialog: nozzle-to-diode distance and work-offset mode (after the
+        // sheet angle 1122; to be checked against the PLC's P-field map).
+        public const ushort NozzleToDiodeX = 1123, NozzleToDiodeY = 1124, WorkOffsetMode = 1125;
+
         #region Groups
 
         /// <summary>

@@ -381,6 +381,7 @@ namespace Vulcan {
     StopOnSheet,
     LumiMeasureLogBook,
     SaveParams,
+    LockEditing,
   }
 
   /// <summary>
