@@ -618,7 +618,6 @@ namespace Vulcan
                 page.PierceNormal, page.PierceGentle, page.PierceGentleLevel2, page.PierceGentleLevel3, page.PierceWidening,
                 page.Vaporize, page.Marking, page.DotMarking
             };
-            var focusParams = new string[] { "FocusDiameter", "FocusDiameterWiden1", "FocusDiameterWiden2" };
             var filterParams = new string[] { "Material" };
             foreach (var sect in sections)
             {
@@ -633,9 +632,9 @@ namespace Vulcan
                     var valAddr = idAddr.StrID;
                     var val = Convert.ToDouble(p.GetValue(sect));
                     ids.Add(Convert.ToUInt16(valAddr));
-                    // Focus diameters are sent as a code rather than the raw value: 150 becomes 0,
-                    // 200 becomes 1 and any other value becomes 2.
-                    values.Add(focusParams.Contains(p.Name) ? (val == 150 ? 0 : (val == 200 ? 1 : 2)) : val);
+                    // Focus diameters are sent as their code: the EFocusDiameter value (150 is 0,
+                    // 200 is 1 and any other diameter is 2).
+                    values.Add(val);
                 }
             }
 
