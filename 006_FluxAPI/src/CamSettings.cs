@@ -121,6 +121,7 @@ namespace Flux.API
 		public double SliceSheetXSpacing { get; set; }
 		public double SliceSheetYSpacing { get; set; }
 		public bool CreateRemnantSheet { get; set; }
+		public bool MarkRemainderSheet { get; set; }
 		public double MinRemnantSheetWidth { get; set; }
 		public double FinalCutXOffset { get; set; }
 		public bool SliceAtEnd { get; set; }

@@ -36,12 +36,13 @@ namespace Flux
 		internal static Layout Load(Stream stm)
 		{
 			Layout lyt;
-			try { lyt = AuCurl.Load(stm) as Layout; }
+			string name = (stm as FileStream)?.Name;
+			try { using (stm) lyt = AuCurl.Load(stm) as Layout; }
 			catch (Exception e) { throw new APIException(e.Message); }
 			if (lyt == null)
 				throw new APIException("Not a layout");
-			if (stm is FileStream fs)
-				lyt.Filename = fs.Name;
+			if (name != null)
+				lyt.Filename = name;
 			lyt.Bind();
 			return lyt;
 		}
