@@ -245,13 +245,13 @@ namespace Vulcan
         }
 
 
+        public void Save(SaveLocation location) => Save((int)location);
+
         /// <summary>
         /// Writes the binary format that ReadBinFile reads: version string, then count+records for
         /// rules, the unfiltered OriginalLTTDatum pages and ramp cycles, in that order. saveId 1
         /// and 2 pick the defaults files, and any other value picks the main data file.
         /// </summary>
-        public void Save(SaveLocation location) => Save((int)location);
-
         public void Save(int saveId = 0)
         {
             string saveFile = Lib.LTTDataPath;
