@@ -92,6 +92,36 @@ public class NcConfigTests
         Assert.Equal(-1, none);
     }
 
+    // InitOpTree runs without WPF types when given a builder; this one takes the operations and drops them
+    sealed class Drop : IOpTreeBuilder, IOpBlockBuilder, ILogger
+    {
+        public IOpBlockBuilder CreateOpBlockBuilder(string blockName, bool isMainBlock) => this;
+        public void AddLineTo(int l, double x, double y, OpInfoBits b) { }
+        public void AddArcTo(int l, double x, double y, double cx, double cy, OpInfoBits b) { }
+        public void AddPunchLineTo(int l, double x, double y, string id, double a, int n, OpInfoBits b) { }
+        public void AddPunchArcTo(int l, double x, double y, double cx, double cy, string id, double a, int n, OpInfoBits b) { }
+        public void AddOpBlockRef(int l, string name, double x, double y, double r, bool part, List<string> lbls) { }
+        public void SetPartEntryLine(int l) { }
+        public void SetHeadActiveLine(int l) { }
+        public void SetHeadInactiveLine(int l) { }
+        public void Completed(int n) { }
+        public void Error(string m) { }
+        public void Error(string m, params object[] a) { }
+        public void Info(string m) { }
+        public void Info(string m, params object[] a) { }
+        public void Warn(string m) { }
+        public void Warn(string m, params object[] a) { }
+    }
+
+    [Fact]
+    public void SubprogramInG90IsListedAsAbsolute()
+    {
+        var cfg = NcConfig.Create(Lst.Replace("N20TC_LASER_ON(1)", "SUB1").Replace("N10G91", "N10G90"));
+        cfg.InitOpTree(new Drop(), new Drop());
+
+        Assert.True(cfg.GetNcPrgListings().Single(l => l.Item1 == "SUB1").Item3);
+    }
+
     [Fact]
     public void MissingEndOrEmptyInput()
     {
