@@ -4,10 +4,6 @@ using System;
 namespace PelbeRex
 {
     /// <summary>
-    /// Groups the three setting blocks that the SettingsName attributes tag. Equals compares them
-    /// field by field, so that callers can tell whether a configuration was edited.
-    /// </summary>
-    /// <summary>
     /// Text ids of the PLC settings blocks, the ids AllSettings shows them under.
     /// </summary>
     public static class SettingType
@@ -15,6 +11,10 @@ namespace PelbeRex
         public const int PLCOptions = 17, MiscControlParams = 13, PLCKeys = 12;
     }
 
+    /// <summary>
+    /// Groups the three setting blocks that the SettingsName attributes tag. Equals compares them
+    /// field by field, so that callers can tell whether a configuration was edited.
+    /// </summary>
     public class PLCSettings
     {
         /// <summary>

@@ -82,6 +82,11 @@ namespace Vulcan
       public event Action<bool> Clicked;
 
       /// <summary>
+      /// The footer has only Cancel and Done, no diagnostic button; dialogs that show none say so with false.
+      /// </summary>
+      public bool HasDiagnosticButton { get; set; }
+
+      /// <summary>
       /// The setter relies on mOkBtn, which is set by the loop for every constructor argument.
       /// </summary>
       public bool IsOkEnabled

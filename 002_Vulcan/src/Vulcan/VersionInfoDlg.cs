@@ -28,7 +28,7 @@ namespace Vulcan
             mainP.Children.Add(lbl);
             DockPanel.SetDock(lbl, Dock.Top);
             // Either button only closes the dialog; there is nothing to accept.
-            mOKCancel = new OKCancel();
+            mOKCancel = new OKCancel() { HasDiagnosticButton = false };
             mOKCancel.Clicked += CloseDlg;
             DockPanel.SetDock(mOKCancel, Dock.Bottom);
             mainP.Children.Add(mOKCancel);
