@@ -682,6 +682,8 @@ public class TrumpfLaserDBView : Window
                         {
                             Settings.DefaultDBData.OriginalLTTDatum.Clear();
                             Settings.DefaultDBData.OriginalLTTDatum.AddRange(mTrumpfLaserDBData.OriginalLTTDatum.Select(Copy));
+                            Settings.DefaultDBData.RuleDatum = mTrumpfLaserDBData.RuleDatum.Select(Copy).ToList();
+                            Settings.DefaultDBData.RampCycleDatum = mTrumpfLaserDBData.RampCycleDatum.Select(Copy).ToList();
                         }
 
                         Settings.DefaultDBData.Save(TrumpfLaserDBData.SaveLocation.Defaults);
