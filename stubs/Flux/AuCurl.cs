@@ -32,6 +32,7 @@ namespace Flux
 
 		public static object Load(string fileName)
 		{
+			if (!File.Exists(fileName)) return null; // a missing file reads as null, as the callers check
 			using var stm = File.OpenRead(fileName);
 			return Load(stm);
 		}

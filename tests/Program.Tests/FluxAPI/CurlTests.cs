@@ -72,9 +72,9 @@ public class CurlTests
     }
 
     [Fact]
-    public void MissingFileThrows()
+    public void MissingFileLoadsAsNull()
     {
-        Assert.Throws<FileNotFoundException>(() => Sys.LoadCurl(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".curl")));
+        Assert.Null(Sys.LoadCurl(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".curl")));
     }
 
     [Theory]
