@@ -477,7 +477,7 @@ namespace PelbeRex {
                 var setting = o as AxisSettings;
                 if(setting != null) {
                     // Choosing VirtualAxis clears the sync connection (-1) and rebuilds the page.
-                    if(Enum.TryParse<AxisSettings.EAxisAddress>(evals[cb.SelectedIndex].ToString(), out AxisSettings.EAxisAddress connectionValue)) {
+                    if(Enum.TryParse<AxisSettings.EAxisAddress>((flag ? lst : evals)[cb.SelectedIndex].ToString(), out AxisSettings.EAxisAddress connectionValue)) {
                         if(connectionValue == AxisSettings.EAxisAddress.VirtualAxis) {
                             setting.SyncConnection = -1;
                             o = setting;
@@ -716,13 +716,13 @@ namespace PelbeRex {
             var axisSetting = o as AxisSettings;
             // Strings get a plain box, axis and sync addresses get the address editor, and
             // everything else gets a numeric editor with five decimals clamped to min/max.
-            edit = pi.GetValue(o) is string ? (edit = new TextBox { Width = 190, BorderThickness = new Thickness(1) }) : pName == "AxisAddress" ?
+            edit = pi.PropertyType == typeof(string) ? (edit = new TextBox { Width = 190, BorderThickness = new Thickness(1) }) : pName == "AxisAddress" ?
                 edit = new AxisAddressEdit(0) { Range = axisSetting.AxisAddrArr, IsVirtualAxis = false, AxisConnection = (int)axisSetting.AxisConnection, AxisName = axisSetting.AxisName }:
                 pName == "SyncConnection" ?
                 edit = new AxisAddressEdit(0) { Range = axisSetting.AxisAddrArr, IsVirtualAxis = (axisSetting.AxisConnection == AxisSettings.EAxisAddress.VirtualAxis), AxisConnection = (int)axisSetting.AxisConnection, AxisName = axisSetting.AxisName }:
                 new NumericEdit(0) { Decimals = 5, Width = 190, Min = min, Max = max, BorderThickness = new Thickness(1) };
 
-            if (val is string) {
+            if (pi.PropertyType == typeof(string)) {
                 void onPreviewMouseUp(object sender, MouseButtonEventArgs e) {
                     var length = edit.Text.Length;
                     // Texts of up to ten characters are edited in place. Longer ones open a popup
@@ -1120,7 +1120,7 @@ namespace PelbeRex {
                         var items = new List<Tuple<int, string, string>>();
                         // The function list offered depends on the key's state. A state with no
                         // list here leaves the combo empty.
-                        if (plcKeyState == PLCKeyType.EPLCKeyState.None) {
+                        if (plcKeyState == PLCKeyType.EPLCKeyState.MachineControl) {
                             items = mMachineControlInfo;
                         }
                         else if (plcKeyState == PLCKeyType.EPLCKeyState.ProgramSelection) {
@@ -1165,7 +1165,7 @@ namespace PelbeRex {
                             var text = plcKeyCombo.SelectedItem.ToString();
                             plcKeys[idx].Function = text.Trim('"');
                             Tuple<int, string, string> cond = null;
-                            if (plcKeyState == PLCKeyType.EPLCKeyState.None) {
+                            if (plcKeyState == PLCKeyType.EPLCKeyState.MachineControl) {
                                 cond = mMachineControlInfo.FirstOrDefault(x => x.Item2 == text);
                             }
                             else if (plcKeyState == PLCKeyType.EPLCKeyState.ProgramSelection) {
@@ -1235,25 +1235,30 @@ namespace PelbeRex {
                             }
                         }
                         plcKeys[idx].Type = type;
-                        if (type == PLCKeyType.EPLCKeyState.None) {
+                        if (type == PLCKeyType.EPLCKeyState.MachineControl) {
                             plcKeys[idx].Function = info == null ? null : info.Item2.Trim('"');
                             plcKeys[idx].Text2 = info == null ? null : info.Item3.Trim('"');
+                            plcKeys[idx].TextId = info == null ? 0 : info.Item1;
                         }
                         else if(type == PLCKeyType.EPLCKeyState.ProgramSelection) {
                             plcKeys[idx].Function = info2 == null ? null : info2.Item2.Trim('"');
                             plcKeys[idx].Text2 = info2 == null ? null : info2.Item3.Trim('"');
+                            plcKeys[idx].TextId = info2 == null ? 0 : info2.Item1;
                         }
                         else if(type == PLCKeyType.EPLCKeyState.PalletControl) {
                             plcKeys[idx].Function = info3 == null ? null : info3.Item2.Trim('"');
                             plcKeys[idx].Text2 = info3 == null ? null : info3.Item3.Trim('"');
+                            plcKeys[idx].TextId = info3 == null ? 0 : info3.Item1;
                         }
                         else if(type == PLCKeyType.EPLCKeyState.ServiceProgram) {
                             plcKeys[idx].Function = info4 == null ? null : info4.Item2.Trim('"');
                             plcKeys[idx].Text2 = info4 == null ? null : info4.Item3.Trim('"');
+                            plcKeys[idx].TextId = info4 == null ? 0 : info4.Item1;
                         }
                         else {
                             plcKeys[idx].Function = null;
                             plcKeys[idx].Text2 = null;
+                            plcKeys[idx].TextId = 0;
                         }
 
                         var expanderParent = (((plcKeyStateCombo.Parent as Grid).Parent as ScrollViewer).Parent as Expander);

@@ -752,9 +752,6 @@ namespace PelbeRex
 		public void DeleteAxis()
 		{
 			EditMachineSettings.DeleteAxis(AxisName);
-            // Frees the addresses recorded for this axis name. Entries are matched by name, so
-            // every axis sharing the name loses its entries.
-            AxisAddressKeyboard.UsedAddresses.RemoveAll(x => x.Item1 == AxisName);
         }
 
 		/// <summary>

@@ -79,7 +79,7 @@ namespace PelbeRex
                 }
             }
 
-            if (!Double.TryParse(szUserString, out data))
+            if (!Double.TryParse(szUserString, NumberStyles.Float, CultureInfo.InvariantCulture, out data))
             {
                 return sInvalidResult;
             }
@@ -95,7 +95,7 @@ namespace PelbeRex
                 // The substring keeps the dot, so "3.00" gives ".00", which parses to zero and is
                 // rejected.
                 string szNumeric              = szUserString.Substring(nDecimalIndex);
-                if (Double.TryParse(szNumeric, out double decimalValue) && decimalValue.IsZero())
+                if (Double.TryParse(szNumeric, NumberStyles.Float, CultureInfo.InvariantCulture, out double decimalValue) && decimalValue.IsZero())
                 {
                     return sInvalidResult;
                 }

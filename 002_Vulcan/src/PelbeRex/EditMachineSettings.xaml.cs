@@ -456,6 +456,8 @@ namespace PelbeRex {
             sItems[1] = axisSettings;
             It.mSettingsContainer.Child = new AllSettings(sItems[1]);
             MLib.UsedAxisNames.Remove(axisName);
+            // Frees the addresses recorded for the deleted axis, matched by name.
+            AxisAddressKeyboard.UsedAddresses.RemoveAll(x => x.Item1 == axisName);
         }
 
         private bool IsSettingsChanged() {
