@@ -285,10 +285,9 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             string newName = rcvr.TargetFileName;
             int idx1 = mFiles.IndexOf(SelectedFile);
             int idx2 = mShownFiles.IndexOf(SelectedFile);
-            // The file being renamed is assumed to be in both lists; IndexOf returning -1 would
-            // make these indexers throw.
-            mFiles[idx1] = newName;
-            mShownFiles[idx2] = newName;
+            // The file may be missing from a list (e.g. scrolled out of the shown window).
+            if (idx1 != -1) mFiles[idx1] = newName;
+            if (idx2 != -1) mShownFiles[idx2] = newName;
             SelectedFile = newName;
             SetSelectedFiles();
             Refill();
@@ -485,9 +484,9 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             StackPanel namePanel = new() { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Orientation = Orientation.Horizontal };
             string title = Path.GetFileNameWithoutExtension(file);
             PgmInfo pgmInfo= Settings.PgmSrc.GetFileDetails(file);
-            // This return ends the whole Refill, so cards after this file are not built.
+            // An unreadable program keeps an empty card; the cards after it are still built.
             if (pgmInfo.Name == "ExceptionThrown")
-                return;
+                continue;
             string fullName = pgmInfo.Name;
             if (PX.IsPraxisFile(title))
                 title = Path.GetFileNameWithoutExtension(pgmInfo.Name);

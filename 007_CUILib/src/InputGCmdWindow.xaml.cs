@@ -28,7 +28,6 @@ namespace CUILib
         public double MinValue { get; set; }
         public double MaxValue { get; set; }
 
-        private bool miPos = true;
         private Regex mRegex = new Regex("[^0-9.-]+");
 
         public InputGCmdWindow()
@@ -129,16 +128,13 @@ namespace CUILib
                     break;
 
                 case "C":
-                    // Returns without touching the caret; the sign flag is not reset, so the next
-                    // "+/-" follows the earlier sign state.
+                    // Returns without touching the caret.
                     mTxtPrompt.Text = "";
                     return;
 
                 case "+/-":
-                    miPos = !miPos;
-                    // The sign follows the flag rather than the text, so a minus typed by hand is
-                    // not seen and may be doubled or removed.
-                    mTxtPrompt.Text = miPos ? mTxtPrompt.Text.TrimStart('-') : "-" + mTxtPrompt.Text;
+                    // The sign follows the text, so a typed or default minus is removed, not doubled.
+                    mTxtPrompt.Text = mTxtPrompt.Text.StartsWith('-') ? mTxtPrompt.Text.TrimStart('-') : "-" + mTxtPrompt.Text;
                     SetCaretIndex();
                     break;
 

@@ -123,8 +123,8 @@ namespace CUILib
          Content = dp;
          Loaded += (s, t) => UpdateScrollBtns();
          // Leaving the view while results are shown cancels the search and restores the folder
-         // title.
-         Unloaded += (s, e) => OnSearchClick();
+         // title; typed text that was not searched starts nothing.
+         Unloaded += (s, e) => { if (mImg.Source == mCancelImgSrc) OnSearchClick(); };
 
          Settings.PropertyChanged += (s, e) => { if (e.PropertyName.EndsWith("ProgramFolder")) SetToolTip(); };
       }

@@ -451,11 +451,11 @@ namespace CUILib
         public static List<ProductionPlan> ProductionPlans { get; set; } = new List<ProductionPlan>();
 
         /// <returns>
-        /// ("",null,"") when the user cancels picking files or
-        /// too many production plans are picked.
+        /// ("",null,"") when the user cancels picking files,
+        /// too many production plans are picked or the user declines to overwrite existing files.
         ///
         /// ("",productionPlans,"") when there was an error importing
-        /// files or the user declines to overwrite existing files.
+        /// files.
         ///
         /// (pickedFolder,productionPlans,firstFile) otherwise.
         /// </returns>
@@ -612,32 +612,28 @@ namespace CUILib
                         // existing target among many is enough to raise a single overwrite
                         // question for the whole batch.
                         foundExisting |= File.Exists(tmpX);
-
-                        if (hasPlan)
-                        {
-                            if (!Directory.Exists(savePathEx)) Directory.CreateDirectory(savePathEx);
-                            var tmpY = Path.Combine(savePathEx, pp.Program);
-                            if (!Directory.Exists(tmpY)) Directory.CreateDirectory(tmpY);
-                            // tmpX is reassigned after it has been added to copiedFiles, so the
-                            // copy target stays the earlier path (savePathEx or program folder)
-                            // and this new path inside the plan subfolder is not used for the
-                            // copy.
-                            tmpX = Path.Combine(tmpY, fName);
-                            // save sub files
-                            foreach (var p in pp.Info)
-                                File.WriteAllLines(Path.Combine(tmpY, p.Program + ".lst"), p.Contents);
-                        }
                     }
                 }
 
                 if (foundExisting &&
                     !PromptBox.AskYesNo(EMsg.Overwrite.X(), true))
                 {
-                    return ("", productionPlans, "");
+                    return ("", null, "");
                 }
                 else
                 {
                     Toast.Show(EMsg.CopyFile.X());
+                }
+
+                // The plans' sub-programs are written only once the overwrite question is passed.
+                foreach (var pp in productionPlans.Where(x => x != null))
+                {
+                    if (!Directory.Exists(savePathEx)) Directory.CreateDirectory(savePathEx);
+                    var tmpY = Path.Combine(savePathEx, pp.Program);
+                    if (!Directory.Exists(tmpY)) Directory.CreateDirectory(tmpY);
+                    // save sub files
+                    foreach (var p in pp.Info)
+                        File.WriteAllLines(Path.Combine(tmpY, p.Program + ".lst"), p.Contents);
                 }
 
                 // Both lists are filled together, so index i pairs each source with its target.
