@@ -42,6 +42,8 @@ namespace Vulcan
 			get { return mToolbar; }
 		}
 
+		public double Progress => mNCDwgEditor.Progress;
+
 		public BlockSearchDialog(NCCodeFile ncCode)
 		{
 			mNCCode = ncCode;

@@ -477,7 +477,7 @@ namespace Vulcan {
 			if(mClipboardTextLength < 1) {
 				return;
 			}
-			string[] lineSplit = text.Split("\n".ToCharArray());
+			string[] lineSplit = text.Replace("\r\n", "\n").Split("\n".ToCharArray());
 			if(lineSplit.Length == 1) {
 				mInsert = lineSplit[0];
 				Command(ECmd.Insert);
@@ -986,7 +986,7 @@ namespace Vulcan {
                 while(mFoundList[mSearchIndex].Item1 < mCaret.Line) {
                     mSearchIndex++;
                 }
-                while(mFoundList[mSearchIndex].Item2 < mCaret.Column) {
+                while(mFoundList[mSearchIndex].Item1 == mCaret.Line && mFoundList[mSearchIndex].Item2 < mCaret.Column) {
                     mSearchIndex++;
                 }
             }

@@ -167,7 +167,7 @@ namespace Vulcan
             var index = Lib.HMIKeys.IndexOf(pKey1);
             if (index == -1) return;
             Lib.HMIKeys[index] = (izInv, iDPR, iIndx, iPressed);
-            Settings.Machine.SendPLCKey(izInv, iIndx, iPressed);
+            Settings.Machine.SendPLCKey(izInv, iIndx, iPressed, iHMIKey: true);
             // The short pause keeps a quick press and release from reaching the controller back to
             // back.
             Thread.Sleep(30);
@@ -266,7 +266,7 @@ namespace Vulcan
             var index = Lib.HMIKeys.IndexOf(pKey1);
             if (index == -1) return;
             Lib.HMIKeys[index] = (izInv, iDPR, iIndx, iPressed);
-            Settings.Machine.SendPLCKey(izInv, iIndx, iPressed);
+            Settings.Machine.SendPLCKey(izInv, iIndx, iPressed, iHMIKey: true);
             Console.ForegroundColor = ConsoleColor.Yellow;
             var msg = $"ProgramControlKeysPanel: DPR: {izInv}, Pressed: {iPressed}";
             Console.WriteLine(msg);

@@ -1041,8 +1041,8 @@ namespace Vulcan
 			{
 			case Key.I: cmd = iCtrl ? ECmd.StartIncrementalSearch : ECmd.Null; break;
 			case Key.Escape: if (miIncremental) cmd = ECmd.EndIncrementalSearch; break;
-			case Key.Right: cmd = iCtrl && iShift ? ECmd.SelectEndOfWord : iCtrl ? ECmd.SelectEndOfWord : ECmd.Right; break;
-			case Key.Left: cmd = iCtrl && iShift ? ECmd.SelectStartOfWord : iCtrl ? ECmd.SelectStartOfWord : ECmd.Left; break;
+			case Key.Right: cmd = iCtrl && iShift ? ECmd.SelectEndOfWord : iCtrl ? ECmd.EndOfWord : ECmd.Right; break;
+			case Key.Left: cmd = iCtrl && iShift ? ECmd.SelectStartOfWord : iCtrl ? ECmd.StartOfWord : ECmd.Left; break;
 			case Key.Up: cmd = iShift ? ECmd.SelectUp : ECmd.Up; break;
 			case Key.Down: cmd = iShift ? ECmd.SelectDown : ECmd.Down; break;
 			case Key.PageUp: cmd = iCtrl ? ECmd.StartOfPage : iShift ? ECmd.SelectPageUp : ECmd.PageUp; break;

@@ -1031,8 +1031,8 @@ namespace Vulcan
 			var sheetSize = sheetInfo.Split('-');
 			// Converting through float and then rounding to int lets decimal sizes parse. For
 			// example, "2999.6" becomes 3000.
-			int length = Convert.ToInt32(Convert.ToSingle(sheetSize[1]));
-			int breadth = Convert.ToInt32(Convert.ToSingle(sheetSize[2]));
+			int length = Convert.ToInt32(Convert.ToSingle(sheetSize[1], CultureInfo.InvariantCulture));
+			int breadth = Convert.ToInt32(Convert.ToSingle(sheetSize[2], CultureInfo.InvariantCulture));
 			string nozzleID = sheetSize[0];
 
 			// The sheet-load message is a fixed 169-byte block, matching the length passed to
@@ -1520,7 +1520,7 @@ namespace Vulcan
 				}
 			}
 
-			OnProgListToolBarClicked(x);
+			OnProgListToolBarClicked(CUILib.Settings.IsPraxisLinkActive ? x - 1 : x);
 		}
 
 		void							OnDiagnosticsBtnClick(object sender, RoutedEventArgs e)

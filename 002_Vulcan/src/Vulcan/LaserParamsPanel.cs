@@ -440,9 +440,10 @@ namespace Vulcan
                 // (nine); a shorter list throws.
                 var p = pms[index];
 
-                // Slot 3 holds the gas type as an enum code, and -1 means no type was matched.
+                // Slot 3 holds the gas type as an enum code (TrumpfLaserDBData's for an LST
+                // program, EGasTypes otherwise), and -1 means no type was matched.
                 if (index == 3) //气体种类
-                    parameter.Text =  p == -1 ? "Undefined" : ((EGasTypes)(int)p).ToString();
+                    parameter.Text =  p == -1 ? "Undefined" : System.IO.Path.GetExtension(NCCode?.ProgramFile ?? "").ToLower() == ".lst" ? ((TrumpfLaserDBData.EGasType)(int)p).ToString() : ((EGasTypes)(int)p).ToString();
                 else
                     parameter.Text = p.ToString("0.##"); //直接取值
 

@@ -923,6 +923,7 @@ internal class LayoutEditpage : Window
                 // program extension.
                 string pgm = Path.Combine(Lib.ProgramsPath, "DINs",
                     Path.GetFileNameWithoutExtension(mEditor.Layout.Filename) + "." + Settings.CutMac.NCExtension);
+                if (!Directory.Exists(Path.GetDirectoryName(pgm))) Directory.CreateDirectory(Path.GetDirectoryName(pgm)).Attributes |= FileAttributes.Hidden;
                 File.WriteAllText(pgm, mEditor.Layout.GenerateCode(pgm));
             }
         }

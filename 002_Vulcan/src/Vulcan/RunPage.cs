@@ -382,9 +382,9 @@ namespace Vulcan
                             
                             string pgm = Path.GetFileNameWithoutExtension(Settings.Machine.GetLoadedProgram(false));
                             // If the program now loaded on the machine belongs to the replaced
-                            // plan, Prg.cfg is emptied. The same underscore rule applies: a loaded
-                            // program name with no underscore throws here.
-                            if (pgm[..pgm.LastIndexOf('_')] == plan.Program)
+                            // plan, Prg.cfg is emptied. The same underscore rule applies; a loaded
+                            // program name with no underscore (or none loaded) belongs to no plan.
+                            if (pgm.LastIndexOf('_') is int u and >= 0 && pgm[..u] == plan.Program)
                                 File.WriteAllText(Path.Combine(Lib.ProgramDataPath, "Prg.cfg"), "");
                         }
                             
@@ -678,6 +678,7 @@ namespace Vulcan
                     {
                         IsHitTestVisible = true;
                         HandleLuxPanel();
+                        if (machine is SimMachine && machine.IsBlockSearchActive) NCDwgEditor.Progress = dlg.Progress;
                     };
                     dlg.Show();
                     break;
@@ -1602,7 +1603,7 @@ namespace Vulcan
 
                     string mat = data[0].ToLower();
                     string str = data[1];
-                    float thickness = float.Parse(str[..(str.Length - 2)]);
+                    float thickness = float.Parse(str[..(str.Length - 2)], System.Globalization.CultureInfo.InvariantCulture);
                     EGasTypes gt = (EGasTypes)Enum.Parse(typeof(EGasTypes), data[2], true);
                     ETreatment tm = (ETreatment)Enum.Parse(typeof(ETreatment), data[3], true);
                     EFilm film = (EFilm)Enum.Parse(typeof(EFilm), data[4], true);

@@ -94,7 +94,7 @@ namespace Vulcan
                 mSlider.IsEnabled = false;
                 // Pressing Play at the end starts again from the beginning. The slider is disabled
                 // while playing so a user drag can't fight the timer.
-                if (mSlider.Value == mSegs.Length) mSlider.Value = mDwgEditor.Progress = 0;
+                if (mSlider.Value == mSlider.Maximum) mSlider.Value = mDwgEditor.Progress = 0;
                 // At the start, clear the distance counters left from an earlier run.
                 if (mSlider.Value == 0) mDistCovered = mDistInSeg = 0;
                 // The timer is made once and reused on later Plays. Only Tick is wired here.
@@ -141,7 +141,7 @@ namespace Vulcan
             mSpeed.Content = str;
             // The header text looks like "1.5x". Stripping the x gives the multiplier, so 1.5x
             // moves 15 per tick.
-            mProgressDist = DefaultDist * double.Parse(str.TrimEnd('x'));
+            mProgressDist = DefaultDist * double.Parse(str.TrimEnd('x'), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private void OnTick(object sender, EventArgs e)
@@ -152,6 +152,7 @@ namespace Vulcan
             {
                 mSlider.Value = mDwgEditor.Progress = 0;
                 mTimer.Stop();
+                mSlider.IsEnabled = true;
                 return;
             }
 
@@ -170,7 +171,8 @@ namespace Vulcan
                 if (++i == mSegs.Length)
                 {
                     // Setting both to their end values lets the next tick see the end and reset.
-                    mSlider.Value = mDwgEditor.Progress = mSegs.Length;
+                    mSlider.Value = mSlider.Maximum;
+                    mDwgEditor.Progress = mSegs.Length;
                     return;
                 }
                 currSeg = mSegs[i].Seg;

@@ -318,7 +318,7 @@ namespace Vulcan
                 Width = 75,
             };
             mToolbar.Cmds = new string[]{
-                ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(),
+                ECmd.AddCycle.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(),
                 ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(), ECmd._unused_.ToS(),
                 ECmd.Cancel.ToS(), ECmd.Save.ToS(),
             };
@@ -454,9 +454,10 @@ namespace Vulcan
             if (nseg is not null)
                 mSelectedSegs = new() { nseg };
             // Moving the panel's line raises SelectionChanged, which then highlights
-            // mSelectedSegs. A segment picked here stays highlighted for all later panel
-            // selections, because the list is never cleared in this class.
+            // mSelectedSegs; the list is cleared after it, so later panel selections highlight
+            // their own line.
             mDINPanel.LineNo = lineNo;
+            mSelectedSegs = null;
         }
     }
 
