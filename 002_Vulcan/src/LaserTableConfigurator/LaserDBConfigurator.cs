@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System;
@@ -59,13 +60,11 @@ namespace LaserTableConfigurator
                             fieldTyp.Type = (EFieldType)Enum.Parse(typeof(EFieldType), value);
                             break;
                         case "min":
-                            // float.Parse uses the current culture, so a file written under a
-                            // culture with a comma decimal separator may not load under one with a
-                            // dot.
-                            fieldTyp.Min = float.Parse(value);
+                            // Numbers are read invariant, as XAttribute writes them.
+                            fieldTyp.Min = float.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         case "max":
-                            fieldTyp.Max = float.Parse(value);
+                            fieldTyp.Max = float.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         case "level":
                             fieldTyp.Level = (ELevelType)Enum.Parse(typeof(ELevelType), value);
@@ -194,7 +193,7 @@ namespace LaserTableConfigurator
                                     page.Material = value;
                                     break;
                                 case "thickness":
-                                    page.Thickness = float.Parse(value);
+                                    page.Thickness = float.Parse(value, CultureInfo.InvariantCulture);
                                     break;
                                 case "nozzlediameter":
                                     page.NozzleDiameter = value;
@@ -234,7 +233,7 @@ namespace LaserTableConfigurator
                                     // Values are separated by single spaces. A double space or a
                                     // trailing space yields an empty token, and float.Parse throws
                                     // on it.
-                                    tableData.Values = attribute.Value.Split(' ').Select(s => float.Parse(s)).ToArray();
+                                    tableData.Values = attribute.Value.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
                                     break;
                                 case "pierce":
                                 case "appangle":
@@ -375,9 +374,9 @@ namespace LaserTableConfigurator
                             lTable.Values[imgBMINo] = (int)LaserDBBook.Varimodes[lPageID];
                         }
                     }
-                    // Values are joined with single spaces to match the split on load. Float
-                    // formatting follows the current culture.
-                    table.Add(new XAttribute("Values", string.Join(" ", lTable.Values)));
+                    // Values are joined with single spaces to match the split on load, written
+                    // invariant as they are read.
+                    table.Add(new XAttribute("Values", string.Join(" ", lTable.Values.Select(v => v.ToString(CultureInfo.InvariantCulture)))));
                     foreach (var lSetting in lTable.Settings)
                         table.Add(new XAttribute(lSetting.Key.ToString(), lSetting.Value));
                     tables.Add(table);
@@ -470,7 +469,8 @@ namespace LaserTableConfigurator
 
         /// <summary>
         /// Creates a page with the next id and one table for each table definition. With refPage
-        /// given, it copies that page's values by table position; otherwise every value is zero.
+        /// given, it copies that page's settings and values by table position; otherwise every
+        /// value is zero.
         /// </summary>
         public LaserDBPage Add(string material, float thickness, EGasTypes gasType, ETreatment treatment, EFilm film, string nozzleDia, bool iStitchCut, LaserDBPage refPage = null)
         {
@@ -492,12 +492,14 @@ namespace LaserTableConfigurator
                 var table = new TableData();
                 table.S = td;
                 // This assumes refPage has at least as many tables as there are definitions, in
-                // the same order. A table created here has no settings.
+                // the same order. A clone gets copies of its table settings.
                 table.Values = refPage != null ? refPage.Tables[i].Values.ToArray() : new float[td.Fields.Count];
+                if (refPage != null) table.Settings = new Dictionary<ESettings, string>(refPage.Tables[i].Settings);
                 tables.Add(table);
             }
 
             page.Tables = tables;
+            if (refPage != null) page.Settings = new Dictionary<ESettings, string>(refPage.Settings);
             Pages.Add(page);
             return page;
         }

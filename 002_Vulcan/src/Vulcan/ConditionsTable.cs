@@ -285,8 +285,8 @@ namespace Vulcan
                         {
                             // Only the first table column decides which rows are corner rows;
                             // every column shares the same rows, so hiding a row hides it for all
-                            // tables.
-                            rowIds.Add(colIt);
+                            // tables. The grid row is kept, as skipped fields have none.
+                            rowIds.Add(rowIt);
                         }
                     }
                     AddCell(ctrl, rowIt++, tblIt + 1);
@@ -309,10 +309,9 @@ namespace Vulcan
                 return;
 
             foreach(var rowId in rowIds) {
-                // rowIds holds field indices, while grid row 0 is the title row, so field i sits
-                // in grid row i + 1. A WPF grid row cannot be hidden, so it is collapsed to height
-                // 0 instead.
-                RowDefinitions[rowId + 1].Height = new GridLength(cornerEnable.IsChecked.GetValueOrDefault() ? 40 : 0);
+                // rowIds holds grid rows. A WPF grid row cannot be hidden, so it is collapsed to
+                // height 0 instead.
+                RowDefinitions[rowId].Height = new GridLength(cornerEnable.IsChecked.GetValueOrDefault() ? 40 : 0);
             }
         }
     }

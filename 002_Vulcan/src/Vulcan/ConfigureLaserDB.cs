@@ -38,7 +38,16 @@ namespace Vulcan
             }
         }
 
-        public float PartGap { get; set; }
+        float mPartGap;
+        public float PartGap
+        {
+            get => mPartGap;
+            set
+            {
+                mPartGap = value;
+                NotifyPropertyChanged();
+            }
+        }
 
         bool mLargeReducedApproachMode;
         public bool LargeReducedApproachMode
@@ -748,16 +757,17 @@ namespace Vulcan
                     return;
                 }
                 mLayout.SettingsCAM.Layout.Nest.PartGap = PartGap;
-                // Looks up the page that matches the page name and all six selections exactly. If
-                // there is no match, mPage becomes null; the configuration below still takes the
-                // selections and a null LaserPage, and no rule or corner data is written.
-                mPage = mLaserDBPages.FirstOrDefault(x => x.Name == mPageName
-                    && x.MatrlName == mSelMaterial
+                // Looks up the page that matches the page name and all six selections exactly, or
+                // else the first page that matches the selections (a film pick keeps the old name).
+                // If there is no match, mPage becomes null; the configuration below still takes
+                // the selections and a null LaserPage, and no rule or corner data is written.
+                Func<LaserDBPage, bool> match = x => x.MatrlName == mSelMaterial
                     && x.Thickness == mSelThickness
                     && x.Nozzle == mSelNozzDia
                     && x.Gas == mSelGasType
                     && x.SurfaceTreatment == mSelTreatment
-                    && x.Film == mSelFilm);
+                    && x.Film == mSelFilm;
+                mPage = mLaserDBPages.FirstOrDefault(x => x.Name == mPageName && match(x)) ?? mLaserDBPages.FirstOrDefault(match);
 
                 ((IStepCollection)mLayout).Config.MaterialName = mSelMaterial;
                 ((IStepCollection)mLayout).Config.Thickness = mSelThickness;
@@ -769,11 +779,12 @@ namespace Vulcan
                     var ltt = mDBData.LTTDatum.FirstOrDefault(x => x.General.PageName == mPage.Name);
                     if (ltt != null)
                     {
+                        // An unticked CornerDwell box stores no dwell time, as the LTT keeps only the time.
+                        if (!CornerDwell) CornerDwellTime = 0;
                         ltt.GeneralCut.CornerCoolingTime = CornerDwellTime;
                         mPage.Settings.CornerDwellTime = (float)CornerDwellTime;
                         // The flag is derived from the time, with 0.001 as the threshold. A dwell
-                        // time of 0 or 0.0005 turns dwell off, and 0.5 turns it on. The
-                        // CornerDwell check box is not used here.
+                        // time of 0 or 0.0005 turns dwell off, and 0.5 turns it on.
                         mPage.Settings.CornerDwell = CornerDwellTime > 0.001;
                         // The rule row is found through the page's LTT entry by rule name. If no
                         // rule matches, nothing below runs: no save and no retooling.
@@ -1280,7 +1291,8 @@ namespace Vulcan
             if (mFilm.IsMouseOver)
             {
                 // Film is the last step, so picking a film changes the stored selection only. The
-                // page box is not re-resolved until the cascade runs again.
+                // page box is not re-resolved until the cascade runs again; OK resolves the page
+                // from the selections.
                 var film = (KeyValuePair<string, EFilm>)mFilm.SelectedItem;
                 mSelFilm = film.Value;
                 IsDirty = true;

@@ -552,7 +552,7 @@ namespace Vulcan
         {
             var btn = sender as Button;
             // Copy only captures references. Paste then makes new TableData objects with copied
-            // Values arrays, but S and Settings are still shared with the source.
+            // Values arrays and Settings; only the table definition S is shared with the source.
             if ((ECmd)btn.Tag == ECmd.Copy)
             {
                 if (!string.IsNullOrEmpty(mTable)) mRefTables = CurrentPage.Tables.Where(a => a.S.Name.StartsWith(mTable)).ToArray();
@@ -577,7 +577,7 @@ namespace Vulcan
                             // Each target table is assumed to have a copy with the same name. When
                             // none exists, def is null and dereferencing it throws.
                             var def = mRefTables.FirstOrDefault(a => a.S.Name == table.S.Name);
-                            CurrentPage.Tables[i] = new TableData() { S = def.S, Settings = def.Settings, Values = def.Values.ToArray() };
+                            CurrentPage.Tables[i] = new TableData() { S = def.S, Settings = new Dictionary<ESettings, string>(def.Settings), Values = def.Values.ToArray() };
                         }
                     }
                     DrawPage();
@@ -600,9 +600,7 @@ namespace Vulcan
             if (LaserDBBook.FocusDiameters.ContainsKey(id))
             {
                 EFocusDiameters ed = (EFocusDiameters)mFocusDiameter.SelectedIndex;
-                // The flag is overwritten, not OR-ed, so choosing back the original value clears
-                // any earlier unsaved edits. The same applies in OnVarimodeChanged.
-                iDBModified = LaserDBBook.FocusDiameters[id] != ed;
+                iDBModified |= LaserDBBook.FocusDiameters[id] != ed;
                 LaserDBBook.FocusDiameters[id] = ed;
             }
         }
@@ -613,7 +611,7 @@ namespace Vulcan
             if (LaserDBBook.Varimodes.ContainsKey(id))
             {
                 EVarimode em = (EVarimode)mVarimode.SelectedIndex;
-                iDBModified = LaserDBBook.Varimodes[id] != em;
+                iDBModified |= LaserDBBook.Varimodes[id] != em;
                 LaserDBBook.Varimodes[id] = em;
             }
         }
@@ -671,7 +669,6 @@ namespace Vulcan
                         return;
                     }
                 }
-                iDBModified = false;
             };
         }
 
@@ -703,7 +700,7 @@ namespace Vulcan
         private void ExecuteCmd(ECmd e)
         {
             // Copies the tables of a default page into new TableData objects with their own Values
-            // arrays. On KL59 it also moves the combos to the Img Ratio and BMI No. values found
+            // arrays and Settings. On KL59 it also moves the combos to the Img Ratio and BMI No. values found
             // in those tables.
             List<TableData> GetTables(LaserDBPage page)
             {
@@ -719,7 +716,7 @@ namespace Vulcan
                         if (valIndex != -1 && miVarimode && LaserDBBook.Varimodes.ContainsKey(page.Id))
                             mVarimode.SelectedItem = ((EVarimode)pData.Values[valIndex]).X();
                     }
-                    cur.Add(new TableData() { S = pData.S, Settings = pData.Settings, Values = pData.Values.ToArray() });
+                    cur.Add(new TableData() { S = pData.S, Settings = new Dictionary<ESettings, string>(pData.Settings), Values = pData.Values.ToArray() });
                 }
                 return cur;
             }
@@ -948,13 +945,13 @@ namespace Vulcan
                         { EMsg.Cutting.X(), ESettings.InnerCCW.ToString(), ESettings.OuterCCW.ToString(), EMsg.CornerProcessing.X(), ESettings.CornerDwellTime.ToString(), EMsg.MicrojointSettings.X(), ESettings.WirejointWidth.ToString(), EMsg.OtherSettings.X(), ESettings.PartGap.ToString() };
                     // Page settings use the same snapshot-and-compare scheme as
                     // OnTableSettingsClick.
-                    var tmp = new LaserDBPage(); CurrentPage.Settings.ForEach(x => tmp.Settings.Add(x.Key, x.Value));
+                    var tmp = new LaserDBPage() { IsStitchCutEnabled = CurrentPage.IsStitchCutEnabled }; CurrentPage.Settings.ForEach(x => tmp.Settings.Add(x.Key, x.Value));
                     var settings = new LaserSettings(s, DBBook.Settings, CurrentPage.Settings) { Owner = this, Left = pos.X, Top = pos.Y, DBPage = CurrentPage };
                     settings.Show();
                     settings.Closed += delegate (object slf, EventArgs t)
                     {
                         var mod = tmp.Settings;
-                        if (mod.Count != CurrentPage.Settings.Count)
+                        if (mod.Count != CurrentPage.Settings.Count || tmp.IsStitchCutEnabled != CurrentPage.IsStitchCutEnabled)
                         {
                             iDBModified = true;
                             return;
@@ -969,7 +966,6 @@ namespace Vulcan
                                 return;
                             }
                         }
-                        iDBModified = false;
                     };
 
                     break;
@@ -986,12 +982,16 @@ namespace Vulcan
                         if (iDBModified && PromptBox.AskYesNo(EMsg.ConfirmSaveChanges.X()))
                         {
                             // Page ids are renumbered 1..n before saving. Ids are also used as
-                            // keys in the FocusDiameters and Varimodes maps and in editor keys, so
-                            // those are only valid within one session.
+                            // keys in the FocusDiameters and Varimodes maps, so these move with
+                            // their pages; editor keys are only valid within one session.
+                            var focus = new Dictionary<int, EFocusDiameters>(); var vari = new Dictionary<int, EVarimode>();
                             for (int i = 0; i < DBBook.Pages.Count; i++)
                             {
+                                if (LaserDBBook.FocusDiameters.TryGetValue(DBBook.Pages[i].Id, out var fd)) focus[i + 1] = fd;
+                                if (LaserDBBook.Varimodes.TryGetValue(DBBook.Pages[i].Id, out var vm)) vari[i + 1] = vm;
                                 DBBook.Pages[i].Id = i + 1;
                             }
+                            if (!IsDCA) { LaserDBBook.FocusDiameters = focus; LaserDBBook.Varimodes = vari; }
                             mLaserdb.Save(false);
 
                             // The in-memory book is published first. Then the saved

@@ -109,9 +109,7 @@ internal class LayoutEditpage : Window
                     Owner = CUILib.Settings.WindowOwner
                 };
                 lsrWin.ShowDialog();
-                // The flag only records the last dialog result, so a later open that changes
-                // nothing clears an earlier dirty state.
-                miLaserDBDirty = lsrWin.IsDirty;
+                miLaserDBDirty |= lsrWin.IsDirty;
                 break;
             }
             case ECmd.Edit:

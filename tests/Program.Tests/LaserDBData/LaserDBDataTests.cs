@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -62,9 +63,28 @@ public class LaserDBDataTests
         Assert.Equal(5, clone.Id);
         Assert.Equal(page.Tables[0].Values, clone.Tables[0].Values);
         Assert.NotSame(page.Tables[0].Values, clone.Tables[0].Values);
+        Assert.Equal("1", clone.Settings[ESettings.CornerDwellTime]);
+        Assert.Equal("3", clone.Tables[0].Settings[ESettings.AppLength]);
+        Assert.NotSame(page.Tables[0].Settings, clone.Tables[0].Settings);
 
         book.Delete(page);
         Assert.Same(clone, Assert.Single(book.Pages));
+    }
+
+    [Fact]
+    public void NumbersAreReadInvariantUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+        try
+        {
+            var data = Load(Config.Replace("Thickness=\"2\"", "Thickness=\"1.5\"").Replace("Max=\"20000\"", "Max=\"0.5\"").Replace("Values=\"7\"", "Values=\"2.5\""));
+
+            Assert.Equal(1.5f, data.LaserDBBook.Pages[0].Thickness);
+            Assert.Equal(0.5f, data.FieldTyps[1].Max);
+            Assert.Equal(new[] { 2.5f }, data.LaserDBBook.Pages[0].Tables[1].Values);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
