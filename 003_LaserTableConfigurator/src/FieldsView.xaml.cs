@@ -42,7 +42,8 @@ namespace LaserTableConfigurator
                 {
                     // The field's position in each table definition is also the index of its value
                     // in every page's Values array, so both must shrink at the same index.
-                    var idx = table.Fields.FindIndex(a => (object)a.F == field);
+                    // By id: a drop puts a copy of the field type into the table.
+                    var idx = table.Fields.FindIndex(a => a.F?.Id == field.Id);
                     if (idx == -1) continue;
 
                     table.Fields.RemoveAt(idx);

@@ -274,8 +274,8 @@ namespace LaserTableConfigurator
                     // Reload runs after LaserDBLevel is reset so the grid shows Default level
                     // data.
                     NCRXComm.LaserDBView.Reload();
-                    NCRXComm.LaserDBView.mAdd.Visibility = NCRXComm.LaserDBView.mClone.Visibility =
-                        NCRXComm.LaserDBView.mSave.Visibility = NCRXComm.LaserDBView.mDelete.Visibility = Visibility.Collapsed;
+                    foreach (var v in new[] { mCommCNC1.LaserDBView, mCommCNC2.LaserDBView })
+                        v.mAdd.Visibility = v.mClone.Visibility = v.mSave.Visibility = v.mDelete.Visibility = Visibility.Collapsed;
                     // Returning to Laser DB keeps the user off Tables and Fields, which are now
                     // hidden.
                     SetContent("Laser DB");
@@ -376,13 +376,14 @@ namespace LaserTableConfigurator
                     }
 
                     // In this branch index is 1 to 3, so Add, Clone and Save are always made
-                    // visible.
-                    NCRXComm.LaserDBView.mAdd.Visibility = NCRXComm.LaserDBView.mClone.Visibility =
-                       NCRXComm.LaserDBView.mSave.Visibility = index <= 3 ? Visibility.Visible : Visibility.Collapsed;
+                    // visible, on both CNCs' views.
+                    foreach (var v in new[] { mCommCNC1.LaserDBView, mCommCNC2.LaserDBView })
+                    {
+                        v.mAdd.Visibility = v.mClone.Visibility = v.mSave.Visibility = index <= 3 ? Visibility.Visible : Visibility.Collapsed;
 
-                    // Delete is offered only at Level 3.
-                    NCRXComm.LaserDBView.mDelete.Visibility = index == 3 ?
-                        Visibility.Visible : Visibility.Collapsed;
+                        // Delete is offered only at Level 3.
+                        v.mDelete.Visibility = index == 3 ? Visibility.Visible : Visibility.Collapsed;
+                    }
                 }
                 else
                 {

@@ -46,15 +46,13 @@ public partial class TablesView : UserControl
             var name = item.Header.ToString();
 
             var tableDef = mLaserData.LaserDBBook.PageTableDefs.FirstOrDefault(a => a.Name == name);
-            int count = fieldTyps.Count;
             foreach (FieldTyp field in fieldTyps)
             {
-                // A duplicate aborts the whole drop, but fields added earlier in this loop stay
-                // added and their pages are not padded.
+                // A duplicate is skipped; the other dropped fields are still added and padded.
                 if (collection.FirstOrDefault(t => t.F.Id == field.Id) != null)
                 {
                     MessageBox.Show($"Field \"{field.DisplayName}\" is already exists in table \"{item.Header.ToString()}\"", "Error");
-                    return;
+                    continue;
                 }
 
                 // Each drop creates a fresh FieldTyp copy, so later edits to a table field never
@@ -63,10 +61,6 @@ public partial class TablesView : UserControl
                 collection.Add(newField);
                 tableDef.Fields.Add(newField);
             }
-            // Old field count: the new total minus the number dropped, e.g. 5 fields after
-            // dropping 2 gives 3.
-            int adjCount = collection.Count - count;
-
             foreach (LaserDBPage page in mLaserData.LaserDBBook.Pages)
             {
                 TableData tableData = page.Tables.FirstOrDefault(A => A.S.Name == name);
@@ -75,7 +69,7 @@ public partial class TablesView : UserControl
                 List<float> fieldValues = tableData.Values.ToList();
                 // Appends one zero per new field, so a page with 3 values becomes 5 when 2 fields
                 // are dropped.
-                for (int i = adjCount; i < collection.Count; i++) fieldValues.Add(0f);
+                for (int i = fieldValues.Count; i < tableDef.Fields.Count; i++) fieldValues.Add(0f);
                 tableData.Values = [.. fieldValues];
             }
             mListBox.SelectedIndex = -1;
@@ -88,6 +82,8 @@ public partial class TablesView : UserControl
         Loaded += (s, e) =>
         {
             // Loaded can fire more than once, so tabs are cleared first to avoid duplicate tabs.
+            // The field list is a plain List, re-read here for adds and deletes made in the Fields view.
+            mListBox.Items.Refresh();
             mTabControl.Items.Clear();
             Init();
         };
@@ -196,6 +192,8 @@ public partial class TablesView : UserControl
             // Id is one past the highest Id, so it never repeats one after a table has been deleted.
             TableDef tableDef = new() { Name = cfgTable.TableName, Id = tables.Select(a => a.Id).DefaultIfEmpty().Max() + 1, Fields = [] };
             tables.Add(tableDef);
+            // Every page carries a table for every definition, so drops pad it and deletes and clones find it.
+            foreach (var page in mLaserData.LaserDBBook.Pages) page.Tables.Add(new TableData { S = tableDef, Values = [] });
             CreateTabItem(tableDef);
         }
     }

@@ -231,10 +231,9 @@ namespace LaserTableConfigurator
                                     tableData.S = tablesDefs.First(a => a.Id == tableDefID);
                                     break;
                                 case "values":
-                                    // Values are separated by single spaces. A double space or a
-                                    // trailing space yields an empty token, and float.Parse throws
-                                    // on it.
-                                    tableData.Values = attribute.Value.Split(' ').Select(s => float.Parse(s)).ToArray();
+                                    // Values are separated by spaces; an empty attribute (a table
+                                    // with no fields yet) gives no values.
+                                    tableData.Values = attribute.Value.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s)).ToArray();
                                     break;
                                 case "pierce":
                                 case "appangle":
@@ -280,13 +279,11 @@ namespace LaserTableConfigurator
             {
                 XElement root = new XElement("Field");
                 root.Add(new XAttribute("Id", lFieldTyp.Id));
-                root.Add(new XAttribute("DisplayName", lFieldTyp.DisplayName));
-                // Group is the only string written with a null fallback. A null DisplayName, Units
-                // or Description is skipped by the XAttribute constructor, so that attribute is
-                // left out.
+                // A string never typed (null, as FieldsView's Add leaves it) is written empty.
+                root.Add(new XAttribute("DisplayName", lFieldTyp.DisplayName ?? ""));
                 root.Add(new XAttribute("Group", lFieldTyp.Group ?? ""));
-                root.Add(new XAttribute("Units", lFieldTyp.Units));
-                root.Add(new XAttribute("Description", lFieldTyp.Description));
+                root.Add(new XAttribute("Units", lFieldTyp.Units ?? ""));
+                root.Add(new XAttribute("Description", lFieldTyp.Description ?? ""));
                 root.Add(new XAttribute("Type", lFieldTyp.Type));
                 root.Add(new XAttribute("Min", lFieldTyp.Min));
                 root.Add(new XAttribute("Max", lFieldTyp.Max));

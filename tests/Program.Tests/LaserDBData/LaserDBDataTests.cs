@@ -80,6 +80,16 @@ public class LaserDBDataTests
     }
 
     [Fact]
+    public void ATableWithoutFieldsLoadsWithNoValues()
+    {
+        // Save writes Values="" for the empty table that TablesView's Add Table gives every page.
+        var page = Load(Config.Replace("<Fields><Field FieldId=\"2\" PFieldAddr=\"-1\" /></Fields>", "<Fields />").Replace("Values=\"7\"", "Values=\"\"")).LaserDBBook.Pages[0];
+
+        Assert.Empty(page.Tables[1].S.Fields);
+        Assert.Empty(page.Tables[1].Values);
+    }
+
+    [Fact]
     public void ATableOfAnUnknownDefinitionFailsTheLoad()
     {
         Assert.Throws<InvalidOperationException>(() => Load(Config.Replace("TableDefId=\"5\"", "TableDefId=\"9\"")));
