@@ -55,7 +55,9 @@ namespace LaserTableConfigurator
                 mMaterials.SelectionChanged += (a, b) =>
                 {
                     var selItem = mMaterials.SelectedItem;
-                    if (selItem == null) return;
+                    // UpdateMaterial selects the material of the page it shows (an added or cloned
+                    // one); that must not switch to the first page of the material.
+                    if (selItem == null || string.Equals(selItem.ToString(), SelectedPage?.Material, StringComparison.OrdinalIgnoreCase)) return;
                     // Material matching ignores case, in line with the case-insensitive Distinct
                     // that fills this list in UpdateMaterial.
                     mMaterialPages = pages.Where(x => x.Material.ToLower() == selItem.ToString().ToLower());

@@ -84,7 +84,9 @@ namespace LaserTableConfigurator
             if (!string.IsNullOrEmpty(SelectedText)) txt = Text.Replace(SelectedText, "");
             txt = txt.Insert(CaretIndex, input);
             if (txt == "-") return true;
-            bool isDoubleEntered = double.TryParse(txt, out double fValue) && fValue.IsWithinRange(Min, Max);
+            // More digits move a partial value away from zero, so only the bound on that side can
+            // refuse it: with Min 100, "2" of "2000" is kept.
+            bool isDoubleEntered = double.TryParse(txt, out double fValue) && (fValue < 0 ? fValue.IsWithinRange(Min, double.NaN) : fValue.IsWithinRange(double.NaN, Max));
             int index = txt.IndexOf(".");
             // With Decimals 3, "1.2345" has 5 characters from the dot onward, over the limit of 4,
             // and is refused.
