@@ -452,14 +452,13 @@ private string ConstructBinFile(string xmlPath)
                     for (; i < len; ++i, ++count)
                     {
                         // Fields missing from the XML are written as "0", which the converters
-                        // below turn into 0, 0.0 or an empty-looking "0" string.
-                        // Convert.ToBoolean("0") throws FormatException, so a missing type "4"
-                        // field fails the build.
+                        // below turn into 0, 0.0, false or an empty-looking "0" string.
                         if (res[i] == null) res[i] = "0";
 
                         // At each block boundary, the element count for the next block is written
                         // before that block's first field. The per-field type lookup then switches
-                        // to that block's metadata.
+                        // to that block's metadata. The count of a block without elements, which
+                        // has no first field, is written after the loop.
                         if (i == rwLen)
                         {
 							sw.Write(countLTT);
@@ -467,7 +466,7 @@ private string ConstructBinFile(string xmlPath)
                             metaCountLTT = metaCountRW;
                             meta = ltt1MetaRW;
 						}
-						else if (i == rcLen)
+						if (i == rcLen)
                         {
 							sw.Write(countRC);
 							count = 0;
@@ -487,11 +486,13 @@ private string ConstructBinFile(string xmlPath)
                             case "1": sw.Write(Convert.ToInt32(res[i])); break;
                             case "2": sw.Write(Convert.ToDouble(res[i], CultureInfo.InvariantCulture)); break;
                             case "3": sw.Write(Convert.ToSingle(res[i], CultureInfo.InvariantCulture)); break;
-                            case "4": sw.Write(Convert.ToBoolean(res[i])); break;
+                            case "4": sw.Write(res[i] != "0" && Convert.ToBoolean(res[i])); break;
                             case "5": sw.Write(Convert.ToUInt32(res[i])); break;
                             case "6": sw.Write(Convert.ToUInt16(res[i])); break;
                         }
 					}
+                    if (rwLen == len) sw.Write(countLTT);
+                    if (rcLen == len) sw.Write(countRC);
 				}
 			}
 
