@@ -213,10 +213,11 @@ namespace Vulcan {
         }
 
         /// <summary>
-        /// Saves the data, then stores it back into Settings.LaserDBData.
+        /// Saves the cycles into the tables file, whose tables stay as last saved, then stores the
+        /// data back into Settings.LaserDBData.
         /// </summary>
         void Save() {
-            mTrumpfLaserDBData.Save(0);
+            new TrumpfLaserDBData(Lib.LTTDataPath) { RampCycleDatum = mTrumpfLaserDBData.RampCycleDatum }.Save(0);
             Settings.LaserDBData = mTrumpfLaserDBData;
         }
     }

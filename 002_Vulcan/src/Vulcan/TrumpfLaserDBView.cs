@@ -298,11 +298,14 @@ public class TrumpfLaserDBView : Window
             foreach (var data in trumpfLaserDB.LTTDatum.Select(Copy))
             {
                 int i = mTrumpfLaserDBData.LTTDatum.IndexOf(x => x.Name == data.Name);
-                if (i == -1)
+                int o = mTrumpfLaserDBData.OriginalLTTDatum.IndexOf(x => x.Name == data.Name);
+                if (o == -1)
                 {
                     mTrumpfLaserDBData.LTTDatum.Add(data);
                     mTrumpfLaserDBData.OriginalLTTDatum.Add(data);
                 }
+                else if (i == -1)
+                    mTrumpfLaserDBData.OriginalLTTDatum[o] = data; // hidden by FilterLTTs
                 else
                     RestoreCurrentLTT(i, data);
             }
@@ -401,7 +404,6 @@ public class TrumpfLaserDBView : Window
                     Toast.Show(EMsg.Importing.X());
                     re(fName, false, true);
                     mTrumpfLaserDBData.Save();
-                    Settings.LaserDBData = mTrumpfLaserDBData;
                     Settings.ExportTrumpfLTT();
                     Toast.Kill();
                     Activate();
@@ -496,13 +498,14 @@ public class TrumpfLaserDBView : Window
                     // The update file is saved as the Trumpf defaults before any merge.
                     TrumpfLaserDBData updateDB = new TrumpfLaserDBData(fName, true, false);
                     updateDB.Save(TrumpfLaserDBData.SaveLocation.TrumpfDefaults);
+                    Settings.TrumpfDefaultDBData = new TrumpfLaserDBData(Lib.LTTTrumpfDefaultsDataPath);
 
                     // Do not touch existing LTT data. Add only if not there
                     foreach (var lttData in updateDB.LTTDatum)
                     {
                         var data = mTrumpfLaserDBData.LTTDatum.FirstOrDefault(x => x.General.LDMId == lttData.General.LDMId);
                         if (data == null)
-                            mTrumpfLaserDBData.LTTDatum.Add(lttData);
+                            mTrumpfLaserDBData.LTTDatum.Add(Copy(lttData));
 
                         var data1 = Settings.DefaultDBData.LTTDatum.FirstOrDefault(x => x.General.LDMId == lttData.General.LDMId);
                         if (data1 != null) continue;
@@ -537,7 +540,7 @@ public class TrumpfLaserDBView : Window
                 // Tab 1 is the DCA page, so its first page is written. Otherwise the selected
                 // table is written.
                 if (mMainTab.SelectedIndex == 1)
-                    Extensions.WritePfields(mDCAdb.LaserDBBook.Pages.First(), this);
+                    Extensions.WritePfields(mDCAdb.LaserDBBook.Pages.First(), this, true);
                 else
                     Extensions.WritePfields(trumpfLaserDB, this, true);
 
@@ -723,12 +726,13 @@ public class TrumpfLaserDBView : Window
                     {
                         Toast.Show(EMsg.SaveChanges.X());
                         // The working list is refreshed from OriginalLTTDatum before the save. The
-                        // baseline is then taken from what was saved.
+                        // tables are then reloaded from what was saved, so their pierce and STAMM
+                        // values are rebuilt.
                         UpdateLTT();
                         mTrumpfLaserDBData.Save();
                         UpdateOriginalLTT();
 
-                        Settings.LaserDBData = mTrumpfLaserDBData;
+                        Settings.LaserDBData = new TrumpfLaserDBData(Lib.LTTDataPath, true, false);
                         Settings.ExportTrumpfLTT();
                         Toast.Kill();
                         Log.Info(Log.EModule.LaserDB, "Saved to file : " + Lib.LTTDataPath);
@@ -1005,7 +1009,9 @@ public class TrumpfLaserDBView : Window
     {
         mLaserDBPanel.Children.Clear();
         SetLaserDBContent(fName, !iRestoreDefaults, iImportOrUpdate);
-        // The ramp cycle control is recreated so it reflects the reloaded data.
+        // The ramp cycle control is recreated so it reflects the reloaded data, which it reads
+        // from Settings.
+        Settings.LaserDBData = mTrumpfLaserDBData;
         mRampCycles.Content = new RampCycleCtrl();
     }
 
