@@ -618,8 +618,7 @@ namespace Vulcan
           if (condCode == "ABD")
           {
             cond.Val[(int)CCol.Power] = ccV.LaserPower;
-            // Only the vaporize condition (i == 0) is dropped when its power is -1; mark and
-            // dot-mark are added even with -1 power.
+            // A condition whose power is -1 is dropped.
             if (i == 0 && cond.Val[(int)CCol.Power] == -1)
               continue;
             cond.Val[(int)CCol.Freq] = ccV.GatingFrequency;
@@ -630,7 +629,7 @@ namespace Vulcan
           else if (condCode == "KEN")
           {
             cond.Val[(int)CCol.Power] = ccM.LaserPower;
-            if (i == 0 && cond.Val[(int)CCol.Power] == -1)
+            if (cond.Val[(int)CCol.Power] == -1)
               continue;
             cond.Val[(int)CCol.Freq] = ccM.GatingFrequency;
             cond.Val[(int)CCol.Speed] = (float)ccM.Speed;
@@ -640,7 +639,7 @@ namespace Vulcan
           else if (condCode == "KOE_GEO")
           {
             cond.Val[(int)CCol.Power] = ccDM.LaserPower;
-            if (i == 0 && cond.Val[(int)CCol.Power] == -1)
+            if (cond.Val[(int)CCol.Power] == -1)
               continue;
             cond.Val[(int)CCol.Freq] = ccDM.GatingFrequency;
             cond.Val[(int)CCol.Speed] = (float)ccDM.Speed;

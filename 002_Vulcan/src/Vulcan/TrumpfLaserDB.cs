@@ -532,9 +532,8 @@ namespace Vulcan {
                     // property that has no LTTPFieldId attribute, or whose id has no mSTAMMIds
                     // entry, is left out silently.
                     if (attr != null && mSTAMMIds.TryGetValue(Convert.ToInt16(attr.StrID), out var stammId)) {
-                        // The value is stored as text using the current culture's ToString. For
-                        // example, a double of 1.5 may become "1,5" under a comma-decimal culture.
-                        STAMMData.Add(new Tuple<short, string>(stammId, propInfo.GetValue(obj).ToString()));
+                        // The value is stored as invariant text, so 1.5 stays "1.5" under any culture.
+                        STAMMData.Add(new Tuple<short, string>(stammId, Convert.ToString(propInfo.GetValue(obj), System.Globalization.CultureInfo.InvariantCulture)));
                     }
                 }
             }
@@ -555,7 +554,7 @@ namespace Vulcan {
         /// The Range upper bound of 9999 is kept because that value occurs in real data, as the
         /// trailing note shows. Narrowing it would reject those records.
         /// </summary>
-        [LTTPFieldId(6002)][Length]                             [LTTParamId(100)   ][Range(0, 9999)] public double Thickness {get; set;} // SPECIAL: PG sometimes sets this to 9999 (E.g.: STAMM second material 014371)
+        [LTTPFieldId(6002)][Length]                             [LTTParamId(110)   ][Range(0, 9999)] public double Thickness {get; set;} // SPECIAL: PG sometimes sets this to 9999 (E.g.: STAMM second material 014371)
         /// <summary>
         /// Lens is marked Skip, but Populate still reads it as a double unless its name appears in
         /// SkipProps. Whether it is read depends on that list, not on this attribute.

@@ -58,6 +58,16 @@ public class TrumpfLTTTests
     }
 
     [Fact]
+    public void StammTextIsInvariantUnderACommaCulture()
+    {
+        var page = Page("ST-3", "FR", 7);
+
+        InGerman(() => page.PopulateSTAMM());
+
+        Assert.Contains(new Tuple<short, string>(110, "2.5"), page.STAMMData);
+    }
+
+    [Fact]
     public void CloneTakesTheNewMaterialAndKeepsTheReferenceSections()
     {
         var refPage = Saved().OriginalLTTDatum[0];
