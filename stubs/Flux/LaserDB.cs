@@ -1,6 +1,7 @@
 // Stands in for the Flux engine's laser database: a machine's book of pages (kept as curl text) and its exchange formats.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -92,7 +93,7 @@ namespace Flux
 			foreach (var pg in doc.Descendants("Pages").Elements("Page"))
 			{
 				string S(string name) => (string)pg.Attribute(name) ?? "";
-				var thickness = float.Parse(S("Thickness"));
+				var thickness = float.Parse(S("Thickness"), CultureInfo.InvariantCulture);
 				var page = new LaserDBPage(int.Parse(S("Id")), book, API.Material.Find(S("Material"), true), thickness,
 					$"{S("Material")}_{S("Thickness")}mm_{S("Gas")}_{S("Surface")}_{S("Film")}_{S("NozzleDiameter")}mm")
 				{
@@ -104,12 +105,12 @@ namespace Flux
 				var dwell = (string)pg.Element("Settings")?.Attribute("CornerDwellTime");
 				if (dwell != null)
 				{
-					page.Settings.CornerDwellTime = float.Parse(dwell);
+					page.Settings.CornerDwellTime = float.Parse(dwell, CultureInfo.InvariantCulture);
 					page.Settings.CornerDwell = page.Settings.CornerDwellTime > 0.001;
 				}
 				foreach (var tb in pg.Descendants("Table"))
 				{
-					float F(string name) => float.Parse((string)tb.Attribute(name) ?? "0");
+					float F(string name) => float.Parse((string)tb.Attribute(name) ?? "0", CultureInfo.InvariantCulture);
 					var name = defs[(int)tb.Attribute("TableDefId")];
 					page.Conds.Add(new LaserCondition
 					{
@@ -117,7 +118,7 @@ namespace Flux
 						Owner = page,
 						Name = name,
 						Layer = name,
-						Val = ((string)tb.Attribute("Values") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v)).ToArray(),
+						Val = ((string)tb.Attribute("Values") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray(),
 						Settings = new()
 						{
 							NoCornerProcAngle = F("NoCornerProcAngle"),

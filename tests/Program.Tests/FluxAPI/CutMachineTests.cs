@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Flux.API;
@@ -102,6 +103,21 @@ public class CutMachineTests : IDisposable
         Assert.Equal((20f, 0.5, 1.0), (large.Settings.NoCornerProcAngle, large.Settings.CornerRoundingRadius.Min, large.Settings.CornerRoundingRadius.Max));
         Assert.Same(pages[0], mc.LaserDB.GetBestPage("st37", 2.5f, EFilm.Black, ETreatment.None));
         Assert.Null(mc.LaserDB.GetDefaultPage("st37", 2.5f, EFilm.None, ETreatment.None));
+    }
+
+    [Fact]
+    public void ImportReadsTheFileInvariantUnderACommaCulture()
+    {
+        var mc = Install(7005);
+        var file = Path.Combine(mDataDir, "LaserMaster.config");
+        File.WriteAllText(file, LaserMaster);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+        try { mc.ImportVulcanLaserDB(file); }
+        finally { CultureInfo.CurrentCulture = culture; }
+
+        var page = mc.LaserDB.Pages.First();
+        Assert.Equal((0.5f, 0.5), (page.Settings.CornerDwellTime, page.GetCCs().First().Settings.CornerRoundingRadius.Min));
     }
 
     [Fact]
