@@ -11,8 +11,8 @@ using System.Text;
 
 namespace Flux
 {
-	// Text form of an object graph: objects as { Member = value ... } over their public fields (but [NonSerialized] ones) and
-	// read/write properties, lists and arrays as [ value ... ], dictionaries as [ key = value ... ],
+	// Text form of an object graph: objects as { Member = value ... } over their public fields (but [NonSerialized] ones),
+	// public properties with a public setter and non-public ones with both accessors, lists and arrays as [ value ... ], dictionaries as [ key = value ... ],
 	// scalars (numbers, enums, strings, dates, polylines) as quoted invariant text, null as null. A value whose
 	// type is not the declared one is preceded by (its type name).
 	public static class AuCurl
@@ -50,7 +50,7 @@ namespace Flux
 		static Type[] GenericArgs(Type t, Type generic) => t.GetInterfaces().Append(t).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == generic)?.GetGenericArguments();
 
 		static IEnumerable<MemberInfo> Members(Type t) => t.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => !f.IsNotSerialized).Cast<MemberInfo>()
-			.Concat(t.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0));
+			.Concat(t.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Where(p => p.CanRead && (p.GetSetMethod() != null || p.CanWrite && !p.GetMethod.IsPublic) && p.GetIndexParameters().Length == 0));
 		static Type MemberType(MemberInfo m) => m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
 
 		static void Write(TextWriter w, object v, Type declared, int indent)
@@ -246,11 +246,11 @@ namespace Flux
 					{
 						var name = Word();
 						Expect('=');
-						var m = t?.GetMember(name, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(x => x is FieldInfo || x is PropertyInfo);
+						var m = t == null ? null : Members(t).FirstOrDefault(x => x.Name == name);
 						// members the type no longer has are skipped
 						var v = Value(m == null ? null : MemberType(m));
 						if (m is FieldInfo f) f.SetValue(obj, v);
-						else if (m is PropertyInfo p && p.GetSetMethod() != null) p.SetValue(obj, v);
+						else if (m is PropertyInfo p) p.SetValue(obj, v);
 					}
 					return obj;
 				default:

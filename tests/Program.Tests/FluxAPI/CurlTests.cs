@@ -72,6 +72,15 @@ public class CurlTests
     }
 
     [Fact]
+    public void NonPublicPropertiesSurvive()
+    {
+        // Vulcan's Settings reads a PLC key's internal TextId back after load
+        var key = new PelbeRex.PLCKeyType { TextId = 7 };
+        var loaded = (PelbeRex.PLCKeyType)Sys.LoadCurl(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Text(key))));
+        Assert.Equal(7, loaded.TextId);
+    }
+
+    [Fact]
     public void MissingFileLoadsAsNull()
     {
         Assert.Null(Sys.LoadCurl(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".curl")));
