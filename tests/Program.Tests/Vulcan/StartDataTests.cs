@@ -24,11 +24,17 @@ public class StartDataTests
         Lib.PLCTextPath = TempFile("Text");
         Lib.LTTDefaultsDataPath = TempFile("Defaults.lttBin");
         Lib.LTTTrumpfDefaultsDataPath = TempFile("ValdanoDefaults.lttBin");
+        Lib.MachineConfigPath = TempFile("MachineInfo.config");
+        Lib.SOffsetPath = TempFile("S_OFFSETS.WSK");
         // the code joins "<lang>\\file" to PLCTextPath, as on Windows
         Ship("Text/EN/Keys_PLC.txt", Path.Combine(Lib.PLCTextPath, "EN\\Keys_PLC.txt"));
         Ship("Text/EN/SP_Help.txt", Path.Combine(Lib.PLCTextPath, "EN\\SP_Help.txt"));
         Ship("LDM/Defaults.lttBin", Lib.LTTDefaultsDataPath);
         Ship("LDM/ValdanoDefaults.lttBin", Lib.LTTTrumpfDefaultsDataPath);
+        Ship("MachineInfo.config", Lib.MachineConfigPath);
+        Ship("S_OFFSETS.WSK", Lib.SOffsetPath);
+        Lib.AvailableAxes = ["X", "Y", "Z"];
+        Lib.IsLatestFirmware = false; // SimMachine's layout
         try
         {
             Lib.GetPLCKeysInfo(); // Settings.GeneralSettings, before the licence gate
@@ -40,6 +46,9 @@ public class StartDataTests
             Assert.Empty(defaults.LTTDatum);
             Assert.Empty(trumpfDefaults.RuleDatum);
             Assert.Equal(Lib.LTTBinVersion, TrumpfLaserDBData.Version);
+            Assert.True(Lib.SheetVisibility && Lib.MachineVisibility && Lib.TraverseVisibility); // NCDwgEditor
+            Lib.WorkOffset = null; // CreateWorkOffset reads all 249 records (Run page Start in demo)
+            Assert.Equal(Tuple.Create(0.0, 0.0), Lib.WorkOffset);
         }
         finally { Lib.PLCTextPath = textPath; }
     }
