@@ -296,7 +296,7 @@ namespace LSTParser
             bool partBegins,
             int lineTag, int zBase)
         {
-            var bits = Bits.PunchHit;
+            var bits = Bits.PunchHit | Bits.Arc;
 
             if (partBegins)
                 bits |= Bits.BeginsPart;

@@ -32,6 +32,8 @@ using System.Windows;
                 mainBlock = new HeadOpBlock(ncConfig.MainProgramName, new List<HeadOp>() { HeadOpUnit.CreateLinearToOp(new Point(0, 0), false, false, false, 0, 0) }, 0, null, null, null);
             }
 
+            mainBlock.InitLineBase();
+
             // A missing sheet thickness (NaN) is stored as 0.
             Sheet sheet = new Sheet(measuredSheetX, measuredSheetY, double.IsNaN(ncConfig.SheetZ) ? 0 : ncConfig.SheetZ);
 

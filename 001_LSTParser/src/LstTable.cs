@@ -276,7 +276,7 @@ namespace LSTParser {
 			}
 
 			// Figure column widths
-			List<int> colWidth = Enumerable.Range(0, columnIds.Count).Select(i => Enumerable.Range(0, cells.Count).Select(j => cells[j][i].Length).Max()).ToList();
+			List<int> colWidth = Enumerable.Range(0, columnIds.Count).Select(i => Enumerable.Range(0, cells.Count).Select(j => cells[j][i]?.Length ?? 0).Max()).ToList();
 
 			// Figure left or right aligned
 			// A word on Text columns: seems like they're default left justified,
@@ -289,7 +289,7 @@ namespace LSTParser {
 			foreach (List<string> row in cells) {
 				sb.Clear();
 				for (int i = 0; i < columnIds.Count; i++) {
-					string s = row[i];
+					string s = row[i] ?? ""; // a short row has no trailing cells
 					int width = colWidth[i];
 					s = leftJustifiedColumn[i] ? s.PadRight(width) : s.PadLeft(width);
 					sb.Append(s).Append(' ');

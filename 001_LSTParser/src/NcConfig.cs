@@ -53,10 +53,6 @@ namespace LSTParser
                     {
                         lineNo++;
                         line = e.Current.Trim();
-                        // Trim never returns null, so this check cannot fire; running out of lines
-                        // just ends the loop and silently drops the open table.
-                        if (line == null)
-                            throw new FileFormatException($"EoF in {tableName}");
                         if (line.StartsWith("ENDE_"))
                         {
                             // A closing tag must name the table that is open; tables do not nest.
@@ -82,8 +78,6 @@ namespace LSTParser
                             {
                                 ++lineNo;
                                 line = e.Current.Trim();
-                                if (line == null)
-                                    throw new FileFormatException("TODO:");
                                 if (line.StartsWith("STOP_"))
                                 {
                                     if (sectionName != line.Substring(5))
@@ -111,6 +105,9 @@ namespace LSTParser
                             lines.Add(line);
                         }
                     }
+                    // Input that ends inside a table (or a section of it) leaves the table open.
+                    if (lines != null)
+                        throw new FileFormatException($"EoF in {tableName}");
                 }
             }
 

@@ -402,13 +402,13 @@ namespace LSTParser
 										// In relative mode the subprogram's end offset is added to
 										// the current position, so relative moves after the call
 										// continue from where the subprogram stopped. The offset
-										// is mapped as a point, so any frame shift is added as
-										// well.
+										// is a displacement: it is rotated with the frame, not
+										// shifted.
 										if (!mUseAbsoluteDimension)
 										{
 											double	spanX = result.Item1;
 											double	spanY = result.Item2;
-											retCoordXfm.TransformPointXY(ref spanX, ref spanY);
+											retCoordXfm.TransformVectorXY(ref spanX, ref spanY);
 
 											pX += spanX;
 											pY += spanY;

@@ -92,15 +92,16 @@ public class NcConfigTests
         Assert.Equal(-1, none);
     }
 
-    // InitOpTree runs without WPF types when given a builder; this one takes the operations and drops them
+    // InitOpTree runs without WPF types when given a builder; this one drops the operations but keeps where subprograms are placed
     sealed class Drop : IOpTreeBuilder, IOpBlockBuilder, ILogger
     {
+        public readonly List<(double, double)> Refs = [];
         public IOpBlockBuilder CreateOpBlockBuilder(string blockName, bool isMainBlock) => this;
         public void AddLineTo(int l, double x, double y, OpInfoBits b) { }
         public void AddArcTo(int l, double x, double y, double cx, double cy, OpInfoBits b) { }
         public void AddPunchLineTo(int l, double x, double y, string id, double a, int n, OpInfoBits b) { }
         public void AddPunchArcTo(int l, double x, double y, double cx, double cy, string id, double a, int n, OpInfoBits b) { }
-        public void AddOpBlockRef(int l, string name, double x, double y, double r, bool part, List<string> lbls) { }
+        public void AddOpBlockRef(int l, string name, double x, double y, double r, bool part, List<string> lbls) => Refs.Add((x, y));
         public void SetPartEntryLine(int l) { }
         public void SetHeadActiveLine(int l) { }
         public void SetHeadInactiveLine(int l) { }
@@ -123,11 +124,34 @@ public class NcConfigTests
     }
 
     [Fact]
+    public void SubprogramEndInG91MainMovesOnWithoutTheZeroPointShift()
+    {
+        var cfg = NcConfig.Create(Lst.Replace("N10G91", "N10X5").Replace("N10G90", "N10G91X10").Replace("N20TC_LASER_ON(1)", "SUB1\nSUB1"));
+        var drop = new Drop();
+        cfg.InitOpTree(drop, drop);
+
+        Assert.Equal([(10.0, 0.0), (15.0, 0.0)], drop.Refs);
+    }
+
+    [Fact]
+    public void DumpShowsShortRows()
+    {
+        var console = Console.Out;
+        var text = new StringWriter();
+        Console.SetOut(text);
+        try { NcConfig.Create(Lst).Dump(new CWriter()); }
+        finally { Console.SetOut(console); }
+
+        Assert.Contains("CU1", text.ToString());
+    }
+
+    [Fact]
     public void MissingEndOrEmptyInput()
     {
         Assert.Empty(NcConfig.Create("").GetTables());
         Assert.Throws<FileFormatException>(() => NcConfig.Create("BEGIN_A\nZA,MM,0\nENDE_B\n"));
-        // A table that is never closed is dropped.
-        Assert.Empty(NcConfig.Create("BEGIN_A\nZA,MM,0\n").GetTables());
+        // A table or a text section that is never closed is reported.
+        Assert.Throws<FileFormatException>(() => NcConfig.Create("BEGIN_A\nZA,MM,0\n"));
+        Assert.Throws<FileFormatException>(() => NcConfig.Create("BEGIN_PROGRAMM\nSTART_TEXT\nN10G90\n"));
     }
 }
