@@ -45,7 +45,7 @@ namespace Locking
         /// Packs the date as a yyyyMMdd number so later dates compare larger. DateTime.MinValue
         /// maps to 0.
         /// </summary>
-        public static int DStamp(this DateTime dt) => (dt == DateTime.MinValue) ? 0 : int.TryParse(dt.ToString("yyyyMMdd"), out int n) ? n : 0;
+        public static int DStamp(this DateTime dt) => (dt == DateTime.MinValue) ? 0 : int.TryParse(dt.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture), out int n) ? n : 0;
         public static int DT2TS(this DateTime dt) => (int)(dt - Epoch).TotalSeconds;
         /// <summary>
         /// Adds the seconds to Epoch, then converts the result to local time.
@@ -521,11 +521,10 @@ namespace Locking
                 catch { }
             }
 
-            // With admin, the result reflects only the machine-hive deletion. Any user-hive result
-            // is overwritten.
+            // With admin, the machine hive is cleared too; the result is true when either hive's ID
+            // was removed.
             if (admin)
             {
-                ret = false;
                 using (var hklm = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "", RegistryView.Registry32))
                 {
                     try
@@ -947,6 +946,8 @@ namespace Locking
                 byte[] data;
                 Status = LoadData(stm, out data);
                 if ((int)Status != 0) return;
+                // A second pass (after a lease renewal) reads the new file's entries, not the old ones.
+                Products.Clear(); Features.Clear();
 
                 string[] lines = data.ToS().ToLines();
                 // At least four lines are needed, and the first must be a numeric file version.
@@ -1140,7 +1141,7 @@ namespace Locking
                 if (st == null) st = "";
                 // The cache name combines the URL, the entry assembly and the AegisLockInstance
                 // variable, so different apps or instances keep separate session caches.
-                StoreName = "Cache" + Tuple.Create(mUrl.GetHashCode(), ass.FullName, ass.Location, st).GetHashCode().ToString();
+                StoreName = "Cache" + DataLib.GetLongHash(string.Join("|", mUrl.Target, ass.FullName, ass.Location, st)).ToString();
                 // Explicit sessions start from cached licence details.
                 if (session == ELockSession.Explicit) LoadFromCache();
                 this.Status = ELockError.Unknown;
