@@ -668,9 +668,7 @@ namespace Flux.API
                 {
                     return true;
                 }
-                // The indexer is used here, unlike the SafeGet lookups elsewhere, so a part
-                // lacking "BendMaterial" in its dictionary is not handled here.
-                if (!BStringExtensions.IsBlank(BendMaterial) && part.Info.Dict["BendMaterial"] != BendMaterial)
+                if (!BStringExtensions.IsBlank(BendMaterial) && DictionaryExtensions.SafeGet(part.Info.Dict, "BendMaterial", "") != BendMaterial)
                 {
                     return true;
                 }

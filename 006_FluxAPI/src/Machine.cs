@@ -72,6 +72,7 @@ namespace Flux.API
 				}
 			}
 			global::Flux.Machine.Reload(Id);
+			global::Flux.LaserDBBook.Unload(Id);
 		}
 
 		protected internal Machine(global::Flux.Machine q) => Q = q;

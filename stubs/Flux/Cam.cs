@@ -23,9 +23,21 @@ namespace Flux
 		// tooling of the sheet itself (slice cuts)
 		public PartTech Tech = new();
 		internal string Filename;
-		internal bool Modified, EditingTooling;
+		internal bool EditingTooling;
+		// marked by the calls that change the layout, or its curl text differs from the text it was made, loaded or saved
+		// with (settings, tooling and slice lines are changed in place)
+		internal bool Modified { get => mModified || Text != mSavedText; set { mModified = value; if (!value) mSavedText = Text; } }
+		bool mModified;
+		string mSavedText;
+		string Text { get { var sw = new StringWriter(); AuCurl.Save(this, sw); return sw.ToString(); } }
 
-		internal static Layout New(CutMachine mac) => new() { Config = { MachineId = mac.Id }, SettingsCAM = Copy(mac.SettingsCAM), Settings = Copy(mac.SettingsLayout) };
+		internal static Layout New(CutMachine mac)
+		{
+			var lyt = new Layout { Config = { MachineId = mac.Id }, SettingsCAM = Copy(mac.SettingsCAM), Settings = Copy(mac.SettingsLayout) };
+			lyt.Bind();
+			lyt.Modified = false;
+			return lyt;
+		}
 		static T Copy<T>(T obj)
 		{
 			var sw = new StringWriter();
@@ -44,6 +56,7 @@ namespace Flux
 			if (name != null)
 				lyt.Filename = name;
 			lyt.Bind();
+			lyt.Modified = false;
 			return lyt;
 		}
 		internal void Save(Stream stm)
@@ -53,9 +66,10 @@ namespace Flux
 			Modified = false;
 		}
 
-		// links inserts, tooling and slice lines back to this layout
+		// links inserts, tooling and slice lines back to this layout; the CAM and sheet settings share one nest settings
 		internal void Bind()
 		{
+			Settings.Nest = SettingsCAM.Layout.Nest;
 			foreach (var ins in Inserts)
 				ins.Owner = this;
 			foreach (var tech in Parts.Select(p => p.Part.CutTech).Append(Tech))

@@ -138,4 +138,35 @@ public class CutMachineTests : IDisposable
         Assert.Equal(("Job1", "7004", 2, 3000f), (back.Name, back.Config.Machine.Id, back.Config.LaserPage.Id, back.Bound.Width));
         Assert.Equal((0.8, 0.3), (back.SettingsCAM.WirejointWidth, mc.SettingsCAM.WirejointWidth));
     }
+
+    [Fact]
+    public void LayoutPartGapIsOneSetting()
+    {
+        var lyt = new Layout(Install(7005)) { Filename = Path.Combine(mDataDir, "L.fxlyt") };
+        // PartSettings binds the sheet settings' gap, ConfigureLaserDB edits the CAM settings' one
+        lyt.Settings.Nest.PartGap = 4;
+        Assert.Equal(4f, lyt.SettingsCAM.Layout.Nest.PartGap);
+        lyt.Save();
+        using var stm = File.OpenRead(lyt.Filename);
+        var back = Layout.Load(stm);
+
+        Assert.Same(back.Settings.Nest, back.SettingsCAM.Layout.Nest);
+    }
+
+    [Fact]
+    public void ExportedMachineImportsWithItsLaserDB()
+    {
+        var mc = Install(7006);
+        var file = Path.Combine(mDataDir, "LaserMaster.config");
+        File.WriteAllText(file, LaserMaster);
+        mc.ImportVulcanLaserDB(file);
+        var dir = Path.Combine(mDataDir, "Export");
+        mc.GetConfig(dir);
+        var other = Install(7007);
+        Assert.Empty(other.LaserDB.Pages);
+
+        other.SetConfig(dir);
+
+        Assert.Equal(2, CutMachine.Get(7007).LaserDB.Pages.Count());
+    }
 }
