@@ -109,7 +109,7 @@ namespace Flux.API
 		public IEnumerable<LayInsert> GetInsertsUnderBound(Bound2 b) => Inserts.Where(i => i.GetBound() is var ib && ib.XMin >= b.XMin && ib.YMin >= b.YMin && ib.XMax <= b.XMax && ib.YMax <= b.YMax);
 		public void AddParts(string[] files) => Q.AddParts(files);
 		public void Renest() => Q.Renest();
-		public bool Modified => Q.Modified;
+		public bool Modified => Q.IsModified;
 		// parts share cut lines only when the nesting made them so
 		public bool HasCommonlinedParts => false;
 		public bool IsInEditToolingMode => Q.EditingTooling;

@@ -23,11 +23,10 @@ namespace Flux
 		// tooling of the sheet itself (slice cuts)
 		public PartTech Tech = new();
 		internal string Filename;
-		internal bool EditingTooling;
+		internal bool Modified, EditingTooling;
 		// marked by the calls that change the layout, or its curl text differs from the text it was made, loaded or saved
 		// with (settings, tooling and slice lines are changed in place)
-		internal bool Modified { get => mModified || Text != mSavedText; set { mModified = value; if (!value) mSavedText = Text; } }
-		bool mModified;
+		internal bool IsModified => Modified || Text != mSavedText;
 		string mSavedText;
 		string Text { get { var sw = new StringWriter(); AuCurl.Save(this, sw); return sw.ToString(); } }
 
@@ -35,7 +34,7 @@ namespace Flux
 		{
 			var lyt = new Layout { Config = { MachineId = mac.Id }, SettingsCAM = Copy(mac.SettingsCAM), Settings = Copy(mac.SettingsLayout) };
 			lyt.Bind();
-			lyt.Modified = false;
+			lyt.mSavedText = lyt.Text;
 			return lyt;
 		}
 		static T Copy<T>(T obj)
@@ -56,7 +55,7 @@ namespace Flux
 			if (name != null)
 				lyt.Filename = name;
 			lyt.Bind();
-			lyt.Modified = false;
+			lyt.mSavedText = lyt.Text;
 			return lyt;
 		}
 		internal void Save(Stream stm)
@@ -64,6 +63,7 @@ namespace Flux
 			using var tw = new StreamWriter(stm);
 			AuCurl.Save(this, tw);
 			Modified = false;
+			mSavedText = Text;
 		}
 
 		// links inserts, tooling and slice lines back to this layout; the CAM and sheet settings share one nest settings
