@@ -33,6 +33,7 @@ public partial class SimMachine : IMachine
     private string? mLoadedFile = null;
     private Point3 mCurrentPosition; // N.B. while jogging 'Velocity' is not supposed to change but user may change Override
     private Point3 mPrevPosition;
+    private Point3 mJogStart; // where the jog started; the jogged axis is derived from it
     private int mCurrentSegIndex;
     private List<NCSegment>? mSegs;
     private Stopwatch mSW = new();
@@ -184,23 +185,27 @@ public partial class SimMachine : IMachine
                 switch(mSelectedAxis)
                 {
                     case EAxis.X:
-                        mValue = mCurrentPosition.X + delta;
+                        mValue = mJogStart.X + delta;
                         BackForth(Machine.X.MinLimit, Machine.X.MaxLimit);
                         mCurrentPosition = mCurrentPosition.WithX(mValue);
                         break;
                     case EAxis.Y:
-                        mValue = mCurrentPosition.Y + delta;
+                        mValue = mJogStart.Y + delta;
                         BackForth(Machine.Y.MinLimit, Machine.Y.MaxLimit);
                         mCurrentPosition = mCurrentPosition.WithY(mValue);
                         break;
                     case EAxis.Z:
-                        mValue = mCurrentPosition.Z + delta;
+                        mValue = mJogStart.Z + delta;
                         BackForth(Machine.Z.MinLimit, Machine.Z.MaxLimit);
                         mCurrentPosition = mCurrentPosition.WithZ(mValue);
                         // During homing, Z is moved first; once it reaches its homing value the
-                        // axis switches to XY so X and Y follow.
+                        // axis switches to XY so X and Y follow, starting from there.
                         if(mMode == (int)EPageMode.Homing && mCurrentPosition.Z == mHomingInfo.FirstOrDefault(x => x.Item1 == EAxis.Z).Item2)
+                        {
                             mSelectedAxis = EAxis.XY;
+                            mJogStart = mCurrentPosition;
+                            mSW.Restart();
+                        }
                         break;
                     case EAxis.XY:
                         // XY homing moves Y and X in the same tick, each toward its homing value,
@@ -209,7 +214,7 @@ public partial class SimMachine : IMachine
                         double Y = mHomingInfo.FirstOrDefault(x => x.Item1 == EAxis.Y).Item2;
                         TargetPoint = Y;
                         mJogNegative = TargetPoint < mCurrentPosition.Y;
-                        mValue = mCurrentPosition.Y + delta;
+                        mValue = mJogStart.Y + (mJogNegative ? -1 : 1) * Math.Abs(delta);
                         BackForth(Machine.Y.MinLimit, Machine.Y.MaxLimit);
 
                         if(mValue.EQ(TargetPoint))
@@ -223,7 +228,7 @@ public partial class SimMachine : IMachine
 
                         TargetPoint = X;
                         mJogNegative = TargetPoint < mCurrentPosition.X;
-                        mValue = mCurrentPosition.X + delta;
+                        mValue = mJogStart.X + (mJogNegative ? -1 : 1) * Math.Abs(delta);
                         BackForth(Machine.X.MinLimit, Machine.X.MaxLimit);
 
                         if(mValue.EQ(TargetPoint))
@@ -589,7 +594,8 @@ public partial class SimMachine : IMachine
     private string? GetProgramStatus()
     {
         NCSegment? s = GetProgramState();
-        if(s != null)
+        // LineInfo maps the main program's file; a segment of an external .zyk keeps the last status.
+        if(s != null && s.CallStack.ProgramNo == mLoadedProgram.ProgramNumber)
         {
             int lineNo = s.CallStack.LineNo;
             var line = mLoadedProgram.LineInfo[lineNo];
@@ -667,6 +673,7 @@ public partial class SimMachine : IMachine
     {
         // The stopwatch restarts here, so jog distance is measured from this moment.
         mSW.Restart();
+        mJogStart = mCurrentPosition;
         mSelectedAxis = axis;
 
         if(mIsModal)
@@ -700,7 +707,9 @@ public partial class SimMachine : IMachine
             return new("No segments in the file: " + mLoadedFile);
 
         List<NCSegment> segs = new();
-        foreach(NCSegment s in mLoadedProgram.Drawing.Segs)
+        // The strokes of a marking text share the Index of the move after them; one segment per Index
+        // keeps Index a list position.
+        foreach(NCSegment s in mLoadedProgram.Drawing.Segs.DistinctBy(x => x.Index))
             segs.Add(new(s.Seg, s.SegType, (ushort)(s.Index + 1), s.CallStack) { ContourID = s.ContourID });
 
         if(segs.Count == 0)

@@ -57,4 +57,49 @@ public class SimMachineTests
         Assert.False(m.IsProgramRunning);
         Assert.Equal((40, 11, 0), Pos(m));
     }
+
+    [Fact]
+    public void ModalJog_MovesByTheTimeSinceItsStart_HoweverOftenPolled()
+    {
+        var m = new SimMachine { IsInJogMode = true };
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        m.Jog(EAxis.X, 0, true, true, false, false);
+        for (int i = 0; i < 10; i++) { Thread.Sleep(20); m.GetCurrentPosition(); } // as the console's timer polls
+        Assert.InRange(m.GetCurrentPosition().X, 1, sw.Elapsed.TotalSeconds * 100); // 100 mm/s
+        m.StopAxis();
+    }
+
+    [Fact]
+    public void Homing_MovesYTowardItsOffset()
+    {
+        var m = new SimMachine { IsInJogMode = true, HomingOffset = [Tuple.Create(EAxis.Z, 0.0), Tuple.Create(EAxis.X, 20.0), Tuple.Create(EAxis.Y, 10.0)] };
+        m.SetCurrentPosition(new(50, 0, 10));
+        m.SetOperationMode((int)EPageMode.Homing);
+        m.Jog(EAxis.Z, 0, true, false, false, true); // Z down first, then Y up and X down together
+        for (int i = 0; i < 30; i++) { Thread.Sleep(20); Assert.InRange(m.GetCurrentPosition().Y, 0, 10); }
+        Assert.Equal((20, 10, 0), Pos(m));
+    }
+
+    [Fact]
+    public void ProgramStatus_WhileAnExternalSubprogramRuns()
+    {
+        Directory.CreateDirectory(Path.Combine(CamEnv.Root, "zyklen"));
+        CamEnv.Write("zyklen/7.zyk", "%7\nG90\nG90\nG90\nG0 X10 Y0\nG1 X110 Y0\nM17\n");
+        var m = new SimMachine();
+        m.LoadProgram(CamEnv.Write("zyk.din", "%1\nN10 G22 L7\nN20 G99\n"), true);
+        m.StartProgram(0);
+        Thread.Sleep(300); // in the G1 on line 5 of 7.zyk; the program has 3 lines
+        Assert.Equal("", m.ProgramStatus); // the main program's last status, none yet
+        m.StopProgram();
+    }
+
+    [Fact]
+    public void Resume_AfterAMarkingText_StartsAtTheNextSegment()
+    {
+        var m = new SimMachine();
+        m.LoadProgram(CamEnv.Write("text.din", "%1\nN10 G0 X10 Y10\nG253 F=\"AB\" E0\nM14\nTC_WRITE R[5;0;0]\nTC_LASER_OFF R[1]\nN20 G0 X60 Y10\nG1 X90 Y10\nN30 G99\n"), true);
+        m.StartProgram(2); // done: the move to the text, and the text with the move after it
+        Assert.Equal(new Point2(60, 10), m.GetProgramState().Seg.A);
+        m.StopProgram();
+    }
 }
