@@ -855,7 +855,7 @@ namespace CAMLib {
                         var subRoutineLines = File.ReadAllLines(subRoutine);
                         pgmNumber = GetProgNumber(subRoutineLines.FirstOrDefault(s => s.StartsWith("%")));
                         // Without a J word the whole subroutine file runs; with one only that
-                        // block runs, up to its G99.
+                        // block runs, up to its M17 or G99.
                         if (subPgmNumber == -1)
                             cp = subRoutineLines;
                         else
@@ -1042,7 +1042,7 @@ namespace CAMLib {
 
         /// <summary>
         /// Returns the lines from the first one starting with N and the block number up to, but not
-        /// including, the next G99; lineNo is that first line's index or -1.
+        /// including, the next M17 or G99; lineNo is that first line's index or -1.
         /// </summary>
         private string[] GetSubProgram (string[] lines, int targetBlockNo, out int lineNo) {
             var ret = new List<string>();
@@ -1061,7 +1061,7 @@ namespace CAMLib {
                         ret.Add(line);
                     }
                 } else {
-                    if (line.Contains("G99"))
+                    if (line.Contains("G99") || Regex.IsMatch(line, @"\bM17\b"))
                         break;
 
                     ret.Add(line);

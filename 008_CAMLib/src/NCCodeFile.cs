@@ -47,6 +47,7 @@ namespace CAMLib
             var fileinfo = new FileInfo(filename);
             var name = fileinfo.Name;
             var ext = Path.GetExtension(filename).ToLower();
+            sUnhandledCodes = new();
 
             if (ext == ".lst")
             {
@@ -59,7 +60,6 @@ namespace CAMLib
                 // from an earlier file would carry over.
                 scM1014 = scDuplicates = sBlkNumber = 0;
                 sSubPgms = new();
-                sUnhandledCodes = new();
                 sMJsInfo = new();
                 sPlan = null;
                 sMJName = sTTName = "";
@@ -82,8 +82,7 @@ namespace CAMLib
             // This has to run after construction, because it needs Contours and SheetSize to be
             // filled in.
             file.CheckForRemnant();
-            // sUnhandledCodes is static. Every file loaded without a conversion still sees the
-            // list left by the last conversion.
+            // sUnhandledCodes is static and cleared per load, so only a conversion fills it.
             if (sUnhandledCodes.Count == 0)
                 return file;
             file.UnHandledCodes = sUnhandledCodes;
@@ -157,9 +156,9 @@ namespace CAMLib
                     secpts = GetVerticalLine(list.Last().Item2, sheetY, val, pts.Value.Item4, true);
             }
 
-            // The cut is inserted before the last line that maps to a positive line number. That
-            // keeps program end codes after the new blocks.
-            var lastSeg = LineInfo.LastOrDefault(x => x.Item1 > 0);
+            // The cut is inserted before the main program's last line that maps to a positive block
+            // number below int.MaxValue. That keeps program end codes after the new blocks.
+            var lastSeg = LineInfo.Take(MainPrgLinesCount).LastOrDefault(x => x.Item1 is > 0 and < int.MaxValue);
             var ind = Array.IndexOf(LineInfo, lastSeg);
             var remnantInsertAfterLineNum = lastSeg.Item1;
             // Block numbers follow on from the insertion line number: +1 for the first cut, +2 for
@@ -313,17 +312,17 @@ namespace CAMLib
             if (contour == null)
                 return null;
             var similar = new List<NCContour>();
-            // Any contour without one of the methods throws here, and the catch returns whatever
-            // was collected up to that point. The result can therefore be a partial list, never
-            // null for a non-null contour.
+            // A missing method compares equal to a missing one. A contour with more Plines than the
+            // given one throws here, and the catch returns whatever was collected up to that point.
+            // The result can therefore be a partial list, never null for a non-null contour.
             try
             {
                 foreach (var c in Contours)
                 {
-                    var cond1 = c.PierceMethod!.Value == contour.PierceMethod!.Value
-                                && c.CutMethod!.Value == contour.CutMethod!.Value
-                                && c.LaserEndMethod!.Value == contour.LaserEndMethod!.Value
-                                && c.ZRetract!.Value == contour.ZRetract!.Value
+                    var cond1 = c.PierceMethod?.Value == contour.PierceMethod?.Value
+                                && c.CutMethod?.Value == contour.CutMethod?.Value
+                                && c.LaserEndMethod?.Value == contour.LaserEndMethod?.Value
+                                && c.ZRetract?.Value == contour.ZRetract?.Value
                                 && c.WireJointWidth.EQ(contour.WireJointWidth, 0.01);
                     var cond2 = true;
                     // Plines[0] is skipped, so contours at different positions can still match.
@@ -1268,7 +1267,7 @@ namespace CAMLib
                                     {
                                         // if true then laser on and off isn't called in that subroutine
                                         // so, move ahead one step to insert m1015
-                                        contents.Add("   G1 X0.001 (Dummy movement)");
+                                        contents.Add("   G1 X0.001 I2 (Dummy movement)");
                                         contents.Add("   M1015");
                                     }
                                     else

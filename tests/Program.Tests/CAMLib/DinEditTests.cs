@@ -66,6 +66,14 @@ public class DinEditTests
     }
 
     [Fact]
+    public void RemnantCut_GoesBeforeTheMainProgramsG99()
+    {
+        var f = Load("remnant-subs.din", DinFileTests.Subs);
+        Assert.Equal(1, f.AddRemnantCut(10, 5, 2, 1));
+        Assert.Equal(["N20 G22 J200", "G20 X31", "N31 (Remnant Cut)"], f.ModifiedLines.Skip(4).Take(3));
+    }
+
+    [Fact]
     public void ModifyWireJoint_RewritesTheClosingMove()
     {
         var f = Load("wire.din", Square);
@@ -92,5 +100,12 @@ public class DinEditTests
         sel.ZRetract.Height = 12.5;
         CamEnv.German(() => f.UpdateLaserMethod("ZRetract", sel, similar));
         Assert.EndsWith("ZRH=12.5", f.ModifiedLines[12]);
+    }
+
+    [Fact]
+    public void GetSimilarContours_ContoursWithoutSomeMethods() // as LST conversions write them
+    {
+        var f = Load("similar-bare.din", Square.Replace(" EM=1.000 ZRH=40", ""));
+        Assert.Equal(2, f.GetSimilarContours(f.Contours[0]).Count);
     }
 }

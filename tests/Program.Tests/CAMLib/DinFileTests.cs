@@ -40,6 +40,38 @@ public class DinFileTests
         G99
         """;
 
+    // internal subprograms as the LST conversion writes them: each ends with M17, the file with the N2147483647 block
+    internal const string Subs = """
+        %1(SUBS.DIN)
+        Sheet_Size_X = 100
+        Sheet_Size_Y = 50
+        N10 G22 J100
+        N20 G22 J200
+        N30 G99
+
+        N100 (SQUARE)
+           G0 X10 Y10
+           PM=1.000 CM=100.000 EM=1.000 ZRH=40
+           M14
+           G1 X20 Y10
+           G1 X20 Y20
+           G1 X10 Y20
+           G1 X10 Y11
+           M15
+           M17
+        N200 (CIRCLE)
+           G0 X50 Y10
+           PM=1.000 CM=100.000 EM=1.000 ZRH=40
+           M14
+           G2 X50 Y10 I5 J0
+           M15
+           M17
+
+        N2147483647
+        CallBoundPrg
+        G99
+        """;
+
     [Fact]
     public void LoadNCCodeFile_ReadsContoursMethodsPartsAndLines()
     {
@@ -95,6 +127,14 @@ public class DinFileTests
         Assert.Single(text.Segments, s => s.SegType == NCDrawing.ESegmentType.Traverse);
         Assert.True(text.Segments.Length > 2);
         Assert.Equal(NCDrawing.ESegmentType.PartContour, f.LineInfo[4].Item3.SegType);
+    }
+
+    [Fact]
+    public void G22J_RunsItsSubprogramUpToM17()
+    {
+        var f = NCCodeFile.LoadNCCodeFile(CamEnv.Write("subs.din", Subs));
+        Assert.Equal(2, f.Contours.Length); // the square's call does not run the circle too
+        Assert.True(f.Contours[1].Segments.Single(s => s.SegType == NCDrawing.ESegmentType.PartContour).Seg.IsCircle);
     }
 
     [Fact]
