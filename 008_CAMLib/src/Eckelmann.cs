@@ -1059,7 +1059,7 @@ namespace CAMLib
                                     // Only digits and dots are kept from field 1 for the page
                                     // number. A field list shorter than 6 throws, which is
                                     // answered by ProcessError.
-                                    var lPageNumVal = (float)decimal.Parse(new string(strArr2[1].Where(x => x == '.' || char.IsDigit(x)).ToArray()));
+                                    var lPageNumVal = (float)decimal.Parse(new string(strArr2[1].Where(x => x == '.' || char.IsDigit(x)).ToArray()), System.Globalization.CultureInfo.InvariantCulture);
                                     var posX = strArr2[5].Replace("mm", "");
                                     // Trailing zeros after the decimal point are removed, e.g.
                                     // "12.500mm" gives "12.5" and "12.000mm" gives "12". A whole

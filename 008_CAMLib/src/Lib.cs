@@ -452,7 +452,7 @@ namespace CAMLib
                 // prefix, while the show table uses the full number.
                 if (hint.StartsWith("01020"))
                 {
-                    string[] values = line.Split(',');
+                    string[] values = line.Split(new[] { ',' }, 2);
                     string key = values[0].Substring(5);
                     staticMsgs.Add(int.Parse(key), values[1].Trim('"'));
                     showMsgs.Add(int.Parse(values[0]), values[1].Trim('"'));

@@ -87,9 +87,9 @@ namespace CAMLib
                                 continue;
                             }
 
-                            string[] arrLogStrings = log.Split(',');
-                            // Only lines with exactly four comma-separated fields are loaded, so a
-                            // message that itself contains a comma is skipped on reload.
+                            string[] arrLogStrings = log.Split(',', 4);
+                            // Only lines with four comma-separated fields are loaded; the message,
+                            // the last field, keeps its own commas.
                             if (arrLogStrings.Length != 4)
                             {
                                 continue;
@@ -138,9 +138,9 @@ namespace CAMLib
                                 continue;
                             }
 
-                            string[] arrLogStrings = log.Split(',');
-                            // Lumi and marking lines must split into exactly two fields (time and
-                            // message); the loaded entries get id 0 and an empty error number.
+                            string[] arrLogStrings = log.Split(',', 2);
+                            // Lumi lines split into two fields (time and message, which keeps its
+                            // commas); the loaded entries get id 0 and an empty error number.
                             if (arrLogStrings.Length != 2)
                             {
                                 continue;

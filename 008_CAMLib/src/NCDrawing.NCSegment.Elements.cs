@@ -149,9 +149,9 @@ namespace CAMLib
                         else break;
 
                     // The count of children to keep is the kept progress entries plus one, plus
-                    // the sheet (and its dimensions if shown) and the work area when those are
-                    // visible. The RemoveRange below removes everything after that count.
-                    int n = ts.Count + 1;
+                    // the traverse, the sheet (and its dimensions if shown) and the work area when
+                    // those are visible. The RemoveRange below removes everything after that count.
+                    int n = ts.Count + 1 + (Lib.TraverseVisibility ? 1 : 0);
                     n += Lib.SheetVisibility && !mSheetSize.IsZero ? mDisplaySheetDim ? 2 : 1 : 0;
                     n += Lib.MachineVisibility && !mMachineSize.IsZero ? 1 : 0;
 

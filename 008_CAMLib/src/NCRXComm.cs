@@ -315,9 +315,10 @@ namespace CAMLib
                     {
                         // Each line is taken as key-dash-value, and only the text after the first
                         // dash is kept. A file with more than six lines overflows cfgLines, and a
-                        // line without a dash throws. Both fall to the generic catch and give
-                        // ControllerInitError.
-                        var array = line.Split('-');
+                        // non-blank line without a dash throws. Both fall to the generic catch and
+                        // give ControllerInitError.
+                        if (CAMLibLangUtils.IsBlank(line)) continue;
+                        var array = line.Split('-', 2);
                         cfgLines[i] = array[1];
                         i++;
                     }

@@ -24,6 +24,16 @@ public class LibTests
     }
 
     [Fact]
+    public void ErrorAndMeasureLogs_ReloadMessagesWithCommas()
+    {
+        Log.NCError(5, "E12", "door open, axis X");
+        Log.LumiMeasureLog("power 1,5 kW");
+        Log.NCErrors = Log.LumiMeasureLogs = null; // read again from today's files
+        Assert.Equal((5, "door open, axis X"), (Log.NCErrors.Last().Id, Log.NCErrors.Last().ErrorMsg.Trim()));
+        Assert.Equal("power 1,5 kW", Log.LumiMeasureLogs.Last().ErrorMsg.Trim());
+    }
+
+    [Fact]
     public void WorkOffset_WrittenThenReadBack_OnLatestFirmware()
     {
         // SOffsetPath is set after Lib is initialised; records start at 384 on the latest firmware
@@ -45,7 +55,7 @@ public class LibTests
         void Text(string name, params string[] lines) => File.WriteAllLines(Path.Combine(Lib.PLCTextPath, name), lines);
         Directory.CreateDirectory(Lib.PLCTextPath);
         Text("DE\\Hints_PLC.txt", "000123,\"Tür offen\"");
-        Text("EN\\Hints_PLC.txt", "01020017,\"Auto homing\"", "[000123],\"Door open\"");
+        Text("EN\\Hints_PLC.txt", "01020017,\"Auto homing, slow\"", "[000123],\"Door open\"");
         Text("EN\\Keys_PLC.txt", "[MachineControl]", "1,\"Start:=Starts the program\"", "[ServiceProgram]", "5,\"Clean:=Cleans the nozzle\"");
         Text("EN\\SP_Help.txt", "5,\"Cleaning • slow\"");
 
@@ -58,8 +68,8 @@ public class LibTests
         finally { CAMLibLangUtils.Language = ELangCode.EN; }
 
         Assert.Equal("Tür offen", Lib.PLCMessages[123]);
-        Assert.Equal("Auto homing", Lib.PLCStaticMessages[17]);
-        Assert.Equal("Auto homing", Lib.PLCShowMessages[1020017]);
+        Assert.Equal("Auto homing, slow", Lib.PLCStaticMessages[17]);
+        Assert.Equal("Auto homing, slow", Lib.PLCShowMessages[1020017]);
         Assert.Equal(Tuple.Create(1, "Start", "Starts the program"), Lib.MachineControlInfo.Single());
         Assert.Equal(Tuple.Create(5, "Clean", "Cleans the nozzle"), Lib.ServicePrgInfo.Single());
         Assert.Equal(Tuple.Create(5, "Cleaning \n• slow"), Lib.SPHelpTexts.Single());
