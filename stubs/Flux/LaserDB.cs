@@ -78,7 +78,7 @@ namespace Flux
 				new XAttribute("ProcType", p.ProcType), new XAttribute("ProcOptions", p.ProcOptions), new XAttribute("Lense", p.Lense ?? ""),
 				new XAttribute("FocalLength", p.FocalLength), new XAttribute("AccelerationLimit", p.AccelerationLimit),
 				p.Conds.Select(c => new XElement("Cond", new XAttribute("Id", c.Id), new XAttribute("Kind", c.Kind), new XAttribute("LaserOp", c.LaserOp),
-					new XAttribute("Name", c.Name), new XAttribute("Layer", c.Layer), new XAttribute("GeomSize", c.GeomSize), new XAttribute("Val", string.Join(" ", c.Val))))))));
+					new XAttribute("Name", c.Name), new XAttribute("Layer", c.Layer), new XAttribute("GeomSize", c.GeomSize), new XAttribute("Val", string.Join(" ", c.Val.Select(v => v.ToString(CultureInfo.InvariantCulture))))))))));
 
 		// A Vulcan laser database (LaserMaster.config: pages of tables, each table under a table definition) replaces the
 		// machine's book: a page per Page, named as the NC programs name it (material_thickness mm_gas_surface_film_nozzle mm),
