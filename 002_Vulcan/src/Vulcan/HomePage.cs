@@ -1990,8 +1990,8 @@ namespace Vulcan
 				case EMasterMode.Create:
 					SetImgFolder();
 					CUILib.Settings.ImportFolder = DXFProgramsPath;
-					CUILib.Settings.FileExtension = ["*.dxf"];
 					CUILib.Settings.ProgramFolder = mDXFList.PrgFolder;
+					CUILib.Settings.FileExtension = ["*.dxf"];
 					mDXFList.VerticalBarCmds = [ECmd.CreateJob.ToS(), ECmd.Import.ToS(), .. Enumerable.Repeat(ECmd._unused_.ToS(), 7)];
 
 					mDXFList.FolderView.AllowMultipleSelection = true;
