@@ -64,7 +64,7 @@ namespace LaserTableConfigurator
 
         public void WriteHMIDisplayData(string fileName)
         {
-            // The display file is written using this connection, so each CNC writes its own file.
+            // The display file is read and its P-fields shown using this connection, so each CNC shows its own values.
             HMIDisplayView.WriteData(fileName, this);
         }
         public int WritePField(int fieldNumber, double value)
@@ -202,8 +202,8 @@ namespace LaserTableConfigurator
                 mCommCNC1.WritePageData();                      // Write LaserMaster.config data for CNC1
                 mCommCNC2.WritePageData();                      // Write LaserMaster.config data for CNC2
 
-                // Write the HMIDisplayPFields.config file with values from the 100, 200, 300 and 400 tables
-                // to be displayed on the HMI displays.
+                // Read the HMIDisplayPFields.config file and show the values of its P-fields (the 100, 200, 300
+                // and 400 tables) on the HMI displays.
                 mCommCNC1.WriteHMIDisplayData(Path.Combine(mBaseDir, @"CNC1\HMIDisplayPFields.config"));
                 mCommCNC2.WriteHMIDisplayData(Path.Combine(mBaseDir, @"CNC2\HMIDisplayPFields.config"));
             };

@@ -52,8 +52,12 @@ public class StartDataTests
             Assert.All(new[] { rule.LargeApproachType, rule.MediumApproachType, rule.SmallApproachType }, t => Assert.InRange(t, 1, 4));
             Assert.NotEmpty(ltt.General.Material.Split('-')[0]);
             Assert.Single(main.RampCycleDatum); // RampCycleCtrl, SetLaserDBContent
-            Assert.Equal(ltt.Name, Assert.Single(defaults.LTTDatum).Name);
-            Assert.Equal(ltt.Name, Assert.Single(trumpfDefaults.LTTDatum).Name);
+            foreach (var table in new[] { defaults, trumpfDefaults }) // the LTT editor's Import saves either one as the main table
+            {
+                Assert.Equal(ltt.Name, Assert.Single(table.LTTDatum).Name);
+                Assert.Single(table.RuleDatum, r => r.Name == ltt.General.RuleName);
+                Assert.Single(table.RampCycleDatum);
+            }
             Assert.Equal(Lib.LTTBinVersion, TrumpfLaserDBData.Version);
             Assert.True(Lib.SheetVisibility && Lib.MachineVisibility && Lib.TraverseVisibility); // NCDwgEditor
             Lib.WorkOffset = null; // CreateWorkOffset reads all 249 records (Run page Start in demo)
