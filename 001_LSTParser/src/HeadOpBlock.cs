@@ -111,7 +111,7 @@ using System.Windows;
             // LastOrDefault/FirstOrDefault return 0 when nothing matches, so a real entry on line
             // 0 is treated as not found.
             absLineFirst = mPartEntryLines.LastOrDefault(absLine => absLine <= absLineNumberHint);
-            absLineLast = mPartEntryLines.FirstOrDefault(absLine => absLine >= absLineNumberHint);
+            absLineLast = mPartEntryLines.FirstOrDefault(absLine => absLine > absLineNumberHint);
 
             if (absLineFirst == 0 || absLineLast == 0)
             {
