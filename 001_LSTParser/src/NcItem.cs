@@ -170,6 +170,8 @@ namespace LSTParser
                                     if(nxtTkn == null  ||  nxtTkn.Type != NcToken.Types.Numeric) yield break;
                                     yield return new NcItem('Y', nxtTkn.Str);
                                 }
+                                else
+                                    itr.Unget();
                                 nxtTkn = null;
                             }
                             else

@@ -16,6 +16,9 @@ public class NcTokenTests
             (NcItem.Types.NcWord, 'X', "93.116"),
             (NcItem.Types.NcWord, 'Y', "-525.884"),
         }, words);
+
+        // a spline start without BTAN keeps the coordinates that follow it
+        Assert.Equal(new[] { ('X', "10"), ('Y', "20") }, NcItem.Parse("ASPLINE X10 Y20").Select(i => (i.Chr, i.Str)));
     }
 
     [Fact]
