@@ -165,6 +165,7 @@ namespace Vulcan
                     mGrid!.Children.Remove(p);
                     mReadOnlyCtrls.Clear();
                     mTableNumericEdits.Clear();
+                    mNumericEditFlags.Clear();
                 }
                 foreach (FrameworkElement fe in mGrid!.Children)
                 {
@@ -1012,6 +1013,10 @@ namespace Vulcan
         {
             var edit = (sender as NumericEdit)!;
             ushort id = Convert.ToUInt16((edit.Tag).ToString());
+            if (edit.Value < edit.Min || edit.Value > edit.Max)
+            {
+                return;
+            }
             var machine = Settings.Machine;
             machine.WritePField(id, Convert.ToDouble(edit.Value));
         }
