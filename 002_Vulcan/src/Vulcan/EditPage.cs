@@ -434,7 +434,7 @@ public class EditPage : Window, INotifyPropertyChanged {
     IsEdited                  = true;
     // The previous selection is found again by Id, falling back to the first contour when its id
     // no longer exists.
-    if (NCCode.Contours is { } list && iSetSelContour && id != null) {
+    if (NCCode.Contours is { Length: > 0 } list && iSetSelContour && id != null) {
       var c = list.FirstOrDefault(x => x.Id == id);
 
       if (c == null)
