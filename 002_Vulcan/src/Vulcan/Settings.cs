@@ -150,6 +150,7 @@ namespace Vulcan
             Tuple<int, string, string> ctrlKey = null;
             foreach (var key in plcKeys)
             {
+              ctrlKey = null;
               switch (key.Type)
               {
                 case PLCKeyType.EPLCKeyState.MachineControl:
@@ -1000,7 +1001,14 @@ namespace Vulcan
         if (timeDiff.Days > period)
         {
           // Deletes the folder recursively, including its contents.
-          item.Delete(true);
+          try
+          {
+            item.Delete(true);
+          }
+          catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+          {
+            Log.Error(EModule.Settings, e.Message);
+          }
         }
       }
     }
