@@ -105,10 +105,11 @@ namespace Vulcan
 
                 case ECmd.Save:
                     mSaveDlg = new();
+                    var saveDlg = mSaveDlg;
                     // The OK/Cancel handler is detached when this dialog unloads. Each Save,
                     // including one started from the overwrite prompt, creates a fresh dialog and
                     // attaches the handler to it.
-                    mSaveDlg.Unloaded += (s,t) => { mSaveDlg.OnOkCancelClicked -= OnOkCancelClicked; };
+                    saveDlg.Unloaded += (s,t) => { saveDlg.OnOkCancelClicked -= OnOkCancelClicked; };
                     mSaveDlg.OnOkCancelClicked += OnOkCancelClicked;
                     mSaveDlg.ShowDialog();
                     break;
@@ -256,6 +257,7 @@ namespace Vulcan
                     // another name.
                     if (!result)
                     {
+                        mSaveDlg.Close();
                         Execute(ECmd.Save);
                         return;
                     }
