@@ -27,11 +27,17 @@ namespace Vulcan {
             Foreground = UILib.MacSettingsInnerTxt;
             Style = ResUtils.GetResource("VulcanDialog") as Style;
             this.AllowDrag();
-            // Detaches button handlers when the window loses focus, so the command buttons stop
-            // acting once another window is active.
+            // Detaches button handlers when the window loses focus and attaches them again when it
+            // is active, so the command buttons act only while this window is active.
             Deactivated += (s, t) => {
                 foreach (var b in mBtns) {
                     b.Click -= OnBtnClick;
+                }
+            };
+            Activated += (s, t) => {
+                foreach (var b in mBtns) {
+                    b.Click -= OnBtnClick;
+                    b.Click += OnBtnClick;
                 }
             };
         }
@@ -209,8 +215,6 @@ namespace Vulcan {
                     foreach (var e in ed.Where(x => Enum.IsDefined(typeof(EPierce), x))) dic.Add(e, e.X());
                     var cBox = new ComboBox() { Height = 30, FontSize = UILib.Size15, ItemsSource = dic, DisplayMemberPath = "Value", SelectedValuePath = "Key" };
                     {
-                        cBox.Unloaded += (s, t) => cBox.SelectionChanged -= OnSelectionChanged4Pierce;
-                        cBox.SelectionChanged += OnSelectionChanged4Pierce;
                         TraceCut traceCut = mTechs[0] as TraceCut;
                         PointCut pointCut = mTechs[0] as PointCut;
 
@@ -242,6 +246,8 @@ namespace Vulcan {
                         if (cBox.SelectedItem == null) {
                             cBox.SelectedIndex = 1;
                         }
+                        cBox.Unloaded += (s, t) => cBox.SelectionChanged -= OnSelectionChanged4Pierce;
+                        cBox.SelectionChanged += OnSelectionChanged4Pierce;
                         return cBox;
 
                     }
