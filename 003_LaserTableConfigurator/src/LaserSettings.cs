@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -92,7 +93,7 @@ namespace LaserTableConfigurator
                 {
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                     Height = 25,
-                    Value = Convert.ToDouble(val),
+                    Value = Convert.ToDouble(val, CultureInfo.InvariantCulture),
                     Width = 120,
                     Tag = prop,
                     VerticalContentAlignment = VerticalAlignment.Center,
@@ -100,7 +101,7 @@ namespace LaserTableConfigurator
                 // Numeric values are saved when focus leaves the box, not on every keystroke.
                 tb.LostFocus += (object s, RoutedEventArgs e) => {
                     NumericTextBox src = s as NumericTextBox;
-                    SetVal((ESettings)src.Tag, src.Value.ToString());
+                    SetVal((ESettings)src.Tag, Convert.ToString(src.Value, CultureInfo.InvariantCulture));
                 };
                 ctrl.Children.Add(tb);
             }
