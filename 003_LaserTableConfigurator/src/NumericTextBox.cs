@@ -81,8 +81,8 @@ namespace LaserTableConfigurator
             string txt = Text;
             // Builds the text as it would look after typing: the selection is dropped and the
             // input goes in at the caret.
-            if (!string.IsNullOrEmpty(SelectedText)) txt = Text.Replace(SelectedText, "");
-            txt = txt.Insert(CaretIndex, input);
+            if (!string.IsNullOrEmpty(SelectedText)) txt = Text.Remove(SelectionStart, SelectionLength);
+            txt = txt.Insert(SelectionStart, input);
             if (txt == "-") return true;
             // More digits move a partial value away from zero, so only the bound on that side can
             // refuse it: with Min 100, "2" of "2000" is kept.
