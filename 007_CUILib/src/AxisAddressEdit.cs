@@ -56,7 +56,7 @@ namespace CUILib
 
             if (isInt && c != '.')
             {
-                isInt = isInt && int.TryParse(Text + e.Text, out var i) && (i >= 1 && i <= Range);
+                isInt = isInt && int.TryParse(Text.Remove(SelectionStart, SelectionLength).Insert(SelectionStart, e.Text), out var i) && (i >= 1 && i <= Range);
             }
 
             e.Handled = !isInt;
