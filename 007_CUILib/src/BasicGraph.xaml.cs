@@ -50,14 +50,14 @@ namespace CUILib
 
         private void DrawGraph(Brush stroke, List<Flux.API.Point2> pts)
         {
-            // Each series scales to its own maximum, not to the shared axis maximum, so a series
-            // whose largest X is 5 fills the same 650 pixels as one whose largest X is 10. An
-            // all-zero or empty series draws nothing, and Max throws on an empty list.
-            double maxx = pts.Max(x => x.X);
+            // Each series scales to the shared axis maximum over mPts, so a series whose largest
+            // X is 5 fills half of the 650 pixels when another reaches 10. An all-zero axis draws
+            // nothing, and Max throws on an empty list.
+            double maxx = mPts.Max(x => x.X);
             if (maxx == 0) return;
             const double width = 650;
             double xwidthratio = width / maxx;
-            double maxy = pts.Max(x => x.Y);
+            double maxy = mPts.Max(x => x.Y);
             if (maxy == 0) return;
             const double height = 650;
             double yheightratio = height / maxy;
