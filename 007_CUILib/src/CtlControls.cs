@@ -162,7 +162,7 @@ namespace CUILib
 
         public bool IsInsideEditBox(Point pt)
         {
-            Rect rect = mEdit.GetRectFromCharacterIndex(0);
+            Rect rect = new Rect(0, 0, mEdit.ActualWidth, mEdit.ActualHeight);
             return rect.Contains(pt);
         }
 
@@ -253,7 +253,7 @@ namespace CUILib
                 // Chained operators evaluate left to right: 2 + 3 * gives 5 before the
                 // multiplication is queued.
                 if (mOperator == '0') mOldValue = mEdit.Text.ToDouble();
-                else ApplyOperator();
+                else if (!mClearText) ApplyOperator();
                 mOperator = System.Convert.ToChar(op);
                 mClearText = true;
             }
