@@ -79,7 +79,7 @@ namespace CUILib
 
                 // The first item is filled before the walk, since children only exist once a
                 // folder has been expanded.
-                ExpandDir(tvi);
+                if (tvi != null) ExpandDir(tvi);
 
                 foreach (string rd in followingDirs)
                 {
