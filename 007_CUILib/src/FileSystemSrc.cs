@@ -60,7 +60,7 @@ namespace CUILib {
       public void SaveFX(Flux.API.Layout lyt) {
          string name = lyt.Filename;
          // An existing file is truncated and overwritten; otherwise the name goes to BA.OpenWrite.
-         var stm = name != null && File.Exists(name) ? new FileStream(name, FileMode.Create) : BA.OpenWrite(name);
+         using var stm = name != null && File.Exists(name) ? new FileStream(name, FileMode.Create) : BA.OpenWrite(name);
          lyt.Save(stm);
       }
       public void SyncConfig() { }
