@@ -16,8 +16,16 @@ public class Toast : Window
     Kill();
     Toast t = new(msg);
     t.Show();
-    // Blocks the calling thread for one second, then closes the toast.
-    System.Threading.Thread.Sleep(1000);
+    // Waits one second while still processing window messages, then closes the toast.
+    DispatcherFrame frame = new();
+    DispatcherTimer wait = new() { Interval = TimeSpan.FromMilliseconds(1000) };
+    wait.Tick += (s, e) =>
+                 {
+                   wait.Stop();
+                   frame.Continue = false;
+                 };
+    wait.Start();
+    Dispatcher.PushFrame(frame);
     Kill();
   }
 
