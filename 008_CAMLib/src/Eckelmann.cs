@@ -1063,9 +1063,9 @@ namespace CAMLib
                                     var posX = strArr2[5].Replace("mm", "");
                                     // Trailing zeros after the decimal point are removed, e.g.
                                     // "12.500mm" gives "12.5" and "12.000mm" gives "12". A whole
-                                    // number with no decimal point also loses trailing zeros, e.g.
-                                    // "120" gives "12".
-                                    posX = Regex.Replace(posX, @"(\.[0]+)?$", "").TrimEnd('0');
+                                    // number with no decimal point is kept as it is, e.g.
+                                    // "120" stays "120".
+                                    posX = posX.Contains(".") ? posX.TrimEnd('0').TrimEnd('.') : posX;
                                     G253MsgTxt = str;
                                     LaserPageChanged?.Invoke(lPageName, lPageNumVal, strArr2[2], strArr2[3],
                                         strArr2[4], posX);
