@@ -179,23 +179,25 @@ namespace CAMLib
                             return mMKLogs;
 
                         string[] arrLogs = File.ReadAllLines(file);
-                        foreach (var log in arrLogs)
+                        for (int i = 0; i < arrLogs.Length; i++)
                         {
-                            if (!log.Contains(','))
-                            {
-                                continue;
-                            }
-
-                            string[] arrLogStrings = log.Split(',');
                             // Marking entries are written as several lines with the timestamp on
-                            // its own line, so lines without a comma are skipped; only message
-                            // lines with one comma are loaded.
-                            if (arrLogStrings.Length != 2)
+                            // its own line, followed by the message lines and one blank line; the
+                            // message lines are joined back with a backtick.
+                            if (!DateTime.TryParseExact(arrLogs[i], "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture, DateTimeStyles.None, out _))
                             {
                                 continue;
                             }
 
-                            mMKLogs.Add(new NCError(arrLogStrings[0], 0, "", arrLogStrings[1]));
+                            List<string> msgLines = new List<string>();
+                            int j = i + 1;
+                            while (j < arrLogs.Length && !DateTime.TryParseExact(arrLogs[j], "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture, DateTimeStyles.None, out _))
+                                msgLines.Add(arrLogs[j++]);
+                            if (msgLines.Count > 0 && msgLines[msgLines.Count - 1].Length == 0)
+                                msgLines.RemoveAt(msgLines.Count - 1);
+
+                            mMKLogs.Add(new NCError(arrLogs[i], 0, "", string.Join("`", msgLines)));
+                            i = j - 1;
                         }
                     }
                 }

@@ -28,9 +28,11 @@ public class LibTests
     {
         Log.NCError(5, "E12", "door open, axis X");
         Log.LumiMeasureLog("power 1,5 kW");
-        Log.NCErrors = Log.LumiMeasureLogs = null; // read again from today's files
+        Log.MKLog("marked part 3, sheet 1`next part");
+        Log.NCErrors = Log.LumiMeasureLogs = Log.MKLogs = null; // read again from today's files
         Assert.Equal((5, "door open, axis X"), (Log.NCErrors.Last().Id, Log.NCErrors.Last().ErrorMsg.Trim()));
         Assert.Equal("power 1,5 kW", Log.LumiMeasureLogs.Last().ErrorMsg.Trim());
+        Assert.Equal("marked part 3, sheet 1`next part", Log.MKLogs.Last().ErrorMsg);
     }
 
     [Fact]
