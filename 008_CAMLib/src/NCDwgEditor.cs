@@ -70,15 +70,27 @@ namespace CAMLib
 				Pline pline = new Pline();
 				// Going backwards re-enables tooling on contours from the target segment's contour
 				// up to the current one before jumping to the earlier segment.
-				if (value < mProgress && currProgress < mSegs.Length)
+				if (value < mProgress)
 				{
-					segment = mSegs[currProgress];
+					segment = currProgress < len ? mSegs[currProgress] : mSegs.Last();
 					currContour = mNCCode.Contours.FirstOrDefault(x => x.Id == segment.ContourID);
 
 					HideToolings(mSegs[prevProgress].ContourID, true);
 
 					currProgress = prevProgress;
                     segment = mSegs[currProgress];
+					currContour = mNCCode.Contours.FirstOrDefault(x => x.Id == segment.ContourID);
+					if (currContour != null)
+					{
+						foreach (NCSegment s in currContour.Segments)
+						{
+							if (s.Index == segment.Index)
+								break;
+
+							if (s.SegType != ESegmentType.Traverse)
+								pline.Add(s.Seg);
+						}
+					}
 				}
 				// next 
 				else
@@ -237,6 +249,8 @@ namespace CAMLib
 			// All children are removed and replaced with contour view models that carry the
 			// selection, so the progress and laser overlays are dropped as well.
 			mDwgVM.RemoveVMs();
+			mProgressVm = null;
+			mLaserPosVM = null;
 
 			List<Pline> plines = new List<Pline>();
 			foreach (NCSegment s in segs)
@@ -258,8 +272,8 @@ namespace CAMLib
 		public void Redraw(NCCodeFile nc)
 		{
 			mNCCode = nc;
-			// Unlike the constructor, segments are taken here without de-duplication.
-			mSegs = mNCCode.Drawing.Segs;
+			// As in the constructor, segments are de-duplicated by Index.
+			mSegs = mNCCode.Drawing.Segs?.DistinctBy(x => x.Index).ToArray();
 
             mDwgVM.NCCode = nc;
 		}
@@ -383,8 +397,9 @@ namespace CAMLib
 					NCCode = mNCCode
 				};
 
-				// A new root view model holds no laser marker, so the old one must not be reused.
+				// A new root view model holds no laser marker or progress overlay, so the old ones must not be reused.
 				mLaserPosVM = null;
+				mProgressVm = null;
 				mDwgVM.OnMouseEvent += (EMouse s) =>
 				{
 					this.OnMouseEvent?.Invoke(s);
