@@ -101,7 +101,7 @@ namespace CAMLib
                             tokLen++;
                     }
                     var method = line.Substring(idx, tokLen);
-                    if (LaserMethods.Contains(method) && line[idx + tokLen] == '=')
+                    if (LaserMethods.Contains(method) && idx + tokLen < contentLength && line[idx + tokLen] == '=')
                     {
                         var tidx = idx;
                         idx += (ushort)(tokLen - 1);
@@ -114,7 +114,7 @@ namespace CAMLib
                 if (ch == 'P') // variables
                 {
                     isJMode = true;
-                    ch = line[++idx];
+                    ch = (++idx < contentLength) ? line[idx] : '\0';
                 }
                 if (char.IsDigit(ch) || ch == '.')
                 {
