@@ -1,5 +1,6 @@
 using CUILib;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -90,7 +91,7 @@ namespace Vulcan
                 var numEdit = new SpinControlTextBox() {
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                     Height = 35,
-                    Value = System.Convert.ToDouble(strVal),
+                    Value = System.Convert.ToDouble(strVal, CultureInfo.InvariantCulture),
                     Width = 150, 
                     Tag = prop, 
                     FontSize = UILib.Size17, 
@@ -142,7 +143,7 @@ namespace Vulcan
 
         void OnNumEditLostFocus(object s, RoutedEventArgs e) {
             var numEdit = s as SpinControlTextBox;
-            SetVal((L)numEdit.Tag, numEdit.Value.ToString());
+            SetVal((L)numEdit.Tag, System.Convert.ToString(numEdit.Value, CultureInfo.InvariantCulture));
         }
 
         void SetMargin(object s, RoutedEventArgs e) {  
