@@ -298,14 +298,13 @@ namespace CUILib
         }
 
         /// <summary>
-        /// For a TextBox only the rectangle of the first character is tested, not the whole box; a
-        /// PasswordBox has no character rectangles, so focus and mouse capture state stand in for
-        /// them.
+        /// For a TextBox the whole box is tested; a PasswordBox has no character rectangles, so
+        /// focus and mouse capture state stand in for them.
         /// </summary>
         public bool IsInsideEditBox(Point pt)
         {
             if (mEdit is not null)
-                return mEdit.GetRectFromCharacterIndex(0).Contains(pt);
+                return new Rect(0, 0, mEdit.ActualWidth, mEdit.ActualHeight).Contains(pt);
             else if (mPwdBox is not null)
                 return mPwdBox.IsFocused && mPwdBox.IsMouseCaptureWithin && mPwdBox.IsKeyboardFocusWithin;
             else
