@@ -594,11 +594,10 @@ namespace Vulcan
                 var film = Enum.Parse<EFilm>(lMatInfo[4], true);
                 string lNozDia = lMatInfo[5];
                 var nozzleDia = lNozDia[0..^2].ToLower();
-                // The nozzle text is normalised to the form the book stores. The regex drops a
-                // trailing all-zero fraction ("2.00" becomes "2"). TrimEnd then drops trailing
-                // zeros ("1.50" becomes "1.5").
-                nozzleDia = System.Text.RegularExpressions.Regex.Replace(nozzleDia, @"(\.[0]+)?$", "");
-                nozzleDia = nozzleDia.TrimEnd('0');
+                // The nozzle text is normalised to the form the book stores. Trailing zeros of a
+                // fraction are dropped ("1.50" becomes "1.5", "2.00" becomes "2"); a whole number
+                // is kept as it is ("10" stays "10").
+                nozzleDia = nozzleDia.Contains('.') ? nozzleDia.TrimEnd('0').TrimEnd('.') : nozzleDia;
                 // The page must match on all six keys. Material and nozzle are compared
                 // case-insensitively, and thickness through Extensions.EQ rather than ==.
                 mCurrentPage = mDBBook.Pages.FirstOrDefault(a =>
