@@ -77,10 +77,9 @@ namespace LaserTableConfigurator
             List<Field> fields = TableData.First().S.Fields;
             List<int> rowIds = new List<int>();
             CheckBox cornerEnable = null;
-            RoutedEventHandler X = null;
             // Only runs once a Boolean corner field was found in the first column; without one,
             // the corner rows keep their normal height.
-            X = delegate {
+            RoutedEventHandler showCornerRows = delegate {
                 if (cornerEnable == null)
                     return;
                 foreach (var idx in rowIds) {
@@ -114,24 +113,23 @@ namespace LaserTableConfigurator
                     FieldTyp fieldType = f.F;
                     string fLev = fieldType.Level.ToString();
                     bool isLevEnabled = !String.IsNullOrWhiteSpace(fLev);
-                    bool levelAllowed = true;
+                    bool levelLocked = true;
                     if (isLevEnabled) {
                         // Only the trailing digits of each level string are compared. For example,
-                        // against a current level ending in 2, a field level ending in 3 stays
-                        // editable while one ending in 2 or lower is locked. A string with no
-                        // trailing digits counts as 0.
+                        // against a current level ending in 2, a field level ending in 2 or lower
+                        // is editable while one ending in 3 is locked. A string with no trailing
+                        // digits counts as 0.
                         string pattern = @"\d+$";
                         Match m1 = Regex.Match(LaserDBData.LaserDBLevel, pattern);
                         Match m2 = Regex.Match(fLev, pattern);
                         int levV1 = -1, levV2 = -1;
                         levV1 = m1.Success ? Convert.ToInt32(m1.Value) : 0;
                         levV2 = m2.Success ? Convert.ToInt32(m2.Value) : 0;
-                        if (levV2 <= levV1) levelAllowed = false;
+                        if (levV2 <= levV1) levelLocked = false;
                     }
-                    // Fields without a level take the table's read-only flag as their enabled
-                    // state.
-                    bool enabled = isLevEnabled ? levelAllowed : mReadOnly;
-                    UIElem elem = new UIElem(fieldType.Type, val, enabled);
+                    // Fields without a level take the table's read-only flag.
+                    bool readOnly = isLevEnabled ? levelLocked : mReadOnly;
+                    UIElem elem = new UIElem(fieldType.Type, val, readOnly);
                     // The change key is "page:entry:field", for example "3:12:7".
                     elem.ValueChanged += (val) => ValueChanged?.Invoke($"{mPageId}:{d.S.Id}:{fieldType.Id}", val);
                     var frameElem = elem.Element;
@@ -140,7 +138,7 @@ namespace LaserTableConfigurator
                     if (i == 0 && fieldType.DisplayName.ToLower().StartsWith("corner")) {
                         if (fieldType.Type == EFieldType.Boolean) {
                             cornerEnable = frameElem as CheckBox;
-                            cornerEnable.Click += X;
+                            cornerEnable.Click += showCornerRows;
                         } else rowIds.Add(j);
                     }
                     if (isLevEnabled) frameElem.ToolTip = new ToolTip() { Content = fLev };
@@ -156,7 +154,7 @@ namespace LaserTableConfigurator
             }
             // Applies the initial checkbox state once, so that corner rows start hidden when the
             // box is unchecked.
-            X(this, null);
+            showCornerRows(this, null);
             AddSeparators();
         }
 
