@@ -149,7 +149,7 @@ class Program
 			var settings = Settings;
 			DeleteOtherData ();
 			const int length = 512;
-			var idbuffer = new byte[1536 / 3];
+			var idbuffer = new byte[length];
 			var ids = settings.TraceNumbers.Split(',');
 			foreach (var text in ids)
 			{
@@ -158,20 +158,20 @@ class Program
 					// Each id from 0 to 1023 sets a flag in slot id % 512, with flag 1 for ids below
 					// 512 and flag 2 from 512 on. For example, 366 sets slot 366 to 1, and 600
 					// sets slot 88 to 2.
-					idbuffer[id % 512] |= id >= length ? (byte)2 : (byte)1;
+					idbuffer[id % length] |= id >= length ? (byte)2 : (byte)1;
 				}
 			}
 			mTimer.Interval = settings.Interval * 1000; // milliseconds
 			mTimer.Start();
 			mTimer.Elapsed += OnTimerElapsed;
 
-			mNCRX2.SendMsg(ESB0.Debug, 130, 0, 0, idbuffer);
+			mNCRX2.SendMsg(ESB0.Debug, (byte)ESB1Trace.Selection, 0, 0, idbuffer);
 
 			// Turn trace on for task 1 and all processors running Vulcan operating system (including NCMP)
 			idbuffer = [1, 1, 0, 0, 0, 0];
 			idbuffer[idbuffer.Length - 2] = 1;
 			idbuffer[idbuffer.Length - 1] = 1;
-			mNCRX2.SendMsg(ESB0.Debug, 128, 0, 0, idbuffer);
+			mNCRX2.SendMsg(ESB0.Debug, (byte)ESB1Trace.Flags, 0, 0, idbuffer);
 		}
 
 		protected override void OnClosed(EventArgs e)
@@ -183,7 +183,7 @@ class Program
 			// again.
 			idbuffer[idbuffer.Length - 2] = 1;
 			idbuffer[idbuffer.Length - 1] = 0;
-			mNCRX2.SendMsg(ESB0.Debug, 128, 0, 0, idbuffer);
+			mNCRX2.SendMsg(ESB0.Debug, (byte)ESB1Trace.Flags, 0, 0, idbuffer);
 			SaveLog();
 			mNCRX2.OnTraceMsg -= OnTraceMessages;
 			mTimer.Elapsed -= OnTimerElapsed;

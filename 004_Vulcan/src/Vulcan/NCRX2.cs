@@ -131,10 +131,10 @@ namespace Vulcan
             QUAROFEN.MSG_TR message = new QUAROFEN.MSG_TR
             {
                 sb0_uc = (byte)sb0,
-                sb2_uc = (byte)sb2,
+                sb2_uc = sb2,
                 modul_uc = (byte)QUAROFEN.ETask.MMIToPLC,
-                sb1_uc = (byte)sb1,
-                index_uc = (byte)index,
+                sb1_uc = sb1,
+                index_uc = index,
                 len_us = len,
                 Message = val
             };
