@@ -36,8 +36,6 @@ namespace LaserTableConfigurator
                 fields.Remove(field);
 
                 var book = laserData.LaserDBBook;
-                var fi = field.Id;
-
                 foreach (var table in book.PageTableDefs)
                 {
                     // The field's position in each table definition is also the index of its value

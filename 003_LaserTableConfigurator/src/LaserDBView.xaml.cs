@@ -152,22 +152,21 @@ namespace LaserTableConfigurator
             var name = page.Tables.Select(a => a.S.Name.Split('.'));
             var names = name.GroupBy(a => a[0]);
 
-            foreach (var names2 in names)
+            foreach (var group in names)
             {
-                var names1 = names2;
                 // Names are taken longest first, so the first entry sets the nesting depth mL for
                 // the whole group.
-                var l = names1.OrderByDescending(a => a.Count()).ToArray();
+                var l = group.OrderByDescending(a => a.Count()).ToArray();
                 var mL = l[0].Length;
                 bool isMultilevelTable = mL > 2;
-                if (names1.Key.ToLower() == "technology") continue;
+                if (group.Key.ToLower() == "technology") continue;
 
-                var tabItem = new TabItem { Header = names1.Key, Width = 100, Height = 25 };
+                var tabItem = new TabItem { Header = group.Key, Width = 100, Height = 25 };
                 tabControl.Items.Add(tabItem);
 
                 if (!isMultilevelTable)
                 {
-                    var tables = page.Tables.Where(a => a.S.Name.StartsWith(names1.Key)).ToList();
+                    var tables = page.Tables.Where(a => a.S.Name.StartsWith(group.Key)).ToList();
                     tabItem.Content = MakeTables(page.Id, tables);
                 }
                 else
@@ -175,7 +174,7 @@ namespace LaserTableConfigurator
                     var childTabCtrl = MakeTabControl();
                     childTabCtrl.Margin = new Thickness(-3);
 
-                    var isCuttingTab = names1.Key.ToLower() == "cutting";
+                    var isCuttingTab = group.Key.ToLower() == "cutting";
                     var dpanel1 = new DockPanel();
                     // The negative bottom margin pulls the Settings button up into the child tab
                     // strip, and the ZIndex keeps it clickable above the tabs.
@@ -184,7 +183,7 @@ namespace LaserTableConfigurator
                     btn.Click += (s, t) =>
                     {
                         var tabH = ((childTabCtrl.SelectedItem as TabItem)?.Header);
-                        var table = SelectedPage.Tables.Where(a => a.S.Name.StartsWith(names1.Key + "." + tabH + ".Common")).ToList();
+                        var table = SelectedPage.Tables.Where(a => a.S.Name.StartsWith(group.Key + "." + tabH + ".Common")).ToList();
                         if (table == null || table.Count == 0) return;
                         var header = new List<string> { "Approach/Escape settings", ESettings.AppLength.ToString(), ESettings.AppRadius.ToString(), ESettings.AppAngle.ToString(),
                                             "Pierce settings", ESettings.Pierce.ToString(), ESettings.NoPierceZone.ToString(),
