@@ -101,13 +101,13 @@ namespace CUILib
 
                         radioBtn.Click += (s,e)=>
                         {
-                            var val1 = int.Parse(radioBtn.Content.ToString());
-                            var val2 = radioBtn.IsChecked.GetValueOrDefault();
+                            var address = int.Parse(radioBtn.Content.ToString());
+                            var isChecked = radioBtn.IsChecked.GetValueOrDefault();
                             var axisName = It.mEdit.AxisName;
 
                             // Clicking the address already in the edit clears it: the text becomes
                             // "-1" and the axis's entry is removed.
-                            if (val2 && It.mEdit.Text == radioBtn.Content.ToString())
+                            if (isChecked && It.mEdit.Text == radioBtn.Content.ToString())
                             {
                                 radioBtn.IsChecked = false;
                                 It.mEdit.Text = "-1";
@@ -115,13 +115,13 @@ namespace CUILib
                             }
                             else
                             {
-                                var axisRange = It.mEdit.AxisConnection;
-                                if (val2)
+                                var axisConnection = It.mEdit.AxisConnection;
+                                if (isChecked)
                                 {
                                     // Each axis name keeps at most one entry: the old one is
                                     // removed before the new one is added.
                                     UsedAddresses.RemoveAll(x => x.Item1 == axisName);
-                                    UsedAddresses.Add(new Tuple<string, int, int>(axisName, axisRange, val1));
+                                    UsedAddresses.Add(new Tuple<string, int, int>(axisName, axisConnection, address));
                                 }
                                 It.mEdit.Text = radioBtn.Content.ToString();
                             }

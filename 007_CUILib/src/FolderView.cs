@@ -242,10 +242,10 @@ public sealed class FolderView : FolderViewPanel, IFolderView
 
                 if (File.Exists(destFile))
                 {
-                    bool yesToAll = PromptBox.AskYesNo(EMsg.ExportFileExists.X(Path.GetFileName(file)));
+                    bool overwrite = PromptBox.AskYesNo(EMsg.ExportFileExists.X(Path.GetFileName(file)));
                     // Declining to overwrite stops the whole export; files already copied stay in
                     // the target folder.
-                    if (yesToAll == false)
+                    if (overwrite == false)
                         return null;
                 }
                 File.Copy(Path.Combine(Settings.ProgramFolder, file), destFile, true);
@@ -564,7 +564,7 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             string ImgFolder = Settings.ImageFolder;
             if (Directory.Exists(ImgFolder) == false)
                 Directory.CreateDirectory(ImgFolder).Attributes |= FileAttributes.Hidden;
-            bool loadError = pgmInfo.Extension == ".zyk";       //No error text for Praxis files.
+            bool isPraxisFile = pgmInfo.Extension == ".zyk";       //No error text for Praxis files.
             if (File.Exists(pngFile))
             {
                 // The stream is disposed at the end of each loop pass, so the bitmap has to be
@@ -576,7 +576,7 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             }
             else
             {
-                TextBlock tbErr = new() { Width = 76, TextWrapping = TextWrapping.Wrap, Text = loadError ? "" : EMsg.ErrorLoading.X(), Margin = new Thickness(10), FontSize = UILib.Size15, FontFamily = UILib.BigFont, Foreground = UILib.FolderViewErrorTB, VerticalAlignment = VerticalAlignment.Center };
+                TextBlock tbErr = new() { Width = 76, TextWrapping = TextWrapping.Wrap, Text = isPraxisFile ? "" : EMsg.ErrorLoading.X(), Margin = new Thickness(10), FontSize = UILib.Size15, FontFamily = UILib.BigFont, Foreground = UILib.FolderViewErrorTB, VerticalAlignment = VerticalAlignment.Center };
                 Grid.SetRow(tbErr, 1);
                 grd.Children.Add(tbErr);
             }

@@ -43,10 +43,10 @@ namespace CUILib
             {
                 // Children fill the grid row by row; children beyond Rows*Columns are placed below
                 // the visible area and clipped.
-                int x = i / Columns;
-                int y = i % Columns;
+                int row = i / Columns;
+                int col = i % Columns;
 
-                InternalChildren[i].Arrange(new Rect(new Point(y * (widthSize + CellGap), x * (heightSize + CellGap)), s));
+                InternalChildren[i].Arrange(new Rect(new Point(col * (widthSize + CellGap), row * (heightSize + CellGap)), s));
             }
 
             return new Size((Columns * (widthSize + CellGap)) - CellGap, (Rows * (heightSize + CellGap)) - CellGap);

@@ -33,7 +33,7 @@ namespace CUILib {
             mTransText[i] = new FormattedText(mStringIDs[i].X(), System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, tw, UILib.Size24, UILib.TextBrush, 1);
             // Connection points sit at each button's vertical centre (38 = half of the 76 button
             // plus pitch 92 per row), e.g. row 2 is at Top + 222.
-            mConnectionPts[i] = new Point(Left, i * 92 + 38 + Top);
+            mConnectionPts[i] = new Point(Left, i * YPitch + 38 + Top);
          }
       }
 

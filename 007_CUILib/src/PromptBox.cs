@@ -54,24 +54,24 @@ namespace CUILib
          Style s = ResUtils.GetResource("Res_ExpandOnClick") as Style;
          // Yes/No prompts get a cancel button on the left and a confirm button on the right; other
          // types get a single confirm button.
-         bool iMinimal = mType == EType.YesNo;
+         bool isYesNo = mType == EType.YesNo;
 
          var imgYes = new Image
          {
-            Source = ResUtils.GetImage(iMinimal ? "cancel.png" : "done.png"),
+            Source = ResUtils.GetImage(isYesNo ? "cancel.png" : "done.png"),
             Width = ImageSize,
             Height = ImageSize
          };
          var btn = new Button
          {
-            Name = (iMinimal ? UILib.EVNames.BtnCancel : UILib.EVNames.BtnYes).ToString(),
+            Name = (isYesNo ? UILib.EVNames.BtnCancel : UILib.EVNames.BtnYes).ToString(),
             HorizontalAlignment = HorizontalAlignment.Right,
             Content = imgYes,
             Style = s,
          };
          // Cancel maps to Escape and default to Enter, and the click handler uses IsDefault to
          // pick the result.
-         if (iMinimal) { btn.HorizontalAlignment = HorizontalAlignment.Left; btn.IsCancel = true; }
+         if (isYesNo) { btn.HorizontalAlignment = HorizontalAlignment.Left; btn.IsCancel = true; }
          else btn.IsDefault = true;
 
          btn.PreviewMouseUp += OnYesNoClicked;
@@ -79,7 +79,7 @@ namespace CUILib
          footer.Children.Add(btn);
          DockPanel.SetDock(btn, Dock.Left);
 
-         if (iMinimal)
+         if (isYesNo)
          {
             imgYes = new Image
             {

@@ -139,8 +139,8 @@ namespace CUILib
 
         if (string.IsNullOrEmpty(s))
         {
-          s = ci(Assembly.GetExecutingAssembly());
-          if (string.IsNullOrEmpty(s)) s = ci(Assembly.GetCallingAssembly());
+          s = GetAssemblyPath(Assembly.GetExecutingAssembly());
+          if (string.IsNullOrEmpty(s)) s = GetAssemblyPath(Assembly.GetCallingAssembly());
         }
 
         sCodeBase = Path.GetDirectoryName(s);
@@ -170,7 +170,7 @@ namespace CUILib
     #region internal
 
     // Gets the local path of an assembly
-    internal static string ci(Assembly asm) => asm == null ? null : new Uri(asm.Location).LocalPath;
+    internal static string GetAssemblyPath(Assembly asm) => asm == null ? null : new Uri(asm.Location).LocalPath;
 
     // Merges the dictionary into the running application's resources
     static ResourceDictionary Join(ResourceDictionary rd)

@@ -211,10 +211,10 @@ public partial class Styles : ResourceDictionary
 
     // Selects all rows unless all were already selected, in which case it clears them; active
     // plans cannot be changed this way.
-    bool allSelected = !pp.Info.All(x => x.IsSelected);
-    pp.IsSelected = allSelected;
+    bool select = !pp.Info.All(x => x.IsSelected);
+    pp.IsSelected = select;
     foreach (var item in pp.Info)
-      item.IsSelected = allSelected;
+      item.IsSelected = select;
   }
 
   private void OnGotFocus(object sender, RoutedEventArgs e)

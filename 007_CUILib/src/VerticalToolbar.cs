@@ -230,7 +230,7 @@ namespace CUILib {
             return btns;
         }
 
-        //Disable/Enable button specified by 'cmd' - used when updating caption and tooltip #1009
+        //Disable/Enable button specified by 'cmd' - used when updating caption and tooltip
         void SetBtnState(string cmd, bool isEnable, bool iTxtUpdate) {
             // Tags hold the command name with its prefix removed, so callers pass the name without
             // '~' or '!'.
