@@ -246,8 +246,8 @@ namespace LSTParser
                 var partNoS = table.GetS(row, 240);
                 var x = table.GetS(row, 180);
                 var y = table.GetS(row, 190);
-                var angle = table.GetS(row, 130);
-                var pierceA = table.GetS(row, 140);
+                var width = table.GetS(row, 130);
+                var height = table.GetS(row, 140);
 
                 // The first row missing a name, a part number or a position ends the table; a
                 // repeated name throws in Add.
@@ -264,8 +264,8 @@ namespace LSTParser
             for (row = 0; ; ++row)
             {
                 string name = table.GetS(row, 30);
-                var aPart = table.GetS(row, 60);
-                var pCut = table.GetS(row, 70);
+                var posX = table.GetS(row, 60);
+                var posY = table.GetS(row, 70);
                 var angle = table.GetS(row, 100);
                 var offX = table.GetS(row, 150);
                 var offY = table.GetS(row, 160);
@@ -274,8 +274,8 @@ namespace LSTParser
                 // A name absent from PARTS_IN_PROGRAM throws KeyNotFoundException.
                 var item = dicPartNoMatrix[name];
                 var mat = System.Windows.Media.Matrix.Identity;
-                var zA = aPart.ToDouble();
-                var zcx = pCut.ToDouble();
+                var zA = posX.ToDouble();
+                var zcx = posY.ToDouble();
                 var zcy = angle.ToDouble();
                 // The matrix rotates by the angle in degrees, then shifts so the rotated reference
                 // point lands on the offset. For example, reference (10,0), angle 90 and offset
