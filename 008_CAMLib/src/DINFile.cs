@@ -177,7 +177,7 @@ namespace CAMLib {
         /// </summary>
         private void ComputeWireJoint () {
             foreach (var part in Parts) {
-                NCContour prevContour = null, nextContour = null;
+                NCContour chainStartContour = null, lastContour = null;
                 bool breakChain = false;
                 foreach (var contour in part.Contours) {
                     // Only cutting and special cutting contours can carry a joint.
@@ -196,29 +196,29 @@ namespace CAMLib {
                     // The previous contour did not close, so check whether this one starts within
                     // the joint limit of where that one ended.
                     if (breakChain) {
-                        double wirejointDist1 = ComputeWireJointDist(nextContour.Segments.Last().Seg, firstSeg);
+                        double wirejointDist1 = ComputeWireJointDist(lastContour.Segments.Last().Seg, firstSeg);
                         if (IsValidWireJointDist(wirejointDist1)) {
                             // Contours chained this way share the id of the chain's first contour.
-                            contour.ContourId = prevContour.ContourId;
-                            nextContour.WireJointWidth = wirejointDist1;
-                            nextContour.HasWireJoint = wirejointDist1 > 0;
+                            contour.ContourId = chainStartContour.ContourId;
+                            lastContour.WireJointWidth = wirejointDist1;
+                            lastContour.HasWireJoint = wirejointDist1 > 0;
                         } else
-                            prevContour = null;
+                            chainStartContour = null;
                     }
-                    nextContour = contour;
+                    lastContour = contour;
 
                     double wirejointDist = ComputeWireJointDist(lastSeg, firstSeg);
                     if (breakChain = !IsValidWireJointDist(wirejointDist)) {
-                        if (prevContour == null) {
-                            prevContour = contour; continue;
+                        if (chainStartContour == null) {
+                            chainStartContour = contour; continue;
                         } else {
                             // Try closing the chain from this contour's end back to the chain's
                             // first contour.
-                            double wirejointWidth1 = ComputeWireJointDist(lastSeg, prevContour.Segments.First(a => a.SegType == NCDrawing.ESegmentType.PartContour).Seg);
+                            double wirejointWidth1 = ComputeWireJointDist(lastSeg, chainStartContour.Segments.First(a => a.SegType == NCDrawing.ESegmentType.PartContour).Seg);
                             if (IsValidWireJointDist(wirejointWidth1)) {
                                 wirejointDist = wirejointWidth1;
                                 breakChain = false;
-                                prevContour = null;
+                                chainStartContour = null;
                             } else
                                 continue;
                         }
@@ -255,14 +255,14 @@ namespace CAMLib {
             Dictionary<int, int> targetLinesMap = new();
 
             bool isLoopPgmStarted = false;
-            bool isTargetBlockReached = false;
+            bool isSeekingTargetBlock = false;
             double x = mPrevPt.X, y = mPrevPt.Y;
 
             int g = 0;
 
             int lineNum = -1;
             int subPgmFirstLine = 0;
-            int resetTargetBlockNo = -1, targetBlockNo = -1, loopCounter = -1;
+            int resetTargetBlockNo = -1, targetBlockNo = -1, loopTargetLine = -1;
 
             int subPgmNumber = -1;
             int contourCnt = 0;
@@ -512,7 +512,7 @@ namespace CAMLib {
 
                 // While skipping after G20, only lines beginning with G or N are tokenized;
                 // everything else is passed over untouched.
-                if (isTargetBlockReached && !line.StartsWith("G") && !line.StartsWith("N")) goto L15;  // goto is ok as we are continuing outer loop
+                if (isSeekingTargetBlock && !line.StartsWith("G") && !line.StartsWith("N")) goto L15;  // goto is ok as we are continuing outer loop
 
                 var span = line.AsSpan();
                 while (true) {
@@ -644,11 +644,11 @@ namespace CAMLib {
                             // G27.
                             if (!targetLinesMap.ContainsKey(targetBlockNo))
                                 targetLinesMap.Add(targetBlockNo, i);
-                            if (isTargetBlockReached) {
+                            if (isSeekingTargetBlock) {
                                 // Skipping stops once a block number at or beyond the G20 target
                                 // is reached.
                                 if (targetBlockNo >= resetTargetBlockNo)
-                                    isTargetBlockReached = false;
+                                    isSeekingTargetBlock = false;
                                 else
                                     hasMG0orG1 = !line.Contains("G");
                             }
@@ -674,7 +674,7 @@ namespace CAMLib {
                             // Under G54 the X and Y words accumulate into the work offset instead
                             // of moving the tool; G53 resets that offset to zero.
                             if (isSetMode) mOffSetX += valueNum;
-                            else if (isTargetBlockReached) {
+                            else if (isSeekingTargetBlock) {
                                 resetTargetBlockNo = (int)valueNum;
                                 // A G20 target lower than the current block means a backward jump,
                                 // which ends this Execute call at the next isLoopPgmStarted check.
@@ -682,11 +682,11 @@ namespace CAMLib {
                             } else if (isG27Enabled) {
                                 // G27 may only jump backwards, to a block number already seen in
                                 // targetLinesMap.
-                                int resetCounter = (int)valueNum;
-                                if (resetCounter > targetBlockNo)
+                                int loopTargetBlockNo = (int)valueNum;
+                                if (loopTargetBlockNo > targetBlockNo)
                                     throw new NCException(CAMLib.NCException.ExceptionType.G27BlockNumberError.X());
 
-                                if (!targetLinesMap.TryGetValue(resetCounter, out loopCounter))
+                                if (!targetLinesMap.TryGetValue(loopTargetBlockNo, out loopTargetLine))
                                     throw new NCException(CAMLib.NCException.ExceptionType.G27BlockNumberMissing.X());
                             } else {
                                 x = valueNum;
@@ -734,7 +734,7 @@ namespace CAMLib {
                             break;
                         case 'G':
                             var gval = GetTokenValue(next, span).ToInt();
-                            hasMG0orG1 = isTargetBlockReached && resetTargetBlockNo != -1;
+                            hasMG0orG1 = isSeekingTargetBlock && resetTargetBlockNo != -1;
                             switch (gval) {
                             case 0 or 1 or 2 or 3:
                                 g = gval;
@@ -754,7 +754,7 @@ namespace CAMLib {
                                 isRotateOn = true;
                                 break;
                             case 20:
-                                isTargetBlockReached = true;
+                                isSeekingTargetBlock = true;
                                 break;
                             case 22:
                                 this.mIsSubPgm = true;
@@ -827,7 +827,7 @@ namespace CAMLib {
                 // until the counter reaches zero; a counter of 0 or less in the Z word counts as
                 // 65535 passes.
                 L12: if (isG27Enabled) {
-                    if (loopCounter == -1)
+                    if (loopTargetLine == -1)
                         throw new NCException(CAMLib.NCException.ExceptionType.G27BlockNumberMissing.X());
 
                     if (!loopCounterByLine.TryGetValue(i, out int c))
@@ -838,9 +838,9 @@ namespace CAMLib {
                     if (c == 0) {
                         loopCounterByLine.Remove(i);
                         subPgmFirstLine = -1;
-                        loopCounter = -1;
+                        loopTargetLine = -1;
                     } else
-                        i = loopCounter - 1;
+                        i = loopTargetLine - 1;
                 }
 
                 if (isLoopPgmStarted) {
@@ -919,7 +919,7 @@ namespace CAMLib {
                         Rotate(ref cx, ref cy);
 
                     var center = new Point2(mPrevPt.X + cx, mPrevPt.Y + cy);
-                    var gviaCenter = center.DistTo(currPt);
+                    var endRadius = center.DistTo(currPt);
 
                     // No end point, or an end point equal to the start, gives a full circle around
                     // the centre.
@@ -930,7 +930,7 @@ namespace CAMLib {
                     } else {
                         // Start and end must lie within 0.01 of the same radius about the centre,
                         // or the arc is rejected.
-                        if (!gviaCenter.EQ(center.DistTo(mPrevPt), 0.01))
+                        if (!endRadius.EQ(center.DistTo(mPrevPt), 0.01))
                             throw new NCException(CAMLib.NCException.ExceptionType.IncorrectG2G3StartEndPoint.X());
 
                         newSeg = Pline.MakeArc(mPrevPt, center, currPt, g == 3)[0];

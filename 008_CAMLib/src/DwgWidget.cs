@@ -142,9 +142,9 @@ public class DwgWidget
     // Each wheel notch scales by 1.1 around the cursor, and scrolling back divides by 1.1, so one
     // notch in and one out returns to the same scale.
     if (e.Delta > 0)
-      xform.ScaleAt(1.1, 1.1, pt.X, pt.Y);
+      xform.ScaleAt(Lib.ZoomFactor, Lib.ZoomFactor, pt.X, pt.Y);
     else
-      xform.ScaleAt(1 / 1.1, 1 / 1.1, pt.X, pt.Y);
+      xform.ScaleAt(1 / Lib.ZoomFactor, 1 / Lib.ZoomFactor, pt.X, pt.Y);
 
     mDrawingControl.Xfm = xform;
   }

@@ -828,10 +828,10 @@ namespace CAMLib
                                         }
                                     }
                                 }
-                                catch (Exception Position)
+                                catch (Exception ex)
                                 {
                                     Log.Error(Log.EModule.MachineComm, "Error while downloading DIN/Lyt program " +
-                                        mLoadedPrg + ". Exception: " + Position.Message);
+                                        mLoadedPrg + ". Exception: " + ex.Message);
                                 }
                             }
                             else if (b == 0x0A)
@@ -1209,13 +1209,13 @@ namespace CAMLib
             {
                 try
                 {
-                    bool lIsSimilar = false;
+                    bool lNeedsDownload = false;
                     // While a program runs, download only if the PLC's current program number
                     // (P-field 545) differs from the last loaded one. When no program runs, the
                     // expression is always true.
-                    lIsSimilar = IsProgramRunning ? !(ReadPField(545) == Lib.NCPgmNumber) : IsProgramRunning == false;
+                    lNeedsDownload = IsProgramRunning ? !(ReadPField(545) == Lib.NCPgmNumber) : IsProgramRunning == false;
 
-                    if (lIsSimilar && iLoad)
+                    if (lNeedsDownload && iLoad)
                     {
                         Console.WriteLine($"{IsProgramRunning} {ReadPField(545)} {Lib.NCPgmNumber}");
                         var result = mNCRXComm.DownloadDIN(ncFile);

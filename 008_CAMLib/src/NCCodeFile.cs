@@ -843,8 +843,8 @@ namespace CAMLib
             List<LstTable>? tables = null;
             try
             {
-                var obj = JobUtil2.CreateJob(lstFileText, out progs, out tables, out var iPendulam,
-                    out var iRapidAcc, out var iAbsMode);
+                var obj = JobUtil2.CreateJob(lstFileText, out progs, out tables, out var iInch,
+                    out var iSheetMeasure, out var iAbsMode);
                 LstTable lstTable = GetTable("EINRICHTEPLAN_INFO");
                 // The first line names the program after the job, with the extension changed to
                 // .DIN.
@@ -1237,8 +1237,7 @@ namespace CAMLib
                             {
                                 // A nanojoint directly before laser off becomes M1031. Anywhere
                                 // else it becomes M1030.
-                                var cond = isContains(pgm.Item4[i+1], "TC_LASER_OFF");
-                                if(cond)
+                                if(isContains(pgm.Item4[i+1], "TC_LASER_OFF"))
                                     contents.Add(N + " " + validLine.Replace("G824", "M1031"));
                                 else
                                     contents.Add(N + " " + validLine.Replace("G824", "M1030"));

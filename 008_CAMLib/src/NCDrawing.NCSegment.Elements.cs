@@ -616,19 +616,19 @@ namespace CAMLib
                 // The height label is rotated -90 degrees to run along the side. In portrait mode
                 // the angle, the position along the edge and the side are mirrored, so it still
                 // reads correctly after the view is rotated.
-                int i = -90;
+                int angle = -90;
                 double x = Y / 2 - text.Width / 2;
                 if (isPortraitMode == true)
                 {
                     x = -(Y / 2 + text.Width / 2);
                     X = -X;
-                    i = -i;
+                    angle = -angle;
                 }
 
                 // For a negative extent, the label is moved by its own height so it stays outside
                 // the sheet edge.
                 pos = new Point(x, X > 0 ? X : X - text.Height);
-                dc.PushTransform(new RotateTransform(i));
+                dc.PushTransform(new RotateTransform(angle));
                 dc.DrawText(text, pos);
                 dc.Pop();
                 dc.Pop();
@@ -642,7 +642,7 @@ namespace CAMLib
         {
             var dv = new DrawingVisual();
             var dc = dv.RenderOpen();
-            dc.DrawGeometry(null, GetContourColor(seg), seg.Geometry);
+            dc.DrawGeometry(null, GetContourPen(seg), seg.Geometry);
             dc.Close();
             return dv;
         }
@@ -653,7 +653,7 @@ namespace CAMLib
             var dc = dv.RenderOpen();
 
             Segment segment = seg.Seg;
-            var pen = GetContourColor(seg);
+            var pen = GetContourPen(seg);
             if (segment.IsCurved)
             {
                 Pline pl = new Pline();
@@ -669,7 +669,7 @@ namespace CAMLib
             return dv;
         }
 
-        private Pen GetContourColor(NCDrawing.NCSegment seg)
+        private Pen GetContourPen(NCDrawing.NCSegment seg)
         {
             // Traverses always use the traverse highlight pen. Other processes without a specific
             // pen fall back to the laser pen.

@@ -131,11 +131,11 @@ namespace CAMLib
 		{
 			var matrix = Matrix2.Rotation(Point2.Zero, Extension.D2R(angle));
 
-			var ptRotated = new Point2(pt.X, pt.Y);
-			var found = GetClosestSegment(Segs, ptRotated, dist, angle);
+			var point = new Point2(pt.X, pt.Y);
+			var found = GetClosestSegment(Segs, point, dist, angle);
 
 			if (found != null)
-				return (found, (found.Seg * matrix).GetLie(ptRotated));
+				return (found, (found.Seg * matrix).GetLie(point));
 			else
 				return (null, 0);
 		}

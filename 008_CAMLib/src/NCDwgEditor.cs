@@ -59,7 +59,7 @@ namespace CAMLib
 					return;
 
 				int currProgress = (int)mProgress;
-				int prevProgress = (int)value;
+				int targetProgress = (int)value;
 
 				if (currProgress < 0)
 					return;
@@ -75,9 +75,9 @@ namespace CAMLib
 					segment = currProgress < len ? mSegs[currProgress] : mSegs.Last();
 					currContour = mNCCode.Contours.FirstOrDefault(x => x.Id == segment.ContourID);
 
-					HideToolings(mSegs[prevProgress].ContourID, true);
+					HideToolings(mSegs[targetProgress].ContourID, true);
 
-					currProgress = prevProgress;
+					currProgress = targetProgress;
                     segment = mSegs[currProgress];
 					currContour = mNCCode.Contours.FirstOrDefault(x => x.Id == segment.ContourID);
 					if (currContour != null)
@@ -95,8 +95,8 @@ namespace CAMLib
 				// next 
 				else
 				{
-                    if (prevProgress > currProgress)
-                        currProgress = prevProgress;
+                    if (targetProgress > currProgress)
+                        currProgress = targetProgress;
 
                     // A value equal to the segment count has no segment of its own, so the last
                     // segment is shown at its end.
@@ -324,10 +324,10 @@ namespace CAMLib
 		void CalculateBound()
 		{
 			List<Bound2> bounds = new List<Bound2>();
-			bool bNCCode = mNCCode == null;
-			Size2 size = bNCCode ? Size2.Zero : mNCCode.SheetSize;
+			bool noNCCode = mNCCode == null;
+			Size2 size = noNCCode ? Size2.Zero : mNCCode.SheetSize;
 			Size2 mcSize = Lib.WorkArea;
-			mSceneBound = bNCCode ? Bound2.Zero : mNCCode.Drawing.Bound;
+			mSceneBound = noNCCode ? Bound2.Zero : mNCCode.Drawing.Bound;
 			// draw machine size
 			if (Lib.MachineVisibility && !mcSize.IsZero)
 			{

@@ -54,12 +54,12 @@ namespace CAMLib
 
                 mNCCode = value;
 
-                bool b = mNCCode == null;
+                bool noNCCode = mNCCode == null;
 
-                mSheet = b ? Bound2.Zero : new Bound2(mNCCode.SheetSize);
+                mSheet = noNCCode ? Bound2.Zero : new Bound2(mNCCode.SheetSize);
                 mMachineSize = new Bound2(Lib.WorkArea);
                 miPortrait = Lib.IsPortraitMode;
-                mContours = b || mNCCode.Contours == null ? Array.Empty<NCContour>() : mNCCode.Contours;
+                mContours = noNCCode || mNCCode.Contours == null ? Array.Empty<NCContour>() : mNCCode.Contours;
                 
                 if (mChildren == null)
                     mChildren = new List<IVModel>();

@@ -74,7 +74,7 @@ namespace CAMLib
 			// Bits are concatenated Endparam, FreezeHC, Frogjump and parsed as base 2, so the
 			// digit is 0..7; e.g. Endparam and Frogjump set gives "101" = 5.
 			int		optionBit = Convert.ToInt32($"{Convert.ToInt32(Endparam)}{Convert.ToInt32(FreezeHC)}{Convert.ToInt32(Frogjump)}", 2);
-			int		beamBit = Convert.ToInt32($"{Convert.ToInt32(Beam)}", 2);
+			int		beamBit = Convert.ToInt32(Beam);
 
 			// Beam is not part of optionBit; it is a separate 0/1 digit after it. EndID 2, options
 			// 5, Beam set gives "EM=2.510".

@@ -100,15 +100,15 @@ namespace CAMLib
                         s.CutProcess = CutMethod.Process;
                     }
 
-                    Flux.API.Segment circleSeg = s.Seg;
+                    Flux.API.Segment cutSeg = s.Seg;
                     // A full circle gets its own pline and is also added to the combined contour.
-                    if (circleSeg.IsCircle)
-                        aPlines.Add(Flux.API.Pline.MakeCircle(circleSeg.Center, circleSeg.Radius));
-                    if (circleSeg.IsCurved)
-                        aContour.Add(circleSeg.A, circleSeg.Center, circleSeg.IsCCW);
+                    if (cutSeg.IsCircle)
+                        aPlines.Add(Flux.API.Pline.MakeCircle(cutSeg.Center, cutSeg.Radius));
+                    if (cutSeg.IsCurved)
+                        aContour.Add(cutSeg.A, cutSeg.Center, cutSeg.IsCCW);
                     else
-                        aContour.Add(circleSeg.A);
-                    aContour.Add(circleSeg.B);
+                        aContour.Add(cutSeg.A);
+                    aContour.Add(cutSeg.B);
                 }
 
                 aPlines.Add(aContour);

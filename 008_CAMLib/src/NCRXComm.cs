@@ -281,10 +281,8 @@ namespace CAMLib
             var exLineVal = QUAROFEN.ReadParamArray(mCtrlHnd, new ushort[] { 547 })!;
             double exLine = exLineVal == null ? 0 : exLineVal[0];
 
-            string lStr = $"{Extension.X(EMsg.Override)} % {Math.Round(GetSpeedOverride())} " +
+            return $"{Extension.X(EMsg.Override)} % {Math.Round(GetSpeedOverride())} " +
                                 $"  {Extension.X(EMsg.Prog)} %{lBufferingLineVal} N{cLine}/{exLine}";
-
-            return lStr;
         }
 
         public override double GetSpeedOverride()
@@ -508,7 +506,7 @@ namespace CAMLib
                 // The machine constant file is only sent when the firmware was freshly loaded. If
                 // the firmware was already present, that download is skipped. Any other result
                 // ends Init with DownloadMKError.
-                if ((int)res == 0 && File.Exists(mkName))
+                if (res == ECommResult.Success && File.Exists(mkName))
                 {
                     lTask = new Task<int>(() =>
                     {
@@ -1138,7 +1136,7 @@ namespace CAMLib
                 // code 110, or -110 for negative. The other codes are 102 for home, 100 for modal
                 // jog and 104 for a single step.
                 val = iPositive ? 110 : -110;
-                QUAROFEN.WriteParamArray(mCtrlHnd, new[] { (ushort)(176 + id) }, [TargetPoint]);
+                QUAROFEN.WriteParamArray(mCtrlHnd, new[] { (ushort)(Target + id) }, [TargetPoint]);
             }
             else if (iHome)
                 val = 102;//home:102

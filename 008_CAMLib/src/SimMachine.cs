@@ -557,7 +557,7 @@ public partial class SimMachine : IMachine
     public void StopAxis()
     {
         Reset();
-        mMode = 0;
+        mMode = (int)EPageMode.Jog;
     }
 
     public void StopProgram(bool iPressed = false)
