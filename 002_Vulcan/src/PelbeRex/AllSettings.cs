@@ -35,9 +35,9 @@ namespace PelbeRex {
                         else {
                             var plcSetting = item as PLCSettings;
                             if(plcSetting != null) {
-                                lb(plcSetting.PLCOptions, CUILib.Extensions.X(17));
-                                lb(plcSetting.MiscControlParams, CUILib.Extensions.X(13));
-                                lb(plcSetting.PLCKeys, CUILib.Extensions.X(12));
+                                lb(plcSetting.PLCOptions, CUILib.Extensions.X(SettingType.PLCOptions));
+                                lb(plcSetting.MiscControlParams, CUILib.Extensions.X(SettingType.MiscControlParams));
+                                lb(plcSetting.PLCKeys, CUILib.Extensions.X(SettingType.PLCKeys));
                             }
                             else {
                                 var techSetting = item as TechnologySettings;

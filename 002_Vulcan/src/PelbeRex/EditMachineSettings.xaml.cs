@@ -562,8 +562,7 @@ namespace PelbeRex {
             var mac = Vulcan.Settings.Machine;
             // The index layout is fixed: 0 general, 1 axes, 2 technology, 3 PLC, and 4 the
             // processing defaults, which exist only when a cut machine is present.
-            var l1 = hasMac ? new List<object> { sItems[0], ax2, sItems[2], sItems[3], sItems[4] } : new List<object> { sItems[0], ax2, sItems[2], sItems[3] };
-            var list = l1;
+            var list = hasMac ? new List<object> { sItems[0], ax2, sItems[2], sItems[3], sItems[4] } : new List<object> { sItems[0], ax2, sItems[2], sItems[3] };
             mac.Machine.Id = gen.MachineSettings.MachineId;
 
             var plcParamsFileName = Lib.PLCMiscParamsPath;

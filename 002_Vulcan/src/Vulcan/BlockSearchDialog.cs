@@ -181,7 +181,7 @@ namespace Vulcan
 						machine.IsBlockSearchActive = false;
 					// Cancel restores the mode byte to 10 while a production plan is active,
 					// otherwise to 0.
-					machine.SetDprByte(3712, Settings.IsProductionPlanActive ? (byte)10 : (byte)0);
+					machine.SetDprByte((short)ADDRESSES.PROD_PLAN_REQ, Settings.IsProductionPlanActive ? (byte)Enums.EProdPlanReqs.PROD_PLAN_ACTIVE : (byte)0);
 					Close();
 					break;
 				case ECmd.Done:
@@ -337,7 +337,7 @@ namespace Vulcan
 			mPanel.Children.Add(panel);
 
 			if (mNCCode.RotateGeometry)
-				mNCDwgEditor.GeometryRotation = machine.ReadPField(1122);
+				mNCDwgEditor.GeometryRotation = machine.ReadPField((ushort)ESysPF.PF_SHEET_ANGLE);
 
 			mNCDwgEditor.Plugin();
 			mDINPanel.SelectionChanged += OnDINPanelSelectionChanged;
@@ -529,8 +529,8 @@ namespace Vulcan
 				}
 				else
 				{
-					var blockNo = machine.ReadPField(529);
-					var blockLineNo = machine.ReadPField(530);
+					var blockNo = machine.ReadPField((ushort)ESysPF.W_NC_BLOCK_NO);
+					var blockLineNo = machine.ReadPField((ushort)ESysPF.W_LOGIC_BLOCK_NO);
 					if (!double.IsNaN(blockNo) && !double.IsNaN(blockLineNo))
 					{
 						int _blockNo = (int)blockNo;

@@ -186,10 +186,10 @@ namespace Vulcan
             cornerEnable = null;
 
             bool isLossless = PelbeRex.MLib.PLCOptions.LaserCutHeadType == PelbeRex.PLCOptions.ELaserCutHeadType.TrumpfKL59;
-            int iOnly1newline = fields.Count;
+            int fieldCount = fields.Count;
             // The non-short-circuit & still yields the intended test, since both operands are
             // plain booleans.
-            int fieldIt = fields.FirstOrDefault(x => x.F.DisplayName == "Img Ratio") != null & isLossless ? iOnly1newline - 1 : iOnly1newline;
+            int fieldIt = fields.FirstOrDefault(x => x.F.DisplayName == "Img Ratio") != null & isLossless ? fieldCount - 1 : fieldCount;
             fieldIt = fields.FirstOrDefault(x => x.F.DisplayName == "BMI No.") != null & isLossless ? fieldIt - 1 : fieldIt;
             // Row 0 holds the column titles, so the grid gets one row per shown field plus one;
             // the loop runs to fieldIt inclusive. Each lossless-only field that is skipped removes

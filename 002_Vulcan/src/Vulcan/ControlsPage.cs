@@ -721,19 +721,18 @@ namespace Vulcan
                         // Info id 0 is always interactive. Id 1 is interactive for Engineer only,
                         // and id 2 for Operator or Engineer. Other ids keep the default hit
                         // testing.
-                        var ctrlReadOnly = CAMLib.Lib.UserRole;
-                        var ctrlActionable = EUserRole.Programmer;
+                        var userRole = CAMLib.Lib.UserRole;
                         if (t.Item1 == 0)
                         {
                             uie.IsHitTestVisible = true;
                         }
                         else if (t.Item1 == 1)
                         {
-                            uie.IsHitTestVisible = (ctrlReadOnly == ctrlActionable);
+                            uie.IsHitTestVisible = (userRole == EUserRole.Programmer);
                         }
                         else if (t.Item1 == 2)
                         {
-                            uie.IsHitTestVisible = ctrlReadOnly == EUserRole.Operator || ctrlReadOnly == EUserRole.Programmer;
+                            uie.IsHitTestVisible = userRole == EUserRole.Operator || userRole == EUserRole.Programmer;
                         }
                         if (isContaining)
                         {
@@ -1018,7 +1017,7 @@ namespace Vulcan
                 return;
             }
             var machine = Settings.Machine;
-            machine.WritePField(id, Convert.ToDouble(edit.Value));
+            machine.WritePField(id, edit.Value);
         }
 
         private DockPanel? AddItems(string title, List<PLCKeyType> plcType)
@@ -1830,7 +1829,7 @@ namespace Vulcan
             {
                 return;
             }
-            bool temp = false;
+            bool sysPgmActive = false;
             foreach (var ctrl in mButtons)
             {
                 var item = (ctrl.Tag as PLCKeyType)!;
@@ -1841,12 +1840,12 @@ namespace Vulcan
                 // Any acknowledged program selection or service key counts as an active system
                 // program. It sets Setup mode; with none, the page is deactivated and set to
                 // Automatic on every tick.
-                if ((item.Type == PLCKeyType.EPLCKeyState.ProgramSelection || item.Type == PLCKeyType.EPLCKeyState.ServiceProgram) && state && !temp)
+                if ((item.Type == PLCKeyType.EPLCKeyState.ProgramSelection || item.Type == PLCKeyType.EPLCKeyState.ServiceProgram) && state && !sysPgmActive)
                 {
-                    temp = true;
+                    sysPgmActive = true;
                 }
             }
-            Settings.IsPLCPgmActive = temp;
+            Settings.IsPLCPgmActive = sysPgmActive;
             var t1 = mGrid!.Children.OfType<DockPanel>().
                          FirstOrDefault(x => x.Tag is not null && x.Tag.ToString() == "SystemPgmInfo");
             bool plcSysInfoExist = t1 is not null;
@@ -1855,7 +1854,7 @@ namespace Vulcan
                 // The parameter panel is locked while the controller runs.
                 t1!.IsHitTestVisible = !(machine.ControllerStatus == EControllerStatus.Run);
             }
-            if (temp)
+            if (sysPgmActive)
             {
                 machine.SetOperationMode(PelbeRex.MLib.OperationMode.Setup);
                 mCancel!.IsEnabled = (mGrid is not null) && plcSysInfoExist;
@@ -1880,7 +1879,7 @@ namespace Vulcan
                 mStop.IsEnabled = false;
                 return;
             }
-            if (!temp)
+            if (!sysPgmActive)
             {
                 mStart.IsEnabled = false;
                 mStop.IsEnabled = false;

@@ -310,8 +310,8 @@ namespace Vulcan
 				break;
 
 			case ECmd.EndOfWord:
-				string qqtext = line.FullText;
-				if (qqtext.Length <= mCaret.Column)
+				string lineText = line.FullText;
+				if (lineText.Length <= mCaret.Column)
 				{
 					if (mCaret.Line < mLines.Count - 1)
 					{
@@ -322,10 +322,10 @@ namespace Vulcan
 				else
 				{
 					string pattern = "";
-					char ch = qqtext.ElementAt(mCaret.Column);
+					char ch = lineText.ElementAt(mCaret.Column);
 					if ((char.IsLetter(ch) || ch == '_'))
 						pattern = @"\W";
-					else if (char.IsDigit(ch) || ch == '.' && char.IsDigit(qqtext.ElementAt(mCaret.Column + 1)))
+					else if (char.IsDigit(ch) || ch == '.' && char.IsDigit(lineText.ElementAt(mCaret.Column + 1)))
 						pattern = @"\d*\.?\d*";
 					else if (ch == ' ')
 						pattern = @"\w";
@@ -337,10 +337,10 @@ namespace Vulcan
 					else
 					{
 						Regex reg = new Regex(pattern);
-						Match match = reg.Match(qqtext, mCaret.Column);
-						mCaret.Column = reg.IsMatch(qqtext, mCaret.Column) ? 
+						Match match = reg.Match(lineText, mCaret.Column);
+						mCaret.Column = reg.IsMatch(lineText, mCaret.Column) ? 
 							(mCaret.Column == match.Index) ? match.Index + match.Length : match.Index :
-							qqtext.Length;
+							lineText.Length;
 					}
 				}
 				Moved();
@@ -730,7 +730,7 @@ namespace Vulcan
 			mThumbYPos = miThumbDragging ? 
 				(mThumbYPos + mDragOffset).Clamp(0, (mLines.Count - iVisibleLines) * dPixelsPerLine) : mnTopLine * dPixelsPerLine;
 
-			dc.DrawRoundedRectangle(mbrThumbBgrd, null, new Rect(ActualWidth - 12, mThumbYPos, 8, mThumbHeight), 5, 5);
+			dc.DrawRoundedRectangle(mbrThumbBgrd, null, new Rect(ActualWidth - SCROLL_WIDTH, mThumbYPos, THUMB_WIDTH, mThumbHeight), THUMB_RADIUS, THUMB_RADIUS);
 		}
 
 		/// <summary>
@@ -778,9 +778,9 @@ namespace Vulcan
 			// these fields in that order afterwards.
 			if (mSelStart.CompareTo(mSelEnd) > 0)
 			{
-				var qqtemp = mSelStart;
+				var oldStart = mSelStart;
 				mSelStart = mSelEnd;
-				mSelEnd = qqtemp;
+				mSelEnd = oldStart;
 			}
 
 			var y = (double)TOP_MARGIN;

@@ -53,7 +53,7 @@ namespace Vulcan
 		Grid mCorePanel;
 		RunPage mCurrentProgram;
 		DockPanel mMainPanel;
-		EMasterMode mMode;	static UserLevel sUserLevel; static bool sFlag;
+		EMasterMode mMode;	static UserLevel sUserLevel; static bool sLoggedIn;
 		string mLyt, mPgmFile, mDCA, mLaserDB;
 		string[] mModes;
 		StackPanel mStkPanel;
@@ -885,8 +885,8 @@ namespace Vulcan
 				// If every entry after the current one is already done, the current sheet is the
 				// last one, so an empty next-sheet string is passed to the dialog. Note that
 				// IndexOf returning -1 makes Skip start from the first entry.
-				bool existNull = activePlan.Info.Skip(index + 1).All(x => x.Actual == x.Target);
-				if (existNull)
+				bool laterEntriesDone = activePlan.Info.Skip(index + 1).All(x => x.Actual == x.Target);
+				if (laterEntriesDone)
 					nextSheetInfo = "";
 			}
 
@@ -1388,25 +1388,25 @@ namespace Vulcan
 					break;
 				case 2:
 					// The simulated machine opens settings directly. A real machine asks for the
-					// user level once; after a successful login, sFlag skips the login for the
+					// user level once; after a successful login, sLoggedIn skips the login for the
 					// rest of the session.
-					bool result = Settings.Machine is SimMachine;
-					if (!result)
+					bool isSimMachine = Settings.Machine is SimMachine;
+					if (!isSimMachine)
 					{
-						if (sUserLevel == null || !sFlag)
+						if (sUserLevel == null || !sLoggedIn)
 						{
 							sUserLevel = new UserLevel() { Owner = CUILib.Settings.WindowOwner };
 							var mask = new Mask();
 							mask.Show();
-							sFlag = sUserLevel.ShowDialog() == true;
+							sLoggedIn = sUserLevel.ShowDialog() == true;
 							Activate();
 							mask.Close();
-							if (sFlag)
+							if (sLoggedIn)
 								CAMLib.Lib.UserRole = sUserLevel.UserRole;
 						}
 					}
 
-					if (result || sFlag)
+					if (isSimMachine || sLoggedIn)
 					{
 						var macSettings = new EditMachineSettings() { Owner = this };
 						macSettings.LangChanged += OnLangChanged;
@@ -1790,9 +1790,9 @@ namespace Vulcan
 		void							OnMachineInitCompleted(object sender, EventArgs e)
 		{
 			var mac = Settings.Machine;
-			bool result = !(mac is SimMachine);
-			Settings.UseExternalKeys = (uint) MLib.PLCOptions.JogKeys != 0 && result;
-			Settings.UseExternalOverride = (uint) MLib.PLCOptions.OverrideKeys != 0 && result;
+			bool isRealMachine = !(mac is SimMachine);
+			Settings.UseExternalKeys = (uint) MLib.PLCOptions.JogKeys != 0 && isRealMachine;
+			Settings.UseExternalOverride = (uint) MLib.PLCOptions.OverrideKeys != 0 && isRealMachine;
 			mAxisJogPanel.UpdateUI();
 			ShowMiniPlayer();
 			mMask.Close();
@@ -1978,7 +1978,7 @@ namespace Vulcan
 			switch (mMode)
 			{
 				case EMasterMode.Setup:
-					mac.SetOperationMode(1);
+					mac.SetOperationMode(MLib.OperationMode.Setup);
 					Console.WriteLine("Main mode: Setup");
 					Console.WriteLine("Sub mode");
 					if (!isPgmRunning)
@@ -2020,7 +2020,7 @@ namespace Vulcan
 					UpdateUI();
 					break;
 				case EMasterMode.Controls:
-					mac.SetOperationMode(0x1);
+					mac.SetOperationMode(MLib.OperationMode.Setup);
 					if (!isPgmRunning)
 						mac.SetDprByte(0xE80, 0x0);
 
@@ -2029,7 +2029,7 @@ namespace Vulcan
 					mMainPanel.Children.Add(controlsPage);
 					break;
 				case EMasterMode.Run:
-					mac.SetOperationMode(0x3);
+					mac.SetOperationMode(MLib.OperationMode.Automatic);
 					Console.WriteLine("Main mode: Automatic");
 					Console.WriteLine("Sub mode");
 					if (!isPgmRunning)
@@ -2204,7 +2204,7 @@ namespace Vulcan
 		{
 			Dispatcher.BeginInvoke(() =>
 			{
-				var dlg = new ProgramResumeDlg(Settings.Machine.ReadPField(529), Settings.Machine.ReadPField(530)) { Owner = this };
+				var dlg = new ProgramResumeDlg(Settings.Machine.ReadPField((ushort)ESysPF.W_NC_BLOCK_NO), Settings.Machine.ReadPField((ushort)ESysPF.W_LOGIC_BLOCK_NO)) { Owner = this };
 				dlg.ShowDialog();
 			});
 		}
@@ -2285,15 +2285,15 @@ namespace Vulcan
 							break;
 
 						string oldFilePath = curNC.FilePath;
-						var whatever = new EditPage(curNC) { Owner = this };
-						whatever.Loaded += (s1, r1) => { whatever.RotateGeometry = mModeSelector.Selection == mModes.IndexOf(EMasterMode.Run.X()); };
-						whatever.Unloaded += (s2, r2) =>
+						var editPage = new EditPage(curNC) { Owner = this };
+						editPage.Loaded += (s1, r1) => { editPage.RotateGeometry = mModeSelector.Selection == mModes.IndexOf(EMasterMode.Run.X()); };
+						editPage.Unloaded += (s2, r2) =>
 						{
 							Activate();
-							OnMachineEditPageClose(whatever.IsEdited, oldFilePath != whatever.NCCode.FilePath);
+							OnMachineEditPageClose(editPage.IsEdited, oldFilePath != editPage.NCCode.FilePath);
 						};
 
-						whatever.Show();
+						editPage.Show();
 					}
 					else if (ext == ".fxlyt")
 					{

@@ -418,10 +418,7 @@ namespace Vulcan
     {
       // The Tag was set to the EJogMode when the button was created, so this unboxing cast
       // matches.
-      var rbn = ((RadioButton)s).Tag ;
-      var mode = (EJogMode) rbn ;
-
-      Mode = mode ;
+      Mode = (EJogMode)((RadioButton)s).Tag;
     }
   }
 }

@@ -50,13 +50,12 @@ namespace Vulcan
         Lib.WorkArea = WorkArea;
         PopulatePrgCtrls();
 
-        // isSim is true whenever a machine is assigned, not only for a simulator; CutMac and
-        // homing offsets are set only when the value is non-null.
-        bool isSim = sMachine != null;
-        if (isSim)
+        // CutMac and homing offsets are set only when the value is non-null.
+        bool hasMachine = sMachine != null;
+        if (hasMachine)
           CutMac = Flux.API.CutMachine.Get(Convert.ToInt32(sMachine.Machine.Id));
 
-        if (sAxisSettings != null && isSim)
+        if (sAxisSettings != null && hasMachine)
         {
           sMachine.HomingOffset = new List<Tuple<EAxis, double>>();
           foreach (var item in sAxisSettings)

@@ -367,7 +367,7 @@ namespace Vulcan
 		{
 			NumericEdit numericEdit = sender as NumericEdit;
 			// The Tag is written as "slot,axis" in CreateTable.
-			List<int> list = ((object)numericEdit.Tag).ToString().Split(',').Select(int.Parse)
+			List<int> list = numericEdit.Tag.ToString().Split(',').Select(int.Parse)
 				.ToList();
 			mOffsetVal[list[0]][list[1]] = numericEdit.Value;
 			if (miFlag)
@@ -404,7 +404,6 @@ namespace Vulcan
 				Width = screenSize.Width,
 				Height = screenSize.Height
 			};
-			DockPanel dockPanel2 = dockPanel;
 			mToolBar = new VerticalToolbar
 			{
 				VerticalAlignment = VerticalAlignment.Bottom,
@@ -419,7 +418,7 @@ namespace Vulcan
 					ECmd.Done
 				}.Select((ECmd a) => a.ToS()).ToArray()
 			};
-			dockPanel2.Children.Add(mToolBar);
+			dockPanel.Children.Add(mToolBar);
 			DockPanel.SetDock(mToolBar, Dock.Right);
 			mToolBar.Click += ExecuteCmd;
 			TextBlock textBlock = new TextBlock
@@ -437,7 +436,7 @@ namespace Vulcan
 			{
 				Background = UILib.InnerFrameBgrd,
 				Margin = new Thickness(10.0, 5.0, 0.0, 10.0),
-				Content = ((object)CreateTable())
+				Content = CreateTable()
 			});
 			base.Content = dockPanel;
 		}
