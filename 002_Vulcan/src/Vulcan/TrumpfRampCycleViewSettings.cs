@@ -62,25 +62,25 @@ namespace Vulcan
 				$"{rampCycleData.Time56} ms",
 				$"{rampCycleData.Power6} W - {rampCycleData.Frequency6} HZ"
 			};
-			int num = 0;
-			int num2 = 0;
-			// num is the grid row and num2 the position within each group of three. After the
-			// second entry num steps back, so the time label lands beside the arrow in column 1.
+			int row = 0;
+			int posInGroup = 0;
+			// posInGroup is the position within each group of three. After the second entry row
+			// steps back, so the time label lands beside the arrow in column 1.
 			// The sequence goes power row 0, arrow row 1, time row 1, power row 2, and so on up to
 			// row 10.
 			foreach (string item in list)
 			{
-				bool flag = string.IsNullOrWhiteSpace(item);
-				bool flag2 = num2 == 2;
+				bool isArrow = string.IsNullOrWhiteSpace(item);
+				bool isTime = posInGroup == 2;
 				// Arrow and time icons are 40 wide and power icons 32.
-				int width = (flag || flag2) ? 40 : 32;
+				int width = (isArrow || isTime) ? 40 : 32;
 				Image child = new Image
 				{
 					HorizontalAlignment = HorizontalAlignment.Center,
-					Width = (double)width,
-					Height = (double)width,
+					Width = width,
+					Height = width,
 					Stretch = Stretch.Uniform,
-					Source = ResUtils.GetImage(ResUtils.GetImageName(flag ? ECmd.Down.ToS() : flag2 ? ECmd.Time.ToS() : ECmd.Power.ToS()))
+					Source = ResUtils.GetImage(ResUtils.GetImageName(isArrow ? ECmd.Down.ToS() : isTime ? ECmd.Time.ToS() : ECmd.Power.ToS()))
 				};
 				TextBlock textBlock = new TextBlock
 				{
@@ -89,31 +89,31 @@ namespace Vulcan
 					TextAlignment = TextAlignment.Center,
 					Foreground = UILib.TextBrush,
 					HorizontalAlignment = HorizontalAlignment.Center,
-					Margin = (flag2 ? new Thickness(5.0) : new Thickness(5.0, -20.0, 0.0, 0.0)),
+					Margin = (isTime ? new Thickness(5.0) : new Thickness(5.0, -20.0, 0.0, 0.0)),
 					FontSize = 17.0
 				};
 				StackPanel stackPanel = new StackPanel
 				{
 					Orientation = Orientation.Horizontal,
-					Margin = (flag2 ? new Thickness(-140.0, -20.0, 0.0, 0.0) : ((num2 == 1) ? new Thickness(0.0, 0.0, 0.0, 0.0) : new Thickness(5.0, 0.0, 0.0, 0.0)))
+					Margin = (isTime ? new Thickness(-140.0, -20.0, 0.0, 0.0) : ((posInGroup == 1) ? new Thickness(0.0, 0.0, 0.0, 0.0) : new Thickness(5.0, 0.0, 0.0, 0.0)))
 				};
 				stackPanel.Children.Add(child);
 				stackPanel.Children.Add(textBlock);
-				Grid.SetRow(stackPanel, num);
-				if (flag2)
+				Grid.SetRow(stackPanel, row);
+				if (isTime)
 				{
 					Grid.SetColumn(stackPanel, 1);
 				}
 				grid.Children.Add(stackPanel);
-				num++;
-				num2++;
-				if (num2 == 2)
+				row++;
+				posInGroup++;
+				if (posInGroup == 2)
 				{
-					num--;
+					row--;
 				}
-				else if (num2 == 3)
+				else if (posInGroup == 3)
 				{
-					num2 = 0;
+					posInGroup = 0;
 				}
 			}
 			base.Children.Add(grid);
@@ -127,19 +127,19 @@ namespace Vulcan
 			base.Children.Add(border);
 			// Times are added up so that each point sits at its cumulative time. Times 10, 20, 30,
 			// 40 and 50 ms give x values 0, 10, 30, 60, 100 and 150.
-			double num3 = Convert.ToDouble(rampCycleData.Time12);
-			double num4 = num3 + Convert.ToDouble(rampCycleData.Time23);
-			double num5 = num4 + Convert.ToDouble(rampCycleData.Time34);
-			double num6 = num5 + Convert.ToDouble(rampCycleData.Time45);
-			double num7 = num6 + Convert.ToDouble(rampCycleData.Time56);
+			double time2 = Convert.ToDouble(rampCycleData.Time12);
+			double time3 = time2 + Convert.ToDouble(rampCycleData.Time23);
+			double time4 = time3 + Convert.ToDouble(rampCycleData.Time34);
+			double time5 = time4 + Convert.ToDouble(rampCycleData.Time45);
+			double time6 = time5 + Convert.ToDouble(rampCycleData.Time56);
 			List<Point2> data = new List<Point2>
 			{
 				new Point2(0.0, Convert.ToDouble(rampCycleData.Power1)),
-				new Point2(num3, Convert.ToDouble(rampCycleData.Power2)),
-				new Point2(num4, Convert.ToDouble(rampCycleData.Power3)),
-				new Point2(num5, Convert.ToDouble(rampCycleData.Power4)),
-				new Point2(num6, Convert.ToDouble(rampCycleData.Power5)),
-				new Point2(num7, Convert.ToDouble(rampCycleData.Power6))
+				new Point2(time2, Convert.ToDouble(rampCycleData.Power2)),
+				new Point2(time3, Convert.ToDouble(rampCycleData.Power3)),
+				new Point2(time4, Convert.ToDouble(rampCycleData.Power4)),
+				new Point2(time5, Convert.ToDouble(rampCycleData.Power5)),
+				new Point2(time6, Convert.ToDouble(rampCycleData.Power6))
 			};
 			BasicGraph basicGraph = new BasicGraph(data, null)
 			{
