@@ -53,7 +53,7 @@ namespace Vulcan
 		/// True while the offsets have no changes that have not been downloaded; Done only asks
 		/// about downloading when this is false.
 		/// </summary>
-		private bool miFlag = true;
+		private bool miDownloaded = true;
 
 		public WorkOffsetsDialog()
 		{
@@ -208,9 +208,9 @@ namespace Vulcan
 			}
 			void AddGridLines()
 			{
-				int num = grid.ColumnDefinitions.Count;
-				int num2 = grid.RowDefinitions.Count;
-				for (int col = 0; col < num - 1; col++)
+				int colCount = grid.ColumnDefinitions.Count;
+				int rowCount = grid.RowDefinitions.Count;
+				for (int col = 0; col < colCount - 1; col++)
 				{
 					Rectangle rectangle = new Rectangle
 					{
@@ -222,10 +222,10 @@ namespace Vulcan
 					};
 					Grid.SetColumn(rectangle, col);
 					Grid.SetRow(rectangle, 0);
-					Grid.SetRowSpan(rectangle, num2);
+					Grid.SetRowSpan(rectangle, rowCount);
 					grid.Children.Add(rectangle);
 				}
-				for (int num3 = 0; num3 < num2 - 1; num3++)
+				for (int row = 0; row < rowCount - 1; row++)
 				{
 					Rectangle rectangle2 = new Rectangle
 					{
@@ -236,8 +236,8 @@ namespace Vulcan
 						Fill = Brushes.Gray
 					};
 					Grid.SetColumn(rectangle2, 0);
-					Grid.SetRow(rectangle2, num3);
-					Grid.SetColumnSpan(rectangle2, num);
+					Grid.SetRow(rectangle2, row);
+					Grid.SetColumnSpan(rectangle2, colCount);
 					grid.Children.Add(rectangle2);
 				}
 			}
@@ -291,27 +291,27 @@ namespace Vulcan
 				}
 				IMachine machine = Settings.Machine;
 				// At most 16 axes are read, whatever the axis count or firmware.
-				int num = Math.Min(mAxis.Count, 16);
-				ushort num2 = 912;
-				ushort num3 = 96;
-				for (ushort num4 = 0; num4 < num; num4++)
+				int axisCount = Math.Min(mAxis.Count, 16);
+				ushort firstBase = 912;
+				ushort secondBase = 96;
+				for (ushort axis = 0; axis < axisCount; axis++)
 				{
-					double num5 = machine.ReadPField((ushort)(num2 + num4));
-					double num6 = machine.ReadPField((ushort)(num3 + num4));
+					double first = machine.ReadPField((ushort)(firstBase + axis));
+					double second = machine.ReadPField((ushort)(secondBase + axis));
 					// Each value is the first field minus the second, read from two consecutive
 					// P-field blocks. If either read is NaN the value is 0.
-					mSelected.Item2[num4].Value = ((double.IsNaN(num5) || double.IsNaN(num6)) ? 0.0 : (num5 - num6));
+					mSelected.Item2[axis].Value = ((double.IsNaN(first) || double.IsNaN(second)) ? 0.0 : (first - second));
 				}
 				// Imported values still have to be downloaded, so Done will ask first.
-				miFlag = false;
+				miDownloaded = false;
 				break;
 			}
 			case ECmd.Download:
 				WriteOffsets(iDemoMac);
-				miFlag = true;
+				miDownloaded = true;
 				break;
 			case ECmd.Done:
-				if (!miFlag && PromptBox.AskYesNo(EMsg.ConfirmDownloadToNC.X(), true))
+				if (!miDownloaded && PromptBox.AskYesNo(EMsg.ConfirmDownloadToNC.X(), true))
 				{
 					WriteOffsets(iDemoMac);
 				}
@@ -338,13 +338,13 @@ namespace Vulcan
 			{
 				double[] value = new double[count];
 				int j = 0;
-				int num = mHeader + i * mTotalAxisCnt * mLength;
+				int pos = mHeader + i * mTotalAxisCnt * mLength;
 				while (j < count)
 				{
 					// The value is read in machine byte order, the same order WriteOffsets uses.
-					value[j] = BitConverter.ToDouble(mData.ToArray(), num);
+					value[j] = BitConverter.ToDouble(mData.ToArray(), pos);
 					j++;
-					num += mLength;
+					pos += mLength;
 				}
 				mOffsetVal.Add(value);
 			}
@@ -370,9 +370,9 @@ namespace Vulcan
 			List<int> list = numericEdit.Tag.ToString().Split(',').Select(int.Parse)
 				.ToList();
 			mOffsetVal[list[0]][list[1]] = numericEdit.Value;
-			if (miFlag)
+			if (miDownloaded)
 			{
-				miFlag = false;
+				miDownloaded = false;
 			}
 		}
 
@@ -448,15 +448,15 @@ namespace Vulcan
 			for (int i = 0; i < mOffsetCount; i++)
 			{
 				double[] array = mOffsetVal[i];
-				int num = mHeader + i * mTotalAxisCnt * mLength;
+				int pos = mHeader + i * mTotalAxisCnt * mLength;
 				for (int j = 0; j < mAxis.Count; j++)
 				{
 					byte[] bytes = BitConverter.GetBytes(array[j]);
 					for (int k = 0; k < mLength; k++)
 					{
-						mData[num + k] = bytes[k];
+						mData[pos + k] = bytes[k];
 					}
-					num += mLength;
+					pos += mLength;
 				}
 			}
 			File.WriteAllBytes(mFilePath, mData.ToArray());
