@@ -238,12 +238,12 @@ namespace PelbeRex
                             foreach (var item in mAxisSettings)
                             {
                                 var lpc1Test = item.AxisName == AxisSettings.EAxisName.LPC1.ToString();
-                                var lpc2Tets = item.AxisName == AxisSettings.EAxisName.LPC2.ToString();
+                                var isLpc2 = item.AxisName == AxisSettings.EAxisName.LPC2.ToString();
                                 if (lpc1Test)
                                 {
                                     lpc1 = $"{item.AxisNameWithIdx}";
                                 }
-                                else if (lpc2Tets)
+                                else if (isLpc2)
                                 {
                                     lpc2 = $"{item.AxisNameWithIdx}";
                                 }
@@ -680,12 +680,12 @@ namespace PelbeRex
                             foreach (var item in mAxisSettings)
                             {
                                 var lpc1Test = item.AxisName == AxisSettings.EAxisName.LPC1.ToString();
-                                var lpc2Tets = item.AxisName == AxisSettings.EAxisName.LPC2.ToString();
+                                var isLpc2 = item.AxisName == AxisSettings.EAxisName.LPC2.ToString();
                                 if (lpc1Test)
                                 {
                                     lpc1 = item.MaxLaserPower;
                                 }
-                                else if (lpc2Tets)
+                                else if (isLpc2)
                                 {
                                     lpc2 = item.MaxLaserPower;
                                 }
@@ -776,12 +776,12 @@ namespace PelbeRex
                             foreach (var item in mAxisSettings)
                             {
                                 var lpc1Test = item.AxisName == AxisSettings.EAxisName.LPC1.ToString();
-                                var lpc2Tets = item.AxisName == AxisSettings.EAxisName.LPC2.ToString();
+                                var isLpc2 = item.AxisName == AxisSettings.EAxisName.LPC2.ToString();
                                 if (lpc1Test)
                                 {
                                     lpc1 = item.AveragePower;
                                 }
-                                else if (lpc2Tets)
+                                else if (isLpc2)
                                 {
                                     lpc2 = item.AveragePower;
                                 }

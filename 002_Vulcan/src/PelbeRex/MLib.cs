@@ -518,7 +518,7 @@ namespace PelbeRex
         /// <summary>
         /// Appends "prefix+Property: old --&gt; new" for every differing public, non-indexed
         /// property. Both objects are walked by position, so they must share the same type and
-        /// property order; yy[i] throws if obj2 has fewer properties.
+        /// property order; props2[i] throws if obj2 has fewer properties.
         /// </summary>
         static void CompareProperties(object obj, object obj2, string name, ref List<string> log)
         {
@@ -527,13 +527,13 @@ namespace PelbeRex
                 return;
             }
 
-            var xx               = obj.GetType().GetPropertiesByOrder(BindingFlags.Public | BindingFlags.Instance).Where(y => y.GetIndexParameters().Length ==  0).ToList();
-            var yy               = obj2.GetType().GetPropertiesByOrder(BindingFlags.Public | BindingFlags.Instance).Where(z => z.GetIndexParameters().Length == 0).ToList();
+            var props1               = obj.GetType().GetPropertiesByOrder(BindingFlags.Public | BindingFlags.Instance).Where(y => y.GetIndexParameters().Length ==  0).ToList();
+            var props2               = obj2.GetType().GetPropertiesByOrder(BindingFlags.Public | BindingFlags.Instance).Where(z => z.GetIndexParameters().Length == 0).ToList();
             
-            for (int i = 0; i < xx.Count; i++)
+            for (int i = 0; i < props1.Count; i++)
             {
-                var p1 = xx[i];
-                var p2 = yy[i];
+                var p1 = props1[i];
+                var p2 = props2[i];
 
                 if (p1.GetCustomAttribute<SkipAttribute>() != null)
                 {

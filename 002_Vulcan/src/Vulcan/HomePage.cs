@@ -2858,8 +2858,6 @@ namespace Vulcan
 			mPlayer = new MiniPlayer(nc);
 			mPlayer.Closing += (s, t) => { mPlayer.MouseDoubleClick -= OnMouseDoubleClick; };
 			mPlayer.Progress = Settings.Machine.GetSimulationProgress();
-			double lef = mPlayer.Left;
-			double top = mPlayer.Top;
 
 			mPlayer.MouseDoubleClick += OnMouseDoubleClick;
 			mPlayer.UpdateRotation();

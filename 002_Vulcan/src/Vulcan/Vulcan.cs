@@ -60,7 +60,7 @@ namespace Vulcan
         NCCodeFile mNCCode;
         string mFilepath = Path.Combine(Lib.ProgramsPath, "#.din");
         bool mPortrait;
-        bool mFlag;
+        bool mZoomedToExtents;
         VerticalToolbar mToolbar;
         List<NCDrawing.NCSegment> mSelectedSegs = new();
         Bound2 mPrevBound = Bound2.Empty;
@@ -397,7 +397,7 @@ namespace Vulcan
             mDINPanel.Load(lines);
             mDINPanel.SelectionChanged += OnSelectionChanged;
             // Reset so that the first edit producing geometry triggers the one-time zoom.
-            mFlag = false;
+            mZoomedToExtents = false;
             mDINPanel.LineEdited += OnLineEdited;
 
             content.Children.Add(mDINPanel);
@@ -417,10 +417,10 @@ namespace Vulcan
             Refresh();
             // Zooms to extents only once, on the first edit that produces at least one segment.
             // Later edits keep the user's view.
-            if (!mFlag && mNCCode.Drawing.SegCount >= 1)
+            if (!mZoomedToExtents && mNCCode.Drawing.SegCount >= 1)
             {
                 Lux.UIScene.ZoomExtents(0.5);
-                mFlag = true;
+                mZoomedToExtents = true;
             }
         }
 
