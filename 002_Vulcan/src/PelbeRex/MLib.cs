@@ -130,8 +130,8 @@ namespace PelbeRex
                 }
 
                 // The binary file is rewritten only when it is absent or can be opened
-                // exclusively; otherwise the text values are still used for this run but are not
-                // persisted.
+                // exclusively; otherwise the text values are still used for this run and the text
+                // file is kept, so the next load imports it again.
                 if (!File.Exists(newPath) || !IsFileLocked(newPath))
                 {
                     // FileMode.Create truncates an existing file, so the binary file holds only
@@ -145,11 +145,11 @@ namespace PelbeRex
                             binWriter.Write(tuple.Item2);
                         }
                     }
-                }
 
-                // The text file is consumed once: after this its values live only in the binary
-                // file, and later loads take the PLCMiscParamsPath branch below.
-                File.Delete(path);
+                    // The text file is consumed once: after this its values live only in the
+                    // binary file, and later loads take the PLCMiscParamsPath branch below.
+                    File.Delete(path);
+                }
             }
             else if (File.Exists(Lib.PLCMiscParamsPath))
             {

@@ -25,5 +25,11 @@ public class MachineSettingsTests
         var second = MLib.ComputeMiscParams(cfg, "MiscCtrlParam.bin", Lib.PLCMiscParamsPath);
         Assert.Equal(25.4, second.Max_Override_Adjust_Value);
         Assert.Equal(MiscControlParams.EControlMethod.Current, second.ControlMethod);
+
+        // While the binary file is held open the text values are used but not lost: the text file stays.
+        File.WriteAllLines(cfg, ["Max_Override_Adjust_Value=12.5;"]);
+        using (File.Open(Lib.PLCMiscParamsPath, FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.Equal(12.5, MLib.ComputeMiscParams(cfg, "MiscCtrlParam.bin", Lib.PLCMiscParamsPath).Max_Override_Adjust_Value);
+        Assert.True(File.Exists(cfg));
     }
 }
