@@ -200,10 +200,10 @@ namespace Vulcan
             btn.RenderTransform = new MatrixTransform(GetTransform(axis, x, y));
 
             // MODAL & STEP
-            var timer = new System.Timers.Timer(300);
-            // System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, so
-            // this handler reads Mode and the selection from outside the dispatcher.
-            timer.Elapsed += (s, e) =>
+            var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
+            // The dispatcher timer ticks on the UI thread, so a release handled before the tick
+            // stops it and the tick never starts a modal jog after a step.
+            timer.Tick += (s, e) =>
             {
                 // One-shot: stopped at once so a long hold starts the modal jog only once.
                 timer.Stop();

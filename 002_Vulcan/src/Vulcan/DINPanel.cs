@@ -312,7 +312,11 @@ namespace Vulcan {
                             Command(ECmd.Backspace);
                         }
                         else {
-                            mUndoStack.Push(Tuple.Create(UndoRedoOperation.MultiLinePaste, mSelStart, mDeletedText));
+                            // A selection within one line already has its undo entry from
+                            // DeleteSelection, as in Backspace.
+                            if(mMultipleLineDeleted) {
+                                mUndoStack.Push(Tuple.Create(UndoRedoOperation.MultiLinePaste, mSelStart, mDeletedText));
+                            }
                             mRedoStack.Clear();
                         }
                     }
@@ -427,13 +431,15 @@ namespace Vulcan {
 
 		/// <summary>
 		/// Removes the selection and stores the removed text in mDeletedText. A multi-line deletion
-		/// also sets mMultipleLineDeleted. Returns false when there is no selection.
+		/// sets mMultipleLineDeleted and a one-line deletion clears it. Returns false when there is
+		/// no selection.
 		/// </summary>
 		protected override bool DeleteSelection() {
 			if(mSelEnd.Line != -1) {
 				FTLine line0 = mLines[mSelStart.Line];
 				FTLine line1 = mLines[mSelEnd.Line];
 				if(line0 == line1) {
+                    mMultipleLineDeleted = false;
                     mDeletedText = line0.FullText.Substring(mSelStart.Column, mSelEnd.Column - mSelStart.Column);
                     mUndoStack.Push(Tuple.Create(UndoRedoOperation.Insert , mSelStart, mDeletedText));
                     line0.Delete(mSelStart.Column, mSelEnd.Column - mSelStart.Column);

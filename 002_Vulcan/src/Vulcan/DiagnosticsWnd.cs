@@ -114,17 +114,29 @@ namespace Vulcan
                                 {
                                     var x = Path.Combine(appdata, System.IO.Path.GetFileName(dir));
                                     // Each restored folder replaces the existing one completely
-                                    // rather than being merged into it.
+                                    // rather than being merged into it. The existing one is moved
+                                    // aside and put back if the copy fails, and the load stops
+                                    // there as failed.
+                                    var old = x + ".old";
                                     if (Directory.Exists(x))
-                                        Directory.Delete(x, true);
+                                        Directory.Move(x, old);
                                     try
                                     {
                                         CAMLib.Lib.CopyDirectory(dir, x);
+                                        if (Directory.Exists(old))
+                                            Directory.Delete(old, true);
                                     }
                                     catch (Exception ex)
                                     {
                                         PromptBox.Alert(ex.Message, null, iWarn: PromptBox.EType.Error);
                                         CAMLib.Log.Error(CAMLib.Log.EModule.Diagnostics, "Messge: " + ex.Message + ", Stack: " + ex.StackTrace);
+                                        if (Directory.Exists(old))
+                                        {
+                                            if (Directory.Exists(x))
+                                                Directory.Delete(x, true);
+                                            Directory.Move(old, x);
+                                        }
+                                        throw;
                                     }
                                 }
                                 PromptBox.Alert(EMsg.LoadBackup.X(), null);

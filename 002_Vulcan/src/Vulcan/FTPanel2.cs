@@ -1186,6 +1186,7 @@ namespace Vulcan
 
 		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
 		{
+			base.OnPropertyChanged(e);
 			switch (e.Property.Name)
 			{
 			case nameof(FontSize):

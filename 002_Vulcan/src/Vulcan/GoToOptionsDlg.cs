@@ -202,8 +202,8 @@ namespace Vulcan
                     // end of the first contour.
                     if (segIdx == 0)
                     {
-                        // Throws if there are no contours.
-                        seg = mContours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
+                        // With no contours there is nothing to go to.
+                        seg = mContours.FirstOrDefault()?.Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
                         if(seg != null)
                         {
                             mNCDwgEditor.Progress = seg.Index + mLie;
@@ -269,7 +269,7 @@ namespace Vulcan
                         }
                         else
                         {
-                            seg = mParts[0].Contours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
+                            seg = mParts.FirstOrDefault()?.Contours[0].Segments.LastOrDefault(x => x.SegType == NCDrawing.ESegmentType.PartContour);
                             if (seg != null)
                             {
                                 mNCDwgEditor.Progress = seg.Index + mLie;
