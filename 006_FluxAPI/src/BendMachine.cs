@@ -45,16 +45,16 @@ namespace Flux.API
 		public bool HasSSTable => Q2.HasSSTable;
 		public Dictionary<string, string> Extra => Q2.Extra ?? sEmptyDict;
 		public Dictionary<string, string> MaterialMap => Q2.MaterialMap ?? sEmptyDict;
-		private Dictionary<string, string> _toolMap;
+		private Dictionary<string, string> _toolMap, _toolMapSource;
 		public Dictionary<string, string> ToolMap
 		{
 			get
 			{
 				var map = Q2.ToolMap ?? sEmptyDict;
-				// Rebuilt only when the entry count changes; an edit that keeps the count returns
-				// the cached map.
-				if (_toolMap == null || _toolMap.Count != map.Count)
+				// Rebuilt whenever the machine's map differs from the copy it was built from.
+				if (_toolMapSource == null || _toolMapSource.Count != map.Count || map.Except(_toolMapSource).Any())
 				{
+					_toolMapSource = new Dictionary<string, string>(map);
 					_toolMap = new Dictionary<string, string>();
 					foreach (var (alias, real) in map)
 					{

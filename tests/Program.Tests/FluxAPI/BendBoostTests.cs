@@ -126,8 +126,13 @@ public class BendBoostTests
     {
         var id = InstallBendMachine("(Flux.BendMachine, FluxAPI) { ToolMap = [ \"P2 + D1\" = \"T1\" \"D2\" = \"T2\" ] }");
 
-        Assert.Equal(new Dictionary<string, string> { ["D1+P2"] = "T1", ["D2"] = "T2" }, BendMachine.Get(id).ToolMap);
+        var machine = BendMachine.Get(id);
+        Assert.Equal(new Dictionary<string, string> { ["D1+P2"] = "T1", ["D2"] = "T2" }, machine.ToolMap);
         Assert.Null(BendMachine.Get(id + "x"));
+
+        // An edit of the machine's map that keeps its size is seen on the next read.
+        machine.Q2.ToolMap["D2"] = "T3";
+        Assert.Equal("T3", machine.ToolMap["D2"]);
     }
 
     [Fact]
