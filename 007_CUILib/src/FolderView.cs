@@ -149,9 +149,11 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             Toast.Error(EMsg.NoFilesSelected.X());
             return;
         }
-        string msg = string.Format(EMsg.DeletePrompt.X(), string.Join(", ", SelectedFiles.Select(x => Path.GetFileNameWithoutExtension(x))));
+        // SelectedFiles is empty in single selection, where the one selected file is deleted.
+        List<string> files = mAllowMultipleSelection ? [.. SelectedFiles] : [SelectedFile];
+        string msg = string.Format(EMsg.DeletePrompt.X(), string.Join(", ", files.Select(x => Path.GetFileNameWithoutExtension(x))));
         if (PromptBox.AskYesNo(msg) == false) return;
-        foreach (var file in SelectedFiles)
+        foreach (var file in files)
         {
             UILib.FilesInfo.RemoveAll(x => x.Item1 == file);
             int iOf = mFiles.IndexOf(file);

@@ -164,14 +164,11 @@ namespace CUILib
             iToolCmd = mFileCmds[id];
          else
          {
-            // With the link active FileManager is not in the default commands; the shifts here
-            // keep index arithmetic consistent with the shorter list. Indices below the defaults
-            // belong to the caller and are raised through VerticalToolBarClicked.
-            if (miPraxisLink) id++;
+            // The default commands are the last buttons (with the link active, without
+            // FileManager). Indices below the defaults belong to the caller and are raised
+            // through VerticalToolBarClicked.
             int i = id - (VerticalBarCmds.Count - mDefaultCmds.Length);
             if (i < 0) { VerticalToolBarClicked?.Invoke(id); return; }
-            if (miPraxisLink) i--;
-            if (i < 0) return;
             iToolCmd = mDefaultCmds[i];
          }
          switch (iToolCmd)
