@@ -787,7 +787,8 @@ namespace CAMLib
             var list = new List<(NCContour, NCContour)>();
             var num = contours.Count;
             var curContour = contours[(i + k) % num];
-            while (curContour.Id == similar[(j - k) % similar.Count].Id)
+            // Walking back past the front of similar wraps to its end.
+            while (curContour.Id == similar[((j - k) % similar.Count + similar.Count) % similar.Count].Id)
             {
                 if (curContour.ContourId != cId || curContour.Id == id)
                 {

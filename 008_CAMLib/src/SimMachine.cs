@@ -550,7 +550,10 @@ public partial class SimMachine : IMachine
             mIsProgPaused = false;
             mProgress = progress;
 
-            return SetSegs();
+            // A program without segments does not start, so the machine is left stopped.
+            OpResult res = SetSegs();
+            if(res.Failed) StopProgram();
+            return res;
         }
     }
 

@@ -59,6 +59,16 @@ public class SimMachineTests
     }
 
     [Fact]
+    public void Start_OfAProgramWithoutSegments_FailsAndLeavesTheMachineStopped()
+    {
+        var m = new SimMachine();
+        Assert.False(m.LoadProgram(CamEnv.Write("empty.din", "%1\nN10 G99\n"), true).Failed);
+        Assert.True(m.StartProgram(0).Failed);
+        Assert.False(m.IsProgramRunning);
+        Assert.False(m.LoadProgram(CamEnv.Write("square.din", DinEditTests.Square), true).Failed);
+    }
+
+    [Fact]
     public void ModalJog_MovesByTheTimeSinceItsStart_HoweverOftenPolled()
     {
         var m = new SimMachine { IsInJogMode = true };
