@@ -506,28 +506,29 @@ namespace PelbeRex {
                     int connection = (int)setting.AxisConnection;
                     AddAxisAddressToList(axisName, connection, setting.AxisAddress);
                     if (setting.SyncConnection != -1)
-                        AddAxisAddressToList(axisName, connection, setting.SyncConnection);
+                        AddAxisAddressToList(axisName, connection, setting.SyncConnection, true);
                 }
             }
 
             cb.SelectionChanged += onSelectionChanged;
 
-            void AddAxisAddressToList(string axisName, int axisConnection, int axisAddress) {
+            void AddAxisAddressToList(string axisName, int axisConnection, int axisAddress, bool iSync = false) {
                 // The axis's old entries are removed first, so re-registering its own address
-                // never counts as a clash.
-                AxisAddressKeyboard.UsedAddresses.RemoveAll(x => x.Item1 == axisName);
+                // never counts as a clash. The sync address is added beside the axis address.
+                if (!iSync) AxisAddressKeyboard.UsedAddresses.RemoveAll(x => x.Item1 == axisName);
                 var hasAddress = AxisAddressKeyboard.UsedAddresses.Where(x => x.Item2 == axisConnection && x.Item3 == axisAddress).Count() == 0;
                 // Addresses above 16 on connection 0, or above 48 on connection 1, are treated
                 // like clashes.
                 if((axisConnection == 0 && axisAddress > 16) || (axisConnection == 1 && axisAddress > 48)) hasAddress = false;
 
                 if(!hasAddress) {
-                    // On a clash or an out-of-range value the address is reset to -1 and the page
-                    // is redrawn to show it.
-                    axisSetting.AxisAddress = -1;
+                    // On a clash or an out-of-range value the address (or sync address) is reset
+                    // to -1 and the page is redrawn to show it.
+                    if (iSync) axisSetting.SyncConnection = -1;
+                    else axisSetting.AxisAddress = -1;
                     Refresh(axisSetting);
                 }
-                else AxisAddressKeyboard.UsedAddresses.Add(new Tuple<string, int, int>(axisName, axisConnection, axisSetting.AxisAddress));
+                else AxisAddressKeyboard.UsedAddresses.Add(new Tuple<string, int, int>(axisName, axisConnection, axisAddress));
             }
 
             cb.Unloaded += (s, t) => { cb.SelectionChanged -= onSelectionChanged; };
@@ -1399,7 +1400,7 @@ namespace PelbeRex {
                 panel.Add(cmds);
             }
             else {
-                var dg = new DataGrid() { RowHeaderWidth = 0, CanUserSortColumns = false, Margin = new Thickness(4), AutoGenerateColumns = true, Background = Brushes.Transparent, BorderThickness = new Thickness(0) };
+                var dg = new DataGrid() { ItemsSource = val as IEnumerable, RowHeaderWidth = 0, CanUserSortColumns = false, Margin = new Thickness(4), AutoGenerateColumns = true, Background = Brushes.Transparent, BorderThickness = new Thickness(0) };
                 panel.Add(dg);
                 if (dg.IsReadOnly)
                     panel.Add(MakeAttribLabel(pi.GetCustomAttribute<LevelAttribute>()));

@@ -159,7 +159,11 @@ namespace PelbeRex {
                     }
                     return;
                 }
-                RegenerateAndSave();
+                // A save that could not write the PLC parameter file keeps the window and its edits.
+                if (!RegenerateAndSave()) {
+                    e.Cancel = true;
+                    return;
+                }
                 var mac = Vulcan.Settings.Machine;
                 // The controller download runs only on a real machine, and only when DownloadToNC
                 // was just switched on.
@@ -530,7 +534,7 @@ namespace PelbeRex {
             mSettingsContainer.Child = new AllSettings(s);
         }
 
-        private void RegenerateAndSave() {
+        private bool RegenerateAndSave() {
             var gen = sItems[0] as GenSettings;
             var ax = sItems[1] as List<AxisSettings>;
             // The sign of IncrementsPerDistance always follows CountDirection. Example: -40000
@@ -587,8 +591,8 @@ namespace PelbeRex {
                 l.Add(new Tuple<ushort, float>(MLib.GetMiscParamId(prp.Name), Convert.ToSingle(val)));
             }
             // Each record is a ushort id followed by a float, 6 bytes each. FileMode.Create
-            // truncates the old contents. If the file is locked, the method stops here, and
-            // nothing after this point is saved or sent.
+            // truncates the old contents. If the file is locked, the method says so and stops
+            // here, and nothing after this point is saved or sent.
             if (!MLib.IsFileLocked(plcParamsFileName)) {
                 var fs = File.Open(plcParamsFileName, FileMode.Create);
                 using (var bw = new BinaryWriter(fs)) {
@@ -599,7 +603,8 @@ namespace PelbeRex {
                 }
             }
             else {
-                return;
+                PromptBox.Alert(Vulcan.EMsg.ErrorSaveSettings.X(), this, false, PromptBox.EType.Error);
+                return false;
             }
 
             var plcSectionsFileName = Lib.PLCSectionsParamsPath;
@@ -687,14 +692,15 @@ namespace PelbeRex {
                 Lib.InitPLCMessages();
                 LangChanged.Invoke(lang);
             }
-            if (isSimMachine) return;
+            if (isSimMachine) return true;
             // miMKDownload was set by IsSettingsChanged. It is false when only display values or
             // machine id changed, or when database type, exhaust system or loading type changed.
-            if (!miMKDownload) return;
+            if (!miMKDownload) return true;
             Lib.AvailableAxes = MLib.AvailableAxes;
             // Without a cut machine there are only four entries, so sItems is passed whole;
             // otherwise the processing defaults at the end are dropped.
             MLib.GenerateMK(hasMac ? actualSaveList : sItems);
+            return true;
         }
 
         /// <summary>

@@ -909,10 +909,10 @@ namespace Vulcan
             Log.Info(Log.EModule.Jog, $"Axis stopped");
 
             // The axis is stopped before the mode is reset, so the motion ends even if the reset
-            // throws.
+            // throws. The reset touches the panel's controls, so it runs on the dispatcher.
             Settings.Machine.StopAxis();
 
-            Mode = EJogMode.None;
+            Dispatcher.Invoke(() => Mode = EJogMode.None);
             Log.Info(Log.EModule.Jog, $"Jog mode set to None");
 
             var err = iNegative ? EMachineErr.JogMinLimitError.X() : EMachineErr.JogMaxLimitError.X();

@@ -1215,6 +1215,10 @@ namespace Vulcan
             // reloads the corner values for that page.
             mDBPages.SelectedItem = p.Name;
             Populate(mDBPages.SelectedItem.ToString());
+            // The detour boxes are not bound, so they are shown the values Populate loaded.
+            mLargeCornerDetours.SelectedValue = LargeCornerDetours;
+            mMediumCornerDetours.SelectedValue = MediumCornerDetours;
+            mSmallCornerDetours.SelectedValue = SmallCornerDetours;
         }
 
         /// <summary>

@@ -848,9 +848,11 @@ namespace Vulcan {
                 return;
             }
             // Undo entries are pushed per replacement only for single replaces; ReplaceAll passes
-            // false and pushes one grouped entry instead.
+            // false and pushes one grouped entry instead. The replaced position is taken before
+            // ReplaceText moves the caret to the line end.
+            TextPt replacedAt = mCaret;
             if(ReplaceText(iReplaceAll)) {
-                mReplacedTexts.Push(Tuple.Create(mCaret, mReplacedText, mTxtBoxReplace.Text));
+                mReplacedTexts.Push(Tuple.Create(replacedAt, mReplacedText, mTxtBoxReplace.Text));
                 FindNextInstance(iReplaceAll);
                 mReplacedCount++;
                 if(iReplaceAll) {

@@ -971,7 +971,7 @@ namespace Vulcan
 				{
 					mInsert = pasteArr[i];
 					if (string.IsNullOrWhiteSpace(line.FullText))
-						mCaret.Column -= line.LeadingSpaceCount;
+						mCaret.Column = Math.Max(0, mCaret.Column - line.LeadingSpaceCount);
 					line.Insert(mCaret.Column, mInsert);
 					mCaret.Column += mInsert.Length;
 				}
@@ -985,7 +985,7 @@ namespace Vulcan
 				OnLineChanged(mCaret.Line);
 			}
 
-			mCaret.Column = mSelEnd.Column;
+			mCaret.Column = mLines[mCaret.Line].FullText.Length;
 			Moved();
 			IsDirty = true;
 		}

@@ -1169,6 +1169,14 @@ namespace Vulcan
             var item = ctrl.SelectedItem as TabItem;
             var content = item.Content;
             var innerCtrl = content as TabControl;
+            // A shallow owner's tables all sit on one scroll viewer, so the owner name alone names
+            // them.
+            if (content is ScrollViewer)
+            {
+                mTable = item.Tag.ToString();
+                e.Handled = true;
+                return;
+            }
             if (innerCtrl == null)
             {
                 // A Cutting owner tab wraps its inner tab control in a DockPanel with the settings

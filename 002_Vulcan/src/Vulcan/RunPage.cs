@@ -165,6 +165,21 @@ namespace Vulcan
 
             Loaded +=  (s, t) =>
             {
+                // A page shown again takes back the handlers that Unloaded removed; each is removed
+                // first, so a handler still attached is not attached twice.
+                Settings.Machine.BlockSearchLimitReached -= OnBlockSearchLimitReached;
+                Settings.Machine.BlockSearchLimitReached += OnBlockSearchLimitReached;
+                mToolbar.Pressed -= OnToolbarPressed;
+                mToolbar.Pressed += OnToolbarPressed;
+                mToolbar.Released -= OnToolbarReleased;
+                mToolbar.Released += OnToolbarReleased;
+                mToolbar.Click -= OnToolbarClick;
+                mToolbar.Click += OnToolbarClick;
+                mError.MouseDown -= OnErrorMouseDown;
+                mError.MouseDown += OnErrorMouseDown;
+                MouseDown -= OnMouseDown;
+                MouseDown += OnMouseDown;
+
                 if (mNCNull)
                     return;
                 

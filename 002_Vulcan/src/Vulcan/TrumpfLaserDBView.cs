@@ -591,6 +591,7 @@ public class TrumpfLaserDBView : Window
                         if (iIsCurrent && selDB == null)
                         {
                             PromptBox.Alert(EMsg.ErrorRestoringDefaults.X(), null, false, PromptBox.EType.Info);
+                            miDefaultRecompute = false;
                             Activate();
                             mask.Close();
                             break;
@@ -668,6 +669,7 @@ public class TrumpfLaserDBView : Window
                                 iIsAdd = true;
                             else
                             {
+                                miDefaultRecompute = false;
                                 Activate();
                                 mask.Close();
                                 break;
