@@ -385,7 +385,8 @@ namespace LaserTableConfigurator
             if (MessageBox.Show("About to delete selected page. Are you sure?", "Alert", MessageBoxButton.YesNo) != MessageBoxResult.Yes) return;
             var book = mLaserData.LaserDBBook;
             book.Pages.Remove(SelectedPage);
-            UpdateMaterial(book.Pages.FirstOrDefault());
+            // With the last page gone there is no page to show; the deleted one stays on screen.
+            if (book.Pages.Count > 0) UpdateMaterial(book.Pages.First());
         }
 
         private void OnSaveClick(object sender, RoutedEventArgs e)

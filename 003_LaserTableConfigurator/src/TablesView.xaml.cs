@@ -126,7 +126,8 @@ public partial class TablesView : UserControl
         (s, e) =>
         {
             if (e.Key != Key.Delete || dataGrid.SelectedItem is not Field field) return;
-            if (MessageBox.Show("Selected field is about to be deleted. Are you sure ?", "Alert", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel) return;
+            // Cancel marks the key handled, so the grid's own Delete does not remove the row.
+            if (MessageBox.Show("Selected field is about to be deleted. Are you sure ?", "Alert", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel) { e.Handled = true; return; }
 
             string tName = (mTabControl.SelectedItem as TabItem).Header.ToString();
             LaserDBBook laserDBBook = mLaserData.LaserDBBook;
