@@ -322,9 +322,9 @@ public sealed class FolderView : FolderViewPanel, IFolderView
             // instead of 4, so the window keeps whole rows.
             int iRow = iShows % Columns;
             iTmp = iRow != 0 ? iRow : Columns;
-            idx = iShows - iTmp;
-            mShownFiles.RemoveRange(idx, iTmp);
+            // The first shown file is taken before the row goes, as a one-row view drops them all.
             idx = mFiles.IndexOf(mShownFiles.First());
+            mShownFiles.RemoveRange(iShows - iTmp, iTmp);
             // Inserts at most one row of earlier files in front, stopping at the first file; each
             // insert goes to index 0, so walking idx downwards keeps the original order.
             for (int i = 0; i < Columns && idx > 0; i++, idx--)
@@ -334,8 +334,8 @@ public sealed class FolderView : FolderViewPanel, IFolderView
         {
             // Scrolling down assumes at least Columns files are shown; callers are expected to
             // check CanScrollDown first.
-            mShownFiles.RemoveRange(0, Columns);
             idx = mFiles.IndexOf(mShownFiles.Last());
+            mShownFiles.RemoveRange(0, Columns);
             // Appends up to one row taken from the files after the last shown one, fewer when the
             // list ends.
             for (int i = idx + 1; i < mFiles.Count && i < (idx + 1 + Columns); i++)
