@@ -427,7 +427,7 @@ namespace Flux.API
             try
             {
                 FX.SetLanguage(SetupPlanLanguage, false);
-                Hub.SetUIUnit(UIUnit);
+                Hub.SetUIUnit(SetupPlanUnit);
                 if (console)
                 {
                     LuxPanel.Create(true);
