@@ -580,7 +580,7 @@ public partial class SimMachine : IMachine
     {
         lock(mSW)
         {
-            if(!IsIdle) return new("Cannot unload running program");
+            if(!IsIdle || IsProgramRunning) return new("Cannot unload running program");
             Unload();
 
             return new();

@@ -69,6 +69,19 @@ public class SimMachineTests
     }
 
     [Fact]
+    public void Unload_OfAPausedProgram_IsRefused()
+    {
+        var m = new SimMachine();
+        m.LoadProgram(CamEnv.Write("paused.din", DinEditTests.Square), true);
+        m.StartProgram(0);
+        Thread.Sleep(600); // on the square
+        m.PauseProgram();
+        Assert.True(m.UnloadCurrentProgram().Failed);
+        Assert.NotNull(m.ProgramStatus);
+        m.StopProgram();
+    }
+
+    [Fact]
     public void ModalJog_MovesByTheTimeSinceItsStart_HoweverOftenPolled()
     {
         var m = new SimMachine { IsInJogMode = true };
