@@ -1093,7 +1093,7 @@ namespace Flux.API
                 var batch = new Flux.TSOBatch
                 {
                     Settings = { CopyPartsToInput = false },
-                    Filename = outfolder + "\\boost.tso"
+                    Filename = Path.Combine(outfolder, "boost.tso")
                 };
                 foreach (Flux.Part part in parts)
                 {

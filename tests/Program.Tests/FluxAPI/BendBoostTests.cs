@@ -119,6 +119,13 @@ public class BendBoostTests
         Assert.Equal([files[0], files[2]], (List<string>)Sys.LoadCurl(Path.Combine(outDir, "boost.tso")));
         Assert.Equal([(Flux.FBoost.E.NotReadyForTSO, files[1]), (Flux.FBoost.E.CantLoadPart, files[3])], boost.Messages.Select(m => (m.E, (string)m.Args[0])));
         Assert.False(new BendBoost().BatchTSO(false, [files[3]], outDir));
+
+        // a blank folder puts the batch in the working folder, not at the drive root
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(outDir);
+        try { Assert.True(new BendBoost().BatchTSO(false, [files[0]], "")); }
+        finally { Directory.SetCurrentDirectory(cwd); }
+        Assert.Equal([files[0]], (List<string>)Sys.LoadCurl(Path.Combine(outDir, "boost.tso")));
     }
 
     [Fact]
