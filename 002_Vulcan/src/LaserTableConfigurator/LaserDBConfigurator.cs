@@ -178,7 +178,7 @@ namespace LaserTableConfigurator
                 switch (name)
                 {
                     case "page":
-                        page = new LaserDBPage();
+                        page = new LaserDBPage { Tables = [] };
                         pages.Add(page);
                         foreach (var attribute in node.Attributes())
                         {
@@ -345,8 +345,6 @@ namespace LaserTableConfigurator
 
                 XElement tables = new XElement("Tables");
                 page.Add(tables);
-                // Throws if a page has a null Tables list, which happens for a loaded page with no
-                // Tables element.
                 foreach (var lTable in lLaserDBPage.Tables)
                 {
                     XElement table = new XElement("Table");

@@ -110,6 +110,15 @@ public class LaserDBDataTests
     }
 
     [Fact]
+    public void APageWithoutTablesLoadsWithNoTables()
+    {
+        // Save writes the tables of every page.
+        var page = Load(Config.Replace("</Pages>", "<Page Id=\"6\" Material=\"Al\" Thickness=\"1\" NozzleDiameter=\"1.0\" Gas=\"N2\" Surface=\"None\" Film=\"None\" /></Pages>")).LaserDBBook.Pages[1];
+
+        Assert.Empty(page.Tables);
+    }
+
+    [Fact]
     public void ATableOfAnUnknownDefinitionFailsTheLoad()
     {
         Assert.Throws<InvalidOperationException>(() => Load(Config.Replace("TableDefId=\"5\"", "TableDefId=\"9\"")));
