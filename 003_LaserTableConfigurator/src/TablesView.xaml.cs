@@ -19,8 +19,8 @@ public partial class TablesView : UserControl
     /// </summary>
     private LaserDBData mLaserData;
     /// <summary>
-    /// Every P-field address across all tables, collected once at construction; the validation rule
-    /// of each P-field column holds this same list.
+    /// Every P-field address across all tables, collected at construction and again as each cell
+    /// edit begins; the validation rule of each P-field column holds this same list.
     /// </summary>
     private List<int> mPFieldAddress = [];
 
@@ -121,6 +121,12 @@ public partial class TablesView : UserControl
                 dataGrid.SelectedCells.Add(dataGrid.CurrentCell);
                 dataGrid.SelectedCells.Clear();
             }
+        };
+        // Addresses changed or freed by earlier edits count from the next edit on.
+        dataGrid.BeginningEdit += (s, e) =>
+        {
+            mPFieldAddress.Clear();
+            foreach (TableDef def in mLaserData.LaserDBBook.PageTableDefs) mPFieldAddress.AddRange(def.Fields.Select(a => a.PFieldAddr));
         };
         dataGrid.PreviewKeyDown +=
         (s, e) =>
