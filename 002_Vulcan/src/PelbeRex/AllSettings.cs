@@ -656,7 +656,7 @@ namespace PelbeRex {
             edit.Unloaded += (s,t) => { edit.LostFocus -= onLostFocus; };
 
             // Shown as one comma-joined line. A null array is joined as empty text.
-            edit.Text = string.Join(",", pi.GetValue(o) as string[]);
+            edit.Text = string.Join(",", pi.GetValue(o) as string[] ?? []);
             panel.Add(MakeLabel(name)).Add(edit);
             mContent.Add(panel);
         }

@@ -1286,13 +1286,13 @@ namespace Vulcan
         }
 
         /// <summary>
-        /// The IsMouseOver guards in these handlers react only to changes the user makes with the
-        /// mouse. Selections set by the cascade in code are ignored, which prevents the cascade
+        /// The IsMouseOver and IsKeyboardFocusWithin guards in these handlers react only to changes
+        /// the user makes with the mouse or keyboard. Selections set by the cascade in code are ignored, which prevents the cascade
         /// from re-entering itself.
         /// </summary>
         void OnFilmChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mFilm.IsMouseOver)
+            if (mFilm.IsMouseOver || mFilm.IsKeyboardFocusWithin)
             {
                 // Film is the last step, so picking a film changes the stored selection only. The
                 // page box is not re-resolved until the cascade runs again; OK resolves the page
@@ -1305,7 +1305,7 @@ namespace Vulcan
 
         void OnTreatmentChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mTreatment.IsMouseOver)
+            if (mTreatment.IsMouseOver || mTreatment.IsKeyboardFocusWithin)
             {
                 var treat = (KeyValuePair<string, ETreatment>)mTreatment.SelectedItem;
                 mSelTreatment = treat.Value;
@@ -1320,7 +1320,7 @@ namespace Vulcan
         /// </summary>
         void OnThicknessChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mThickness.IsMouseOver)
+            if (mThickness.IsMouseOver || mThickness.IsKeyboardFocusWithin)
             {
                 mSelThickness = (float)mThickness.SelectedItem;
                 UpdateThicknessPages(mSelThickness);
@@ -1329,7 +1329,7 @@ namespace Vulcan
 
         void OnNozzleDiaChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mNozzleDiameter.IsMouseOver)
+            if (mNozzleDiameter.IsMouseOver || mNozzleDiameter.IsKeyboardFocusWithin)
             {
                 var dia = mNozzleDiameter.SelectedItem.ToString();
                 mSelNozzDia = dia;
@@ -1340,7 +1340,7 @@ namespace Vulcan
 
         void OnGasTypeChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mGasType.IsMouseOver)
+            if (mGasType.IsMouseOver || mGasType.IsKeyboardFocusWithin)
             {
                 var gastype = (KeyValuePair<string, EGasTypes>)mGasType.SelectedItem;
                 mSelGasType = gastype.Value;
@@ -1351,7 +1351,7 @@ namespace Vulcan
 
         void OnMaterialChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mMaterial.IsMouseOver)
+            if (mMaterial.IsMouseOver || mMaterial.IsKeyboardFocusWithin)
             {
                 mSelMaterial = mMaterial.SelectedItem.ToString();
                 UpdateMaterialPages(mSelMaterial);

@@ -307,7 +307,9 @@ namespace Vulcan {
                     if(!IsReadOnly) {
                         if(!DeleteSelection()) {
                             // Delete with no selection is performed as Right then Backspace, so
-                            // the undo entry comes from the backspace path.
+                            // the undo entry comes from the backspace path. At the end of the last
+                            // line there is nothing to delete.
+                            if(mCaret.Column == line.FullTextLength && mCaret.Line == mLines.Count - 1) break;
                             Command(ECmd.Right);
                             Command(ECmd.Backspace);
                         }
@@ -1146,7 +1148,7 @@ namespace Vulcan {
                     if(!ModShift) {
                         FindNextInstance();
                     } else {
-                        FindPreviousInstance();
+                        FindPrevious(sender, e);
                     }
                     break;
                 case Key.F2:

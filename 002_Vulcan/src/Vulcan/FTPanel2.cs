@@ -325,7 +325,7 @@ namespace Vulcan
 					char ch = lineText.ElementAt(mCaret.Column);
 					if ((char.IsLetter(ch) || ch == '_'))
 						pattern = @"\W";
-					else if (char.IsDigit(ch) || ch == '.' && char.IsDigit(lineText.ElementAt(mCaret.Column + 1)))
+					else if (char.IsDigit(ch) || ch == '.' && mCaret.Column + 1 < lineText.Length && char.IsDigit(lineText.ElementAt(mCaret.Column + 1)))
 						pattern = @"\d*\.?\d*";
 					else if (ch == ' ')
 						pattern = @"\w";
@@ -412,8 +412,8 @@ namespace Vulcan
 				break;
 
 			case ECmd.PageDown:
-				mCaret.Column = GetXGutter(mLines[mCaret.Line], XSpring);
 				mCaret.Line = (mCaret.Line + nLines - 2) >= mLines.Count ? mLines.Count - 1 : mCaret.Line + nLines - 2;
+				mCaret.Column = GetXGutter(mLines[mCaret.Line], XSpring);
 				Moved(true);
 				break;
 
@@ -474,12 +474,13 @@ namespace Vulcan
 				break;
 
 			// With no selection, Delete is Right then Backspace, so at the end of a line it joins
-			// the next line.
+			// the next line; at the end of the last line it does nothing.
 			case ECmd.Delete:
 				if (!IsReadOnly)
 				{
 					if (!DeleteSelection())
 					{
+						if (mCaret.Column == line.FullTextLength && mCaret.Line == mLines.Count - 1) break;
 						Command(ECmd.Right);
 						Command(ECmd.Backspace);
 					}
@@ -556,7 +557,8 @@ namespace Vulcan
 					Math.Min(pos.Column, text.Length - 2), StringComparison.OrdinalIgnoreCase);
 				if (n != -1)
 				{
-					mCaret.Column = pos.Column + n;
+					mCaret.Line = pos.Line;
+					mCaret.Column = n + mIncrementalText.Length;
 					Moved();
 					return;
 				}
@@ -612,7 +614,7 @@ namespace Vulcan
 				var fltlines = new List<FTLine>();
 				for (int i = mSelStart.Line; i <= mSelEnd.Line; i++)
 					fltlines.Add(mLines[i]);
-				SetClipboardText(String.Join("\r\n", from x in fltlines select x.FullText));
+				SetClipboardText(String.Join("\r\n", from x in fltlines select x.FullText)[mSelStart.Column..^(fl_end.FullTextLength - mSelEnd.Column)]);
 			}
 		}
 
@@ -639,8 +641,8 @@ namespace Vulcan
 				for (int i = mSelStart.Line; i <= mSelEnd.Line; i++)
 					fltlines.Add(mLines[i]);
 
-				if (SetClipboardText(String.Join("\r\n", from x in fltlines select x.FullText)))
-					fltlines.ForEach(x => mLines.Remove(x));
+				if (SetClipboardText(String.Join("\r\n", from x in fltlines select x.FullText)[mSelStart.Column..^(fl_end.FullTextLength - mSelEnd.Column)]))
+					DeleteSelection();
 			}
 
 			// The document always keeps at least one line, because Command indexes

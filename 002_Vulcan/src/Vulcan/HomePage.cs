@@ -1374,6 +1374,11 @@ namespace Vulcan
 					}
 					else
 					{
+						if (Settings.LaserDBData == null)
+						{
+							PromptBox.Alert("Laser database file not found");
+							break;
+						}
 						var wnd = new TrumpfLaserDBView() { Owner = this };
 						wnd.Unloaded += (a, b) => CUILib.Settings.PgmSrc.SyncConfig();
 						if (Settings.LaserDBData.LTTDatum.Count > 0 && Settings.LaserDBData.RampCycleDatum.Count > 0)

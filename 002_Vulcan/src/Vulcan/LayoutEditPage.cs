@@ -654,7 +654,7 @@ internal class LayoutEditpage : Window
                     if (mMoveAppMode)
                     {
                         TraceCut tc = c as TraceCut;
-                        if (mTooling == null)
+                        if (mTooling == null && tc != null)
                         {
                             Matrix2 ms = i.Xfm;
                             Pline pl = tc.AppPline.Clone().Xform(ms);

@@ -305,6 +305,9 @@ namespace Vulcan
                     }
 
                     mNCFilePath = mNCNull ? "" : NCCode.FilePath;
+                    mPanel.NCCode = NCCode;
+                    mSegs = mNCNull ? null! : NCCode.Drawing.Segs;
+                    mSegCnt = mSegs == null ? 0 : mSegs.Length;
 
                     // Toggling hit-test visibility fires IsHitTestVisibleChanged twice, which
                     // unplugs the old editor and then builds a new one for the newly selected NC
@@ -732,7 +735,7 @@ namespace Vulcan
 
                     // The program-control dialog is told whether the program file has a .din
                     // extension.
-                    bool isLSGFile = NCCode != null && new FileInfo(NCCode.ProgramFile).Extension.ToLower() == ".din";
+                    bool isLSGFile = NCCode != null && Path.GetExtension(NCCode.ProgramFile)?.ToLower() == ".din";
                     var dlg6 = new ProgramControlsDialog(isLSGFile) { Owner = mw, Left = pt.X, Top = pt.Y };
                     dlg6.Show();
                     break;
@@ -1278,6 +1281,8 @@ namespace Vulcan
             mNCNull = NCCode == null;
             mNCFilePath = mNCNull ? "" : NCCode.FilePath;
             mPanel.NCCode = NCCode;
+            mSegs = mNCNull ? null! : NCCode.Drawing.Segs;
+            mSegCnt = mSegs == null ? 0 : mSegs.Length;
 
             // Same toggle as in HandleEvents: it forces HandleLuxPanel to rebuild the drawing
             // editor for the NC code chosen just above.

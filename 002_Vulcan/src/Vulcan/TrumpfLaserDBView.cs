@@ -919,6 +919,7 @@ public class TrumpfLaserDBView : Window
             mTrumpfLaserDBData.RampCycleDatum.Count == 0)
         {
             Close();
+            return;
         }
 
         mTrumpfLaserDBData.FilterLTTs();
