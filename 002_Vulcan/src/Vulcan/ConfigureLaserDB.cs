@@ -1287,8 +1287,8 @@ namespace Vulcan
 
         /// <summary>
         /// The IsMouseOver and IsKeyboardFocusWithin guards in these handlers react only to changes
-        /// the user makes with the mouse or keyboard. Selections set by the cascade in code are ignored, which prevents the cascade
-        /// from re-entering itself.
+        /// the user makes with the mouse or keyboard. Selections set by the cascade in code are
+        /// ignored, which prevents the cascade from re-entering itself.
         /// </summary>
         void OnFilmChanged(object sender, SelectionChangedEventArgs e)
         {

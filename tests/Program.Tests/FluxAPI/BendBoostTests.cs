@@ -120,7 +120,7 @@ public class BendBoostTests
         Assert.Equal([(Flux.FBoost.E.NotReadyForTSO, files[1]), (Flux.FBoost.E.CantLoadPart, files[3])], boost.Messages.Select(m => (m.E, (string)m.Args[0])));
         Assert.False(new BendBoost().BatchTSO(false, [files[3]], outDir));
 
-        // a blank folder puts the batch in the working folder, not at the drive root
+        // a blank folder puts the batch in the working folder
         var cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(outDir);
         try { Assert.True(new BendBoost().BatchTSO(false, [files[0]], "")); }
