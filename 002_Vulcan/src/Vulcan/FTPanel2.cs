@@ -381,7 +381,7 @@ namespace Vulcan
 				break;
 
 			case ECmd.EndOfPage:
-				mCaret.Line = Math.Min(mnTopLine + Math.Min(nLines - 2, 1), mLines.Count - 1);
+				mCaret.Line = Math.Min(mnTopLine + Math.Max(nLines - 2, 1), mLines.Count - 1);
 				mCaret.Column = GetXGutter(mLines[mCaret.Line], XSpring);
 				Moved(true);
 				break;
